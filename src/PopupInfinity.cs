@@ -1659,7 +1659,7 @@ public class PopupInfinity : PopupBase
 
 			int itemIdx = PopupHeroRoom.s_honList[idx];
 			// Unit data is read for every listed soul stone, including ones the user does not own.
-			UnitUserData unitData = DataManager.instance().get_unit_user_data(itemIdx, "Hon", imme:true);
+			UnitUserData unitData = DataManager.instance().get_unit_user_data(itemIdx, "Hon", _add:true);
 			pluto.m_index = idx;
 
 			// Items whose soul stone has no item info (id 0 or below) keep their index but get no

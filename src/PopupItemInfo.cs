@@ -4,7 +4,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
-using VoxelBusters.NativePlugins;
 
 public class PopupItemInfo : PopupBase
 {

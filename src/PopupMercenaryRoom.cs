@@ -83,7 +83,7 @@ public class PopupMercenaryRoom : PopupBase
       return;
     }
 
-    ItemInfoLoader.ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
+    _ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
     int itemIndex = info.id;
 
     // A unit with no matching item id (0 or below) cannot be upgraded.
@@ -401,7 +401,7 @@ public class PopupMercenaryRoom : PopupBase
       
       UnitUserData userData = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary", true);
 
-      ItemInfoLoader.ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
+      _ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
       int itemIndex = info.id;
       if(itemIndex <= 0)
       {

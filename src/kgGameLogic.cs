@@ -8,7 +8,6 @@ using Spine.Unity;
 using UnityEngine.Purchasing;
 using UnityEngine.SocialPlatforms;
 using CodeStage.AntiCheat.Storage;
-using Stores;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class KgGameLogic : MonoBehaviour

@@ -1,0 +1,4 @@
+// A level of a _TowerSkill.
+public struct _SkillLevel
+{
+}
