@@ -200,7 +200,7 @@ public class GoogleAdMob : StaticObject
 	{
 		//전면 광고 출력 true
 		//전면 광고 출력 권한 X false
-        if( Globals.instance().m_eDifficulty == Globals.EDifficulty.eNormal )
+        if( Globals.instance().m_eDifficulty == Globals.DIFFICULTY.Story )
 		{
 			// Normal difficulty needs a nonzero value from get_clear_state_star(16), and every
 			// other difficulty checks 6 instead. A zero blocks the full-screen ad unless it is

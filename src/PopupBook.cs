@@ -181,10 +181,10 @@ public class PopupBook : PopupBase
         
         m_listmonsterMotion.Clear();
 
-        ExposedList<Animation> animationList = m_spineMonster.SkeletonData.Animations;
+        ExposedList<Spine.Animation> animationList = m_spineMonster.SkeletonData.Animations;
         for (int i = 0; i < animationList.Count; ++i)
         {
-            Animation ani = animationList.Items[i];
+            Spine.Animation ani = animationList.Items[i];
 
             if (ani.Name != "idle" && ani.Name != "death" && ani.Name != "death_end" && ani.Name != "death_idle" && ani.Name != "revive")
             {

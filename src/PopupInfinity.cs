@@ -76,7 +76,7 @@ public class PopupInfinity : PopupBase
 	int								m_selectedMercenaryIndex;
 	int								m_selectedMercenaryPos;
 
-	_StageLevel						m_stageInfo = null;
+	_StageLevel						m_stageInfo;
 
 	/// <summary>
 	/// Rewards for the endless mode. This table is also the fallback for any mode name without a
@@ -1091,12 +1091,12 @@ public class PopupInfinity : PopupBase
 			if(null != icon)
 				icon.gameObject.SetActive(false);
 
-			Transform levelUp = m_petSlot.Find("Image_Level");
-			levelUp.gameObject.SetActive(false);
+			Transform levelUp1 = m_petSlot.Find("Image_Level");
+			levelUp1.gameObject.SetActive(false);
 
-			Slider expSlider = m_petSlot.Find("Slider_Exp").GetComponent<Slider>();
-			if(null != expSlider)
-				expSlider.gameObject.SetActive(false);
+			Slider expSlider1 = m_petSlot.Find("Slider_Exp").GetComponent<Slider>();
+			if(null != expSlider1)
+				expSlider1.gameObject.SetActive(false);
 			
 			return;
 		}

@@ -2465,7 +2465,7 @@ public class KgGameLogic : MonoBehaviour
                     PlayerPrefs.Save();
                 }
 
-                Transform popMerc = m_scenePlay.show_popup("popupNewMercenary");
+                Transform popMerc = m_scenePlay.show_popup("popupNewMercenary", true);
                 if (popMerc != null)
                 {
                     PopupNewMercenary tour = popMerc.GetComponent<PopupNewMercenary>();

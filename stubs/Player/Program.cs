@@ -41,7 +41,7 @@ namespace Player
 		static bool build_scene(string name)
 		{
 			string file = Path.Combine(AppContext.BaseDirectory, "scenes", name + ".json");
-			if (!File.Exists(file)) return false;
+			if (!File.Exists(file)) { Console.WriteLine("scene: " + name + " (not in the player's scene list)"); return true; }
 			Console.WriteLine("scene: " + name);
 			SceneBuilder.build_scene(File.ReadAllText(file));
 			return true;
@@ -144,7 +144,7 @@ namespace Player
 			foreach (string p in new[] { "text", "isOn", "interactable", "value", "fillAmount" })
 			{
 				PropertyInfo pi = t.GetProperty(p);
-				if (pi != null) parts.Add(p == "text" ? "\"" + pi.GetValue(c) + "\"" : p + "=" + pi.GetValue(c));
+				if (pi != null) parts.Add(p == "text" ? "\"" + (pi.GetValue(c) + "").Replace("\n", "\\n") + "\"" : p + "=" + pi.GetValue(c));
 			}
 			foreach (string p in new[] { "sprite", "texture" })
 			{

@@ -70,7 +70,7 @@ namespace StandIn.Servers
 		static string file(string name)
 		{
 			string dir = Environment.GetEnvironmentVariable("GAME_SERVER_DATA");
-			if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Path.GetDirectoryName(typeof(ServerStandIn).Assembly.Location), "ServerData");
+			if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Path.GetDirectoryName(typeof(ServerStandIn).Assembly.Location), "Servers", "data");
 			return Path.Combine(dir, name);
 		}
 

@@ -103,7 +103,7 @@ namespace StandIn
 			{
 				object n = Activator.CreateInstance(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					if (!f.IsInitOnly) f.SetValue(n, map_value(f.GetValue(v), map, depth + 1));
+					if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(n, map_value(f.GetValue(v), map, depth + 1));
 				return n;
 			}
 			return v;

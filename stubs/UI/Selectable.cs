@@ -13,7 +13,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable, IPointerClickHandler
 	{
-		public class ButtonClickedEvent : UnityEvent { }
+		[System.Serializable] public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
 		public void OnPointerClick(PointerEventData eventData)
@@ -24,7 +24,7 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler
 	{
-		public class ToggleEvent : UnityEvent<bool> { }
+		[System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		bool m_isOn;
 		ToggleGroup m_group;
@@ -78,17 +78,18 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		public class SliderEvent : UnityEvent<float> { }
+		[System.Serializable] public class SliderEvent : UnityEvent<float> { }
 		public SliderEvent onValueChanged = new SliderEvent();
-		public float minValue = 0f, maxValue = 1f;
-		float m_value;
+		float m_value, m_min, m_max = 1f;
+		public float minValue { get { return m_min; } set { m_min = value; this.value = m_value; } }
+		public float maxValue { get { return m_max; } set { m_max = value; this.value = m_value; } }
 
 		public float value
 		{
 			get { return m_value; }
 			set
 			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
+				float v = Mathf.Clamp(value, m_min, m_max);
 				if (v == m_value) return;
 				m_value = v;
 				onValueChanged.Invoke(v);

@@ -1,24 +1,72 @@
-// Stand-in for UnityEngine.Events (UnityAction, UnityEvent): listener lists run in order by Invoke.
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent): inspector-wired (persistent) calls, then runtime listeners, run in order by Invoke.
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	public class UnityEvent
+	/// <summary>A call wired in the inspector: a method of the target object, with a fixed argument or the event's own.
+	/// Instantiate copies it with the target pointing into the copy.</summary>
+	[Serializable]
+	public class PersistentCall
 	{
-		readonly List<UnityAction> m_calls = new List<UnityAction>();
-		public void AddListener(UnityAction call) { m_calls.Add(call); }
-		public void RemoveAllListeners() { m_calls.Clear(); }
-		public void Invoke() { foreach (UnityAction call in m_calls.ToArray()) call(); }
+		public GameObject m_target;
+		public string m_method;
+		public object m_argument;
+
+		internal void invoke(object dynamicArgument)
+		{
+			object a = m_argument;
+			if (a is GameObject ag)
+			{
+				Type pt = m_target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m_method)).FirstOrDefault(m => m != null)?.GetParameters().FirstOrDefault()?.ParameterType;
+				if (pt != null && typeof(Component).IsAssignableFrom(pt)) a = ag.GetComponent(pt);
+			}
+			m_target.SendMessage(m_method, a ?? dynamicArgument, SendMessageOptions.RequireReceiver);
+		}
 	}
 
-	public class UnityEvent<T0>
+	[Serializable]
+	public abstract class UnityEventBase
 	{
-		readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
+		public List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
+		public void add_persistent_call(GameObject target, string method, object argument)
+		{
+			m_persistentCalls.Add(new PersistentCall { m_target = target, m_method = method, m_argument = argument });
+		}
+		protected void invoke_persistent(object dynamicArgument)
+		{
+			foreach (PersistentCall c in m_persistentCalls.ToArray()) if (c.m_target) c.invoke(dynamicArgument);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		[NonSerialized] readonly List<UnityAction> m_calls = new List<UnityAction>();
+		public void AddListener(UnityAction call) { m_calls.Add(call); }
+		public void RemoveAllListeners() { m_calls.Clear(); }
+		public void Invoke()
+		{
+			invoke_persistent(null);
+			foreach (UnityAction call in m_calls.ToArray()) call();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		[NonSerialized] readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
 		public void RemoveAllListeners() { m_calls.Clear(); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in m_calls.ToArray()) call(arg0); }
+		public void Invoke(T0 arg0)
+		{
+			invoke_persistent(arg0);
+			foreach (UnityAction<T0> call in m_calls.ToArray()) call(arg0);
+		}
 	}
 }

@@ -139,6 +139,7 @@ namespace UnityEngine
 		public bool flipY { get; set; }
 	}
 	public sealed class MeshRenderer : Renderer { }
+	public sealed class ParticleSystemRenderer : Renderer { }
 	public sealed class LineRenderer : Renderer
 	{
 		Vector3[] m_positions = new Vector3[0];

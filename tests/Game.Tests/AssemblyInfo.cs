@@ -1,0 +1,9 @@
+using Xunit;
+
+[assembly: CollectionBehavior(MaxParallelThreads = 2)]
+
+namespace Game.Tests
+{
+	[CollectionDefinition("in-process", DisableParallelization = true)]
+	public class InProcessCollection { }
+}

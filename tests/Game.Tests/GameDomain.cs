@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The game loaded afresh in this process, as a new run of the program would be: its own copy of the game's,
+	/// the stand-ins' and the player's assemblies (so every static starts clean), over a data folder.
+	/// </summary>
+	public sealed class GameDomain : IDisposable
+	{
+		sealed class Context : AssemblyLoadContext
+		{
+			public Context() : base(true) { }
+			protected override Assembly Load(AssemblyName name)
+			{
+				string file = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+				return File.Exists(file) && name.Name != "Game.Tests" && !name.Name.StartsWith("xunit") ? LoadFromAssemblyPath(file) : null;
+			}
+		}
+
+		static readonly object s_lock = new object();
+		readonly Context m_context = new Context();
+		readonly IDisposable m_reflection;
+		public readonly Assembly m_game, m_stubs, m_player;
+
+		/// <summary>Environment settings are the process's: one domain at a time runs.</summary>
+		public GameDomain(string dataDir, string language = "English", string server = "none")
+		{
+			System.Threading.Monitor.Enter(s_lock);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+			Environment.SetEnvironmentVariable("GAME_LANGUAGE", language);
+			Environment.SetEnvironmentVariable("GAME_SERVER", server);
+			Environment.SetEnvironmentVariable("GAME_LOG", "0");
+			// Assembly.Load by name (BinaryFormatter's) resolves in this context.
+			m_reflection = m_context.EnterContextualReflection();
+			m_stubs = m_context.LoadFromAssemblyName(new AssemblyName("Stubs"));
+			m_game = m_context.LoadFromAssemblyName(new AssemblyName("Game"));
+			m_player = m_context.LoadFromAssemblyName(new AssemblyName("Player"));
+		}
+
+		public Type type(string name) { return m_game.GetType(name) ?? m_stubs.GetType(name, true); }
+		public object call(string typeName, string method, params object[] args)
+		{
+			return type(typeName).GetMethod(method, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
+		}
+		/// <summary>A singleton's instance(), to use with dynamic.</summary>
+		public dynamic instance(string typeName) { return call(typeName, "instance"); }
+
+		/// <summary>Runs the player's start (the first scene) in this domain.</summary>
+		public void start() { m_player.GetType("Player.Program").GetMethod("start").Invoke(null, null); }
+		/// <summary>A player command; returns what it prints.</summary>
+		public string command(string line) { return (string)m_player.GetType("Player.Program").GetMethod("command").Invoke(null, new object[] { line }); }
+		public void run(float seconds) { call("StandIn.Engine", "run", seconds); }
+
+		public void Dispose()
+		{
+			m_reflection.Dispose();
+			m_context.Unload();
+			System.Threading.Monitor.Exit(s_lock);
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Jobs 1, 2 and 3: the title scene from the program's start, with the terms, GDPR and more-games popups.</summary>
+	public class TitleTests
+	{
+		[Fact]
+		public void a_first_korean_run_asks_for_the_terms_then_opens_the_battle()
+		{
+			using (var player = new PlayerRun())
+			{
+				player.m_env["GAME_LANGUAGE"] = "Korean";
+				string output = player.run("wait 1", "show CanvasPopup", "click CanvasPopup/popupAcceptTerms/btnAccept", "wait 1",
+					"show Canvas", "click Canvas/SceneStartVelrovo/touch", "wait 1");
+				Assert.Contains("popupAcceptTerms <PopupAcceptTerms>", output);
+				Assert.Contains("txtVersion <Text \"Ver 1.0.0\">", output);
+				Assert.Contains("touch <Image fillAmount=1> <Button interactable=True>", output);
+				Assert.Contains("scene: play", output);
+			}
+		}
+
+		[Fact]
+		public void a_later_run_shows_more_games_then_opens_the_lobby()
+		{
+			using (var player = new PlayerRun())
+			{
+				player.run("wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
+				string output = player.run("wait 1", "show CanvasPopup/popupMoreGame", "click CanvasPopup/popupMoreGame/root/btnApp0",
+					"click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
+				Assert.Contains("rawAppIcon2 <RawImage texture=", output);
+				Assert.Contains("open url: market://details?id=com.example.game", output);
+				Assert.Contains("scene: lobbyVelrovo", output);
+			}
+		}
+
+		[Fact]
+		public void an_eu_run_shows_the_gdpr_notice_whose_no_closes_and_yes_quits()
+		{
+			using (var player = new PlayerRun())
+			{
+				player.m_env["GAME_COUNTRY"] = "DE";
+				string output = player.run("wait 1", "show CanvasPopup/popupGDPR1", "click CanvasPopup/popupGDPR1/btnLearnMore",
+					"click CanvasPopup/popupGDPR1/btnNo", "wait 1", "show Canvas");
+				Assert.Contains("btnYes <Button interactable=True>", output);
+				Assert.Contains("open url: http://gdprinfo.example", output);
+				Assert.Contains("touch <Image", output);
+				output = player.run("wait 1", "click CanvasPopup/popupGDPR1/btnYes", "show");
+				Assert.Contains("application quit", output);
+				Assert.DoesNotContain("[start]", output);
+			}
+		}
+
+		[Fact]
+		public void with_the_servers_stopped_a_later_run_skips_more_games()
+		{
+			using (var player = new PlayerRun())
+			{
+				player.m_env["GAME_SERVER"] = "none";
+				player.run("wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
+				string output = player.run("wait 1", "show Canvas");
+				Assert.Contains("touch <Image", output);
+				Assert.DoesNotContain("rawAppIcon", output);
+			}
+		}
+	}
+}
