@@ -86,19 +86,19 @@ public class PopupManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Closes the top popup at once; callers that played their own closing tween pass false.
+	/// Closes the top popup at once; Back (Escape) passes true, a popup's own close button false.
 	/// </summary>
-	public void on_close_one_popup(bool _tween = true)
+	public void on_close_one_popup(bool _esc = true)
 	{
 		GameObject top = curPopup;
 		if (top == null) return;
-		on_close_popup(top);
+		close(top, _esc);
 	}
 
 	public void on_close_all_popup()
 	{
 		while (curPopup != null)
-			on_close_popup(curPopup);
+			close(curPopup, false);
 	}
 
 	/// <summary>
@@ -106,8 +106,18 @@ public class PopupManager : MonoBehaviour
 	/// </summary>
 	public bool on_close_popup(GameObject _popup)
 	{
+		return close(_popup, false);
+	}
+
+	/// <summary>
+	/// When the last popup of a battle closes, the battle screen takes the touches back.
+	/// </summary>
+	bool close(GameObject _popup, bool _esc)
+	{
 		if (!m_popups.Remove(_popup)) return false;
 		_popup.SetActive(false);
+		if (curPopup == null && KgGameLogic.instance())
+			KgGameLogic.instance().m_scenePlay.hide_popup(_esc);
 		return true;
 	}
 }

@@ -52,7 +52,7 @@ namespace UnityEngine
 			{
 				if (m_destroyed || m_asset) return false;
 				for (Transform t = m_transform; t != null; t = t.parent)
-					if (!t.gameObject.m_activeSelf) return false;
+					if (!t.gameObject.m_activeSelf || t.gameObject.m_asset) return false;
 				return true;
 			}
 		}
