@@ -6,23 +6,25 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable]
 	public sealed class ObscuredString
 	{
-		readonly char m_key;
-		readonly char[] m_hidden;
+		// Kept as numbers, not chars: a masked char can be half a surrogate pair, which a save file cannot hold.
+		readonly ushort m_key;
+		readonly ushort[] m_hidden;
 
 		ObscuredString(string v)
 		{
-			m_key = (char)Random.Shared.Next(1, char.MaxValue);
-			m_hidden = mask(v.ToCharArray());
+			m_key = (ushort)Random.Shared.Next(1, ushort.MaxValue);
+			m_hidden = Array.ConvertAll(v.ToCharArray(), c => (ushort)c);
+			mask(m_hidden);
 		}
 
-		char[] mask(char[] chars)
+		ushort[] mask(ushort[] chars)
 		{
 			for (int i = 0; i < chars.Length; i++)
-				chars[i] ^= (char)(m_key + i);
+				chars[i] ^= (ushort)(m_key + i);
 			return chars;
 		}
 
-		string value => new string(mask((char[])m_hidden.Clone()));
+		string value => new string(Array.ConvertAll(mask((ushort[])m_hidden.Clone()), c => (char)c));
 
 		public static implicit operator ObscuredString(string v) => v == null ? null : new ObscuredString(v);
 		public static implicit operator string(ObscuredString o) => o?.value;
