@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Jobs 16, 17, 19 and 20: a stage from setup to win or lose, through the player from the title's first run.</summary>
+	public class BattleTests
+	{
+		const string SITES = "click scene/scroll/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";
+		const string BUILD = "click CanvasPopup/popupSite_build/imgBG/btnBuild";
+		const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
+		const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
+		static readonly string[] INTO_BATTLE = { "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 7", "key Escape", "wait 1" };
+
+		static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
+		static string[] screens(string output) { return output.Split("\n[play]"); }
+		static string[] build(int site, string kind = "AT") { return new[] { SITES + site, BUILD + kind, BUILD + kind, "click CanvasPopup/popupSite_build/btnClose" }; }
+		static string[] call_waves(int times) { return Enumerable.Repeat(new[] { START, "wait 5" }, times).SelectMany(x => x).ToArray(); }
+
+		[Fact]
+		public void waves_start_by_button_or_countdown_leaks_cost_lives_speed_cycles_and_pause_resumes_restarts_and_quits()
+		{
+			using (var player = new PlayerRun())
+			{
+				string[] s = screens(player.run(play("show Canvas", SPEED, "show Canvas/Menu_Root/dlgTop/btnSpeed", SPEED, "show Canvas/Menu_Root/dlgTop/btnSpeed",
+					SPEED, "show Canvas/Menu_Root/dlgTop/btnSpeed", SPEED, SPEED, START, "wait 2", "click Canvas/Menu_Root/dlgTop/btnPause", "wait 1", "show CanvasPopup", "show Canvas/Menu_Root/dlgTop",
+					"wait 5", "show Canvas/Menu_Root/dlgTop", "click CanvasPopup/popupPause/btnResume", "wait 40", "show", "click Canvas/Menu_Root/dlgTop/btnPause",
+					"click CanvasPopup/popupPause/btnRestart", "wait 8", "key Escape", "wait 1", "click CanvasPopup/popupPause/btnQuit", "wait 3")));
+				Assert.Contains("waveCount <Text \"0/6\">", s[1]);
+				Assert.Contains("Text_Value <Text \"20\">", s[1]);
+				Assert.Contains("Button_FollowStart(Clone) <Image fillAmount=1> <Button interactable=True>", s[1]);
+				Assert.Contains("X2", s[2]);
+				Assert.Contains("X3", s[3]);
+				Assert.Contains("X1", s[4]);
+				Assert.Contains("popupPause <PopupPause>", s[5]);
+				Assert.Contains("waveCount <Text \"1/6\">", s[6]);
+				Assert.Equal(s[6], s[7]);
+				Assert.DoesNotContain("popupPause", s[8]);
+				Assert.DoesNotContain("waveCount <Text \"1/6\">", s[8]);
+				Assert.DoesNotContain("Text_Value <Text \"20\">", s[8]);
+				Assert.Contains("mon1 <MonProc>", s[8]);
+				Assert.Matches("scene: loading\\s+scene: play[\\s\\S]*scene: loading\\s+scene: lobbyVelrovo", s[8]);
+			}
+		}
+
+		[Fact]
+		public void a_site_builds_a_previewed_tower_a_locked_site_opens_for_gold_and_a_tower_upgrades_and_sells()
+		{
+			using (var player = new PlayerRun())
+			{
+				const string TOWER = "click scene/scroll/sceneRoot/touch/";
+				string[] s = screens(player.run(play(SITES + 3, BUILD + "AT", "show", BUILD + "AT", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
+					TOWER + "AT_1/ui/btnTower", "show CanvasPopup/popupSite_upgrade", "click CanvasPopup/popupSite_upgrade/btnUpgrade", "wait 1",
+					TOWER + "AT_2/ui/btnTower", "show CanvasPopup/popupSite_upgrade", "click CanvasPopup/popupSite_upgrade/btnSell", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
+					SITES + 4, "show CanvasPopup/popupSite_repair", "click CanvasPopup/popupSite_repair/btnRepair", "wait 1", "show", SPEED, SPEED, START, "wait 30", "show Canvas/Menu_Root/dlgTop/Gold")));
+				Assert.Contains("textArcherInfo <TextMeshProUGUI \"Archer: damage 4, every 0.8 s\">", s[1]);
+				Assert.Matches("AT_1 <ArcherTower>\\s+skeletonUnit <SkeletonAnimation>\\s+imgArea", s[1]);
+				Assert.Contains("textGold <Text \"150\">", s[2]);
+				Assert.Contains("txtPrice <Text \"110\">", s[3]);
+				Assert.Contains("txtPrice <Text \"130\">", s[4]);
+				Assert.Contains("textGold <Text \"170\">", s[5]);
+				Assert.Contains("txtPrice <Text \"100\">", s[6]);
+				Assert.Contains("Img_Site <SpriteRenderer sprite=Site_On>", s[7]);
+				Assert.Contains("textGold <Text \"70\">", s[7]);
+				Assert.DoesNotContain("AT_2 <ArcherTower>", s[7]);
+				Assert.DoesNotContain("textGold <Text \"70\">", s[8]);
+			}
+		}
+
+		[Fact]
+		public void beating_every_wave_wins_stars_and_a_reward_box_then_next_opens_stage_2()
+		{
+			using (var player = new PlayerRun())
+			{
+				var c = new List<string> { SPEED, SPEED };
+				c.AddRange(build(3).Concat(build(5)).Concat(build(2)));
+				c.Add(START);
+				foreach (int site in new[] { 6, 7, 1, 8 }) c.AddRange(new[] { "wait 15" }.Concat(build(site)));
+				c.AddRange(new[] { "wait 50", "show CanvasPopup", "click CanvasPopup/popupWin/body/btnBox", "wait 5", "show CanvasPopup", "click CanvasPopup/popupWin/btnNext", "wait 8", "show Canvas" });
+				string[] s = screens(player.run(play(c.ToArray())));
+				Assert.Matches("popupWin <PopupWin>\\s+body\\s+star0 <Image fillAmount=1>\\s+star1", s[1]);
+				Assert.Matches("itemCard0 <ItemCard>\\s+rawIcon <RawImage texture=icon_gem>\\s+txtCount <Text \"x20\">", s[2]);
+				Assert.Contains("btnNext <Image fillAmount=1> <Button interactable=True>", s[2]);
+				Assert.Contains("waveCount <Text \"0/8\">", s[3]);
+				Assert.Contains("curGems <TextMeshProUGUI \"20\">", s[3]);
+			}
+		}
+
+		[Fact]
+		public void losing_every_life_offers_a_continue_for_jade_restart_and_the_menus()
+		{
+			using (var player = new PlayerRun())
+			{
+				var c = new List<string> { SPEED, SPEED };
+				c.AddRange(call_waves(12));
+				c.AddRange(new[] { "wait 20", "show CanvasPopup", "click CanvasPopup/popupLose/btnContinue", "show TickerMessage", "click CanvasPopup/popupLose/btnRestart", "wait 9" });
+				c.AddRange(call_waves(12));
+				c.AddRange(new[] { "wait 20", "show CanvasPopup", "click CanvasPopup/popupLose/btnUpgrade", "wait 3" });
+				string[] s = screens(player.run(play(c.ToArray())));
+				Assert.Contains("textContinue <TextMeshProUGUI \"-300\">", s[1]);
+				Assert.Contains("\"Not enough jade.\"", s[2]);
+				Assert.Matches("scene: loading\\s+scene: play", s[2]);
+				Assert.Contains("popupLose <PopupLose>", s[3]);
+				Assert.Matches("scene: loading\\s+scene: lobbyVelrovo", s[3]);
+			}
+		}
+	}
+
+	/// <summary>The rules the battle rests on, in the game loaded in this process.</summary>
+	[Collection("in-process")]
+	public class BattleRuleTests : IDisposable
+	{
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "game-data-" + Guid.NewGuid().ToString("N"));
+
+		static dynamic into_battle(GameDomain game)
+		{
+			game.start();
+			game.run(1f);
+			game.command("click Canvas/SceneStartVelrovo/touch");
+			game.run(8f);
+			game.command("key Escape");
+			return game.instance("KgGameLogic");
+		}
+
+		static List<dynamic> monsters(GameDomain game) { return ((System.Collections.IEnumerable)game.type("MonProc").GetField("s_listMonster").GetValue(null)).Cast<dynamic>().ToList(); }
+
+		/// <summary>A monster on path 1, placed as if it had walked _wavedTime seconds.</summary>
+		static dynamic spawn(GameDomain game, dynamic logic, string name, float wavedTime)
+		{
+			dynamic path = game.instance("AMap").get_path_points(0);
+			Type vt = game.type("UnityEngine.Vector3");
+			Array pts = Array.CreateInstance(vt, path.Length);
+			for (int i = 0; i < path.Length; i++) pts.SetValue(Activator.CreateInstance(vt, (float)path[i].localPosition.x * 1.25f, (float)path[i].localPosition.y * 1.25f, 0f), i);
+			dynamic go = game.instance("PrefabPool").pop_unit(name, "avatar", "/Monster/");
+			go.transform.SetParent(logic.m_rootBattle, false);
+			dynamic mon = go.GetComponent(game.type("MonProc"));
+			mon.start_wave(1, (dynamic)pts, path, name, wavedTime, 0f);
+			return mon;
+		}
+
+		static object call(object target, string method, params object[] args)
+		{
+			return target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
+		}
+
+		[Fact]
+		public void damage_is_cut_by_defence_doubled_by_a_critical_a_kill_pays_gold_and_an_exit_costs_the_monsters_lives()
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				dynamic mon = spawn(game, logic, "mon3", 0f);
+				object param = Activator.CreateInstance(game.type("_FuncParam"));
+				var dic = (System.Collections.IDictionary)Activator.CreateInstance(param.GetType().GetField("param").FieldType);
+				dic["ap"] = new[] { "13" };
+				param.GetType().GetField("param").SetValue(param, dic);
+				object hero = logic.m_curHero.GetComponent(game.type("HeroProc"));
+				call(hero, "calc_damage", param, mon, false, null, 1f, false, Enum.ToObject(game.type("KgUnit+eTowerType"), 0), null);
+				Assert.Equal(30f, (float)mon.m_fHp, 3);		// 13 × 100 / (100 + dp 30) = 10
+				call(hero, "calc_damage", param, mon, false, null, 1f, true, Enum.ToObject(game.type("KgUnit+eTowerType"), 0), null);
+				Assert.Equal(10f, (float)mon.m_fHp, 3);
+				int gold = (int)logic.get_game_gold();
+				mon.damage(null, 100f);
+				Assert.True((bool)mon.is_dead());
+				game.run(2f);
+				Assert.DoesNotContain(mon, monsters(game));
+				Assert.Equal(gold + 5, (int)logic.get_game_gold());
+				spawn(game, logic, "mon10", 1000f);
+				game.run(0.5f);
+				Assert.Equal(15, (int)logic.m_curGameLife);
+			}
+		}
+
+		[Theory]
+		[InlineData("AT_1")]
+		[InlineData("BT_1")]
+		[InlineData("CT_1")]
+		[InlineData("MT_1")]
+		public void each_tower_kind_hurts_the_monsters_passing_in_its_range(string key)
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				dynamic site = logic.m_mapCanvas.transform.Find("btnSites/btnSite1");
+				logic.build_tower(key, site.position, site.GetComponent(game.type("UnityEngine.UI.Button")), 1);
+				logic.start_wave();
+				game.run(12f);
+				Assert.Contains(monsters(game), m => (float)m.m_fHp < 40f);
+				if (key == "BT_1") Assert.Contains(monsters(game), m => m.m_blocker != null && m.m_blocker.name == "war1");
+			}
+		}
+
+		[Theory]
+		[InlineData(18, 0, 3)]
+		[InlineData(10, 0, 2)]
+		[InlineData(9, 0, 1)]
+		[InlineData(1, 1, 4)]	// Challenge
+		public void a_win_gives_stars_by_the_lives_left_and_saves_them(int life, int difficulty, int stars)
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				game.instance("Globals").m_eDifficulty = (dynamic)Enum.ToObject(game.type("Globals+DIFFICULTY"), difficulty);
+				logic.m_curGameLife = life;
+				logic.m_idCurWave = (int)logic.m_waveCount;
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.Equal(stars, (int)logic.m_cntClearStar);
+				Assert.Equal(stars, (int)game.instance("Globals").get_clear_state_star(1));
+				Assert.Contains("popupWin <PopupWin>", game.command("show CanvasPopup"));
+			}
+		}
+
+		[Fact]
+		public void the_first_clear_pays_the_first_reward_a_later_one_the_default_and_both_the_random_one_all_saved()
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				dynamic globals = game.instance("Globals");
+				int gems = (int)globals.curGems, gold = (int)globals.curGold;
+				logic.m_idCurWave = (int)logic.m_waveCount;
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.Null(logic.m_defaultRewards);
+				Assert.Equal(gems + 20, (int)globals.curGems);
+				int random = ((System.Collections.IEnumerable)logic.m_randomRewards).Cast<dynamic>().Where(r => r.type == "Money").Sum(r => (int)r.cnt);
+				Assert.Equal(gold + 300 + random, (int)globals.curGold);
+				gold = (int)globals.curGold;
+				game.type("KgGameLogic").GetField("s_isGameOver").SetValue(null, false);
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.Null(logic.m_firstRewards);
+				random = ((System.Collections.IEnumerable)logic.m_randomRewards).Cast<dynamic>().Where(r => r.type == "Money").Sum(r => (int)r.cnt);
+				Assert.Equal(gold + 100 + random, (int)globals.curGold);
+			}
+			using (var game = new GameDomain(m_dir))
+			{
+				game.instance("DataManager");
+				game.run(0.1f);
+				Assert.Equal(20, (int)game.instance("Globals").curGems);
+			}
+		}
+
+		[Fact]
+		public void calling_a_wave_early_pays_three_gold_a_second_left_on_its_countdown()
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				game.command("click Canvas/boundary/Button_FollowStart(Clone)");
+				game.run(16f);
+				dynamic prog = logic.m_listStart[0].transform.Find("imgDisabled").GetComponent(game.type("UnityEngine.UI.Image"));
+				float rest = (float)prog.fillAmount;
+				Assert.InRange(rest, 0.1f, 0.9f);
+				int gold = (int)logic.get_game_gold();
+				game.command("click Canvas/boundary/Button_FollowStart(Clone)");
+				game.run(2f);
+				Assert.Equal(gold + (int)(rest * 3 * 20), (int)logic.get_game_gold());
+				Assert.Equal(2, (int)logic.m_idCurWave);
+			}
+		}
+
+		[Fact]
+		public void a_continue_costs_jade_doubling_each_time_and_brings_the_lives_back()
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic logic = into_battle(game);
+				game.instance("Globals").curGems = 1000;
+				logic.m_curGameLife = 1;
+				spawn(game, logic, "mon1", 1000f);
+				game.run(1f);
+				Assert.Contains("textContinue <TextMeshProUGUI \"-300\">", game.command("show CanvasPopup"));
+				game.command("click CanvasPopup/popupLose/btnContinue");
+				Assert.Equal(700, (int)game.instance("Globals").curGems);
+				Assert.Equal(20, (int)logic.m_curGameLife);
+				Assert.False((bool)game.type("KgGameLogic").GetMethod("is_game_paused").Invoke(null, null));
+				Assert.DoesNotContain("popupLose", game.command("show CanvasPopup"));
+				logic.m_curGameLife = 1;
+				spawn(game, logic, "mon1", 1000f);
+				game.run(1f);
+				Assert.Contains("textContinue <TextMeshProUGUI \"-600\">", game.command("show CanvasPopup"));
+			}
+		}
+
+		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
+	}
+}
