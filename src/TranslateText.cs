@@ -7,7 +7,8 @@ public class TranslateText : MonoBehaviour
 {
 	public string m_key;
 
-	void Start()
+	// Each time the label shows, so a label hidden while the language changed reads the new one.
+	void OnEnable()
 	{
 		update_ui();
 	}

@@ -60,6 +60,7 @@ namespace Player
 					case "show": return show(w.Length > 1 ? w[1] : null);
 					case "click": return click(w[1]);
 					case "send": return send(w[1], w[2], w.Length > 3 ? w[3] : null);
+					case "type": find(w[1]).GetComponent<UnityEngine.UI.InputField>().text = string.Join(" ", w, 2, w.Length - 2); Engine.frame(); return "";
 					case "touch": Input.touch(float.Parse(w[1]), float.Parse(w[2])); Engine.frame(); return "";
 					case "key": Input.press_key((KeyCode)Enum.Parse(typeof(KeyCode), w[1])); Engine.frame(); return "";
 					case "quit": return null;

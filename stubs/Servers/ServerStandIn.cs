@@ -100,12 +100,15 @@ namespace StandIn.Servers
 			return Array.IndexOf(deny.Split('|'), country) < 0;
 		}
 
-		// "OK" and the coupon's key for a code listed in coupons.json, else "ERR".
+		static readonly HashSet<string> s_redeemed = new HashSet<string>();
+
+		// "OK" and the coupon's key for a code listed in coupons.json, once (while the servers run); else "ERR".
 		static string coupon_check(HttpListenerRequest r)
 		{
 			string code = HttpUtility.ParseQueryString(new StreamReader(r.InputStream).ReadToEnd())["coupon"];
 			var codes = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file("coupons.json")));
-			return code != null && codes.TryGetValue(code.ToUpperInvariant(), out string key) ? "OK" + key : "ERR";
+			lock (s_redeemed)
+				return code != null && codes.TryGetValue(code.ToUpperInvariant(), out string key) && s_redeemed.Add(code.ToUpperInvariant()) ? "OK" + key : "ERR";
 		}
 	}
 }

@@ -23,8 +23,10 @@ namespace UnityEngine.Events
 			object a = m_argument;
 			if (a is GameObject ag)
 			{
-				Type pt = m_target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m_method)).FirstOrDefault(m => m != null)?.GetParameters().FirstOrDefault()?.ParameterType;
-				if (pt != null && typeof(Component).IsAssignableFrom(pt)) a = ag.GetComponent(pt);
+				// The overload taking a component gets the object's component of that type.
+				Type pt = m_target.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetMethods()).Where(m => m.Name == m_method)
+					.Select(m => m.GetParameters().FirstOrDefault()?.ParameterType).FirstOrDefault(t => t != null && typeof(Component).IsAssignableFrom(t));
+				if (pt != null) a = ag.GetComponent(pt);
 			}
 			m_target.SendMessage(m_method, a ?? dynamicArgument, SendMessageOptions.RequireReceiver);
 		}
