@@ -6,23 +6,28 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	[Serializable]
 	public sealed class ObscuredString
 	{
-		readonly char m_key;
-		readonly char[] m_hidden;
+		// Kept as numbers: a masked character may be half a surrogate pair, which serialization refuses or garbles as a char.
+		readonly ushort m_key;
+		readonly ushort[] m_hidden;
 
 		ObscuredString(string v)
 		{
-			m_key = (char)Random.Shared.Next(1, char.MaxValue);
-			m_hidden = mask(v.ToCharArray());
+			m_key = (ushort)Random.Shared.Next(1, ushort.MaxValue);
+			m_hidden = new ushort[v.Length];
+			for (int i = 0; i < v.Length; i++)
+				m_hidden[i] = (ushort)(v[i] ^ (ushort)(m_key + i));
 		}
 
-		char[] mask(char[] chars)
+		string value
 		{
-			for (int i = 0; i < chars.Length; i++)
-				chars[i] ^= (char)(m_key + i);
-			return chars;
+			get
+			{
+				var chars = new char[m_hidden.Length];
+				for (int i = 0; i < chars.Length; i++)
+					chars[i] = (char)(m_hidden[i] ^ (ushort)(m_key + i));
+				return new string(chars);
+			}
 		}
-
-		string value => new string(mask((char[])m_hidden.Clone()));
 
 		public static implicit operator ObscuredString(string v) => v == null ? null : new ObscuredString(v);
 		public static implicit operator string(ObscuredString o) => o?.value;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -7,8 +8,11 @@ namespace Game.Tests
 {
 	/// <summary>Jobs 6, 7, 8, 9, 14 and 15: the lobby from the program's start, then the rules its screens rest on.</summary>
 	[Collection("in-process")]
-	public class LobbyTests
+	public class LobbyTests : IDisposable
 	{
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "game-lobby-" + Guid.NewGuid().ToString("N"));
+		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
+
 		const string MENU = "Canvas/LeftBottom/Image_MenuAndroid/";
 		const string MAP = "CanvasPopup/popupMapSelect/";
 
@@ -40,11 +44,6 @@ namespace Game.Tests
 			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
 		}
 
-		static void to_lobby(GameDomain game)
-		{
-			game.start();
-			foreach (string c in lobby()) game.command(c);
-		}
 
 		[Fact]
 		public void the_lobby_shows_labels_badges_and_the_rating_prompt_grants_and_back_ends_in_quit()
@@ -169,6 +168,151 @@ namespace Game.Tests
 					game.run(0.1f);
 					Assert.Equal("SAMPLECOUPON0001", (string)game.instance("DataManager").m_userData.m_coupon["Coupon_A"]);
 				}
+			}
+		}
+
+		/// <summary>The game in this process, in the lobby, over a data folder prepared by an earlier run.</summary>
+		GameDomain lobby_game(Action<GameDomain, dynamic, dynamic> set = null, Action<dynamic> atTitle = null)
+		{
+			prepare(m_dir, set);
+			var game = new GameDomain(m_dir);
+			game.start();
+			atTitle?.Invoke(game.instance("Globals"));
+			foreach (string c in lobby()) game.command(c);
+			return game;
+		}
+
+		static void own(GameDomain game, dynamic data, int id, string type)
+		{
+			data.m_userData.add_unit((dynamic)Activator.CreateInstance(game.type("UnitUserData"), id, type, 1));
+			data.save_etc();
+		}
+
+		static string shown(GameDomain game, string path, string pattern)
+		{
+			return Regex.Match(game.command("show " + path), pattern).Groups[1].Value;
+		}
+
+		[Fact]
+		public void stars_choose_the_highest_difficulty_and_gate_the_mode_buttons()
+		{
+			using (GameDomain game = lobby_game())
+			{
+				dynamic globals = game.instance("Globals");
+				dynamic popup = game.instance("SceneLobby").m_popupMapSelect;
+				string mode(int star)
+				{
+					globals.m_level = 1;
+					globals.save_star(star);
+					popup.on_btn_show(1, true);
+					game.run(1);
+					string modes = game.command("show " + MAP + "objMainDlg/modes");
+					return shown(game, MAP + "objMainDlg/modeCheck", @"\n\s*(\d) <RawImage>") + " " +
+						Regex.Matches(modes, @"(mode\d) [^\n]*interactable=True").Select(m => m.Groups[1].Value).Aggregate((a, b) => a + "," + b);
+				}
+				Assert.Equal("0 mode0", mode(0));
+				Assert.Equal("0 mode0", mode(2));
+				Assert.Equal("1 mode0,mode1", mode(3));
+				// A mode the stars have not earned is refused, and a stored difficulty above them falls to Story.
+				popup.on_btn_difficulty(popup.m_modeCheck[1]);
+				popup.on_btn_difficulty(popup.m_modeCheck[2]);
+				Assert.Equal("1", shown(game, MAP + "objMainDlg/modeCheck", @"\n\s*(\d) <RawImage>"));
+				globals.m_eDifficulty = (dynamic)Enum.ToObject(game.type("Globals+DIFFICULTY"), 2);
+				popup.on_btn_show(1, false);
+				game.run(1);
+				Assert.Equal("0", shown(game, MAP + "objMainDlg/modeCheck", @"\n\s*(\d) <RawImage>"));
+				Assert.Equal("2 mode0,mode1,mode2", mode(4));
+				// Hell is chosen at 5 stars; its button stays hidden without the stage's hell level file.
+				Assert.Equal("3 mode0,mode1,mode2", mode(5));
+			}
+		}
+
+		[Fact]
+		public void pickers_refuse_locked_or_unowned_units_and_save_the_rest()
+		{
+			using (GameDomain game = lobby_game((g, globals, data) => { own(g, data, 2, "Hon"); own(g, data, 3, "Mercenary"); }))
+			{
+				foreach (string c in new[] { "click Canvas/canvasMap/area0/gate0", "wait 1", "click " + MAP + "objMainDlg/heroSlot1", "wait 0.5",
+					"click " + MAP + "changeHero/selectHeroSlot1", "click " + MAP + "changeHero/srHero/tgHeroList/2",
+					"click " + MAP + "changeHero/selectHeroSlot0", "click " + MAP + "changeHero/srHero/tgHeroList/1",
+					"click " + MAP + "changeHero/srHero/tgHeroList/2", "click " + MAP + "changeHero/srHero/tgHeroList/3",
+					"click " + MAP + "objMainDlg/mercenarySlot", "wait 0.5", "click " + MAP + "changeMercenary/srMercenary/tgMercenaryList/2",
+					"click " + MAP + "changeMercenary/srMercenary/tgMercenaryList/3", "click " + MAP + "changeMercenary/srMercenary/tgMercenaryList/2",
+					"click " + MAP + "objMainDlg/honSlot", "wait 0.5", "click " + MAP + "changeHon/selectHonSlot0",
+					"click " + MAP + "changeHon/honList/content/honItem2/Image_Card", "click " + MAP + "changeHon/honList/content/honItem1/Image_Card" })
+					game.command(c);
+				Assert.Equal("True", shown(game, MAP + "changeHero/srHero/tgHeroList/2", @"isOn=(\w+)"));
+			}
+			using (var game = new GameDomain(m_dir))
+			{
+				game.instance("DataManager");
+				game.run(0.1f);
+				dynamic globals = game.instance("Globals");
+				// Hero 2 moved to the first slot and left the second empty; locked hero 3 and unowned mercenary 2 were refused.
+				Assert.Equal(2, (int)globals.firstHeroIndex);
+				Assert.Equal(0, (int)globals.secondHeroIndex);
+				Assert.Equal(3, (int)globals.firstMercenaryIndex);
+				// Hon 3 is not owned, so the slot kept hon 13 (the first lobby's) until owned hon 2 was picked.
+				Assert.Equal(2, (int)globals.get_hon_index(0));
+			}
+		}
+
+		[Fact]
+		public void the_trophy_chest_rolls_from_the_row_its_open_count_reaches()
+		{
+			using (GameDomain game = lobby_game())
+			{
+				dynamic globals = game.instance("Globals");
+				foreach (var (opened, gold, gems) in new[] { (0, (500, 1000), (0, 0)), (3, (0, 0), (20, 50)), (6, (0, 0), (50, 100)) })
+				{
+					globals.curTrophy = 5;
+					globals.curTrophyOpenCount = opened;
+					int gold0 = (int)globals.curGold, gems0 = (int)globals.curGems;
+					game.instance("SceneLobby").on_btn_trophy_chest();
+					game.run(0.5f);
+					Assert.InRange((int)globals.curGold - gold0, gold.Item1, gold.Item2);
+					Assert.InRange((int)globals.curGems - gems0, gems.Item1, gems.Item2);
+					Assert.Equal(0, (int)globals.curTrophy);
+					Assert.Equal(opened + 1, (int)globals.curTrophyOpenCount);
+				}
+			}
+		}
+
+		[Fact]
+		public void the_daily_and_first_seven_checks_count_days_from_the_stored_start()
+		{
+			using (GameDomain game = lobby_game())
+			{
+				dynamic globals = game.instance("Globals");
+				dynamic data = game.instance("DataManager");
+				string day(int d) { return DateTime.UtcNow.AddDays(d).ToString("yyyyMMdd"); }
+				(int, int) check(string dailyTime, string[] claimed, int first7Time, int first7)
+				{
+					globals.on_open_daily();
+					globals.on_open_first7();
+					data.m_userData.m_seure["daily_time"] = dailyTime;
+					for (int i = 0; i < claimed.Length; i++) data.m_userData.m_seure["daily_reward_" + i] = claimed[i];
+					data.m_baseData.first7Time = first7Time;
+					data.m_baseData.first7 = first7;
+					game.instance("SceneLobby").update_ui();
+					game.run(12);
+					return ((int)globals.newCountDaily, (int)globals.newCountFirst7);
+				}
+				Assert.Equal((1, 1), check(day(-2), new[] { "1", "0", "0" }, int.Parse(day(-1)), 2));
+				Assert.Equal((0, 0), check(day(-1), new[] { "1", "1", "0" }, int.Parse(day(0)), 2));
+				Assert.Equal((0, 0), check(day(3), new[] { "0", "0", "0" }, int.Parse(day(-1)), 7));
+			}
+		}
+
+		[Fact]
+		public void a_menu_asked_for_by_another_scene_opens_once_and_the_upgrade_menu_shows_the_levels()
+		{
+			using (GameDomain game = lobby_game((g, globals, data) => { data.add_upgrade_user_data(1, "Meteor", 2); data.save_etc(); }, globals => globals.m_showMenu = 2))
+			{
+				Assert.Equal(0, (int)game.instance("Globals").m_showMenu);
+				string upgrade = game.command("show CanvasPopup/popupUpgrade/Meteor");
+				Assert.Matches(@"upgradeSkills0 <MenuUpgradeSkill>\n(\s+[^\n]*\n){2}\s*sliderLevel [^\n]*value=2>", upgrade);
+				Assert.Matches(@"upgradeBase <MenuUpgradeSkill>\n(\s+[^\n]*\n){3}\s*sliderLevel [^\n]*value=0>", upgrade);
 			}
 		}
 	}
