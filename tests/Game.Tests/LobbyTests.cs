@@ -44,6 +44,38 @@ namespace Game.Tests
 			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
 		}
 
+		/// <summary>The game in this process, in the lobby, over a data folder prepared by an earlier run.</summary>
+		GameDomain lobby_game(Action<GameDomain, dynamic, dynamic> set = null, Action<dynamic> atTitle = null)
+		{
+			prepare(m_dir, set);
+			var game = new GameDomain(m_dir);
+			game.start();
+			atTitle?.Invoke(game.instance("Globals"));
+			foreach (string c in lobby()) game.command(c);
+			return game;
+		}
+
+		static void own(GameDomain game, dynamic data, int id, string type)
+		{
+			data.m_userData.add_unit((dynamic)Activator.CreateInstance(game.type("UnitUserData"), id, type, 1));
+			data.save_etc();
+		}
+
+		static string shown(GameDomain game, string path, string pattern)
+		{
+			return Regex.Match(game.command("show " + path), pattern).Groups[1].Value;
+		}
+
+		/// <summary>The saved game, as a new run reads it.</summary>
+		static void saved(string dir, Action<dynamic, dynamic> check)
+		{
+			using (var game = new GameDomain(dir))
+			{
+				game.instance("DataManager");
+				game.run(0.1f);
+				check(game.instance("Globals"), game.instance("DataManager"));
+			}
+		}
 
 		[Fact]
 		public void the_lobby_shows_labels_badges_and_the_rating_prompt_grants_and_back_ends_in_quit()
@@ -67,6 +99,12 @@ namespace Game.Tests
 				Assert.DoesNotContain("popupOption", output);
 				Assert.Contains("msg <Text \"Quit the game?\">", output);
 				Assert.Contains("application quit", output);
+				// The first lobby's grants: hero 2 at level 0 and a piece of hon 13 (its exp, 1 from the new install).
+				saved(player.m_dataDir, (globals, data) =>
+				{
+					Assert.Equal(0, (int)data.get_unit_user_data(2, "Hero", false).gLv);
+					Assert.Equal(2, (int)data.get_unit_user_data(13, "Hon", false).gExp);
+				});
 			}
 		}
 
@@ -162,35 +200,8 @@ namespace Game.Tests
 				Assert.Contains("description <Text \"You received:\\nJade x100\">", output);
 				Assert.Contains("txtMsg <Text \"This coupon code is not valid or has already been used.\">", output);
 				Assert.Equal(2, Regex.Matches(output, "txtCurGem <TextMeshProUGUI \"100\">").Count);
-				using (var game = new GameDomain(player.m_dataDir))
-				{
-					game.instance("DataManager");
-					game.run(0.1f);
-					Assert.Equal("SAMPLECOUPON0001", (string)game.instance("DataManager").m_userData.m_coupon["Coupon_A"]);
-				}
+				saved(player.m_dataDir, (globals, data) => Assert.Equal("SAMPLECOUPON0001", (string)data.m_userData.m_coupon["Coupon_A"]));
 			}
-		}
-
-		/// <summary>The game in this process, in the lobby, over a data folder prepared by an earlier run.</summary>
-		GameDomain lobby_game(Action<GameDomain, dynamic, dynamic> set = null, Action<dynamic> atTitle = null)
-		{
-			prepare(m_dir, set);
-			var game = new GameDomain(m_dir);
-			game.start();
-			atTitle?.Invoke(game.instance("Globals"));
-			foreach (string c in lobby()) game.command(c);
-			return game;
-		}
-
-		static void own(GameDomain game, dynamic data, int id, string type)
-		{
-			data.m_userData.add_unit((dynamic)Activator.CreateInstance(game.type("UnitUserData"), id, type, 1));
-			data.save_etc();
-		}
-
-		static string shown(GameDomain game, string path, string pattern)
-		{
-			return Regex.Match(game.command("show " + path), pattern).Groups[1].Value;
 		}
 
 		[Fact]
@@ -243,18 +254,15 @@ namespace Game.Tests
 					game.command(c);
 				Assert.Equal("True", shown(game, MAP + "changeHero/srHero/tgHeroList/2", @"isOn=(\w+)"));
 			}
-			using (var game = new GameDomain(m_dir))
+			saved(m_dir, (globals, data) =>
 			{
-				game.instance("DataManager");
-				game.run(0.1f);
-				dynamic globals = game.instance("Globals");
 				// Hero 2 moved to the first slot and left the second empty; locked hero 3 and unowned mercenary 2 were refused.
 				Assert.Equal(2, (int)globals.firstHeroIndex);
 				Assert.Equal(0, (int)globals.secondHeroIndex);
 				Assert.Equal(3, (int)globals.firstMercenaryIndex);
-				// Hon 3 is not owned, so the slot kept hon 13 (the first lobby's) until owned hon 2 was picked.
+				// Hon 3 is not owned, so the slot kept hon 13 until owned hon 2 was picked.
 				Assert.Equal(2, (int)globals.get_hon_index(0));
-			}
+			});
 		}
 
 		[Fact]
