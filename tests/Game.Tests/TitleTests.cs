@@ -31,6 +31,8 @@ namespace Game.Tests
 				Assert.Contains("rawAppIcon2 <RawImage texture=", output);
 				Assert.Contains("open url: market://details?id=com.example.game", output);
 				Assert.Contains("scene: lobbyVelrovo", output);
+				// The cross-promotion list's images are cached in the data folder.
+				Assert.True(System.IO.File.Exists(System.IO.Path.Combine(player.m_dataDir, "game1_row.png")));
 			}
 		}
 
