@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Job 13: the infinity and chapter modes from the lobby's popup to a lost battle, then the milestone and mode rules.</summary>
+	[Collection("in-process")]
+	public class InfinityTests : IDisposable
+	{
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "game-infinity-" + Guid.NewGuid().ToString("N"));
+		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
+
+		const string DLG = "CanvasPopup/popupInfinity/objMainDlg", INF = DLG + "/";
+		const string ROWS = INF + "objCommon/rewardList/content/rewardItem";
+		static readonly string[] LOBBY = { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2", "click Canvas/RightBottom/btnInfinity", "wait 1" };
+
+		/// <summary>A data folder past the title's first run, with these records in the coupon table.</summary>
+		static void prepare(string dir, params string[] coupon)
+		{
+			using (var game = new GameDomain(dir))
+			{
+				dynamic data = game.instance("DataManager");
+				game.run(0.1f);
+				game.instance("Globals").firstRun = false;
+				for (int i = 0; i < coupon.Length; i += 2) data.m_userData.m_coupon[coupon[i]] = coupon[i + 1];
+				data.save_etc_data4();
+			}
+		}
+
+		/// <summary>The game in this process with the lobby's infinity popup open.</summary>
+		GameDomain popup(params string[] coupon)
+		{
+			prepare(m_dir, coupon);
+			var game = new GameDomain(m_dir);
+			game.start();
+			foreach (string c in LOBBY) game.command(c);
+			return game;
+		}
+
+		static string mode(GameDomain game, string name)
+		{
+			game.command("click " + INF + "modes/" + name);
+			game.run(0.5f);
+			return game.command("show " + DLG);
+		}
+
+		/// <summary>Each milestone row: '-' not reached, 'o' to claim, 'x' claimed.</summary>
+		static string rows(string shown)
+		{
+			return string.Concat(Regex.Split(shown, @"rewardItem\d+ ").Skip(1).Select(r => !r.Contains("Button_Get") ? '-' : r.Contains("Raw_Check") ? 'x' : 'o'));
+		}
+
+		[Fact]
+		public void the_popup_shows_records_pays_a_milestone_switches_modes_saves_picks_and_plays_a_mode_whose_loss_is_recorded()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir, "infinity_wave", "6", "infinity_score", "20");
+				const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
+				string[] s = player.run(LOBBY.Concat(new[] { "show " + DLG, "click " + ROWS + "1/Button_Get", "wait 0.5", "show CanvasPopup/popupItemInfo", "show Canvas/Top/txtCurGem",
+					"click CanvasPopup/popupItemInfo/root/btnClose", "click " + INF + "modes/chapter1", "wait 0.5", "show " + DLG,
+					"click " + INF + "objCommon/heroSlot1", "wait 0.5", "click CanvasPopup/popupInfinity/changeHero/selectHeroSlot1",
+					"click CanvasPopup/popupInfinity/changeHero/srHero/tgHeroList/2", "click CanvasPopup/popupInfinity/changeHero/btnClose",
+					"click " + INF + "modes/infinity", "wait 0.5", "click " + INF + "objCommon/btnPlay", "wait 8", "show Canvas/Menu_Root/dlgTop/Wave", SPEED, SPEED })
+					.Concat(Enumerable.Repeat(new[] { "click Canvas/boundary/Button_FollowStart(Clone)", "wait 5" }, 20).SelectMany(x => x))
+					.Concat(new[] { "show Canvas/Menu_Root/dlgTop/Wave", "show CanvasPopup/popupLose", "click CanvasPopup/popupLose/btnLobby", "wait 5",
+					"click Canvas/RightBottom/btnInfinity", "wait 1", "show " + DLG }).ToArray()).Split("\n[");
+				Assert.Contains("txtInfo0 <TextMeshProUGUI \"Best: wave 6, score 20\">", s[1]);
+				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave 6\">", s[1]);
+				Assert.Equal("oo---------", rows(s[1]));
+				Assert.Contains("description <Text \"Wave 5 passed:\\nJade x100\">", s[2]);
+				Assert.Contains("txtCurGem <TextMeshProUGUI \"100\">", s[3]);
+				Assert.Contains("txtTitle <TextMeshProUGUI \"Chapter 1\">", s[4]);
+				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave 0\">", s[4]);
+				Assert.Contains("imgMiniMap1 <RawImage texture=Battle_BG_chapter1>", s[4]);
+				Assert.Equal("-------", rows(s[4]));
+				Assert.Matches("scene: loading\\s+scene: play", s[4]);
+				Assert.Contains("waveCount <Text \"0\">", s[5]);
+				string wave = Regex.Match(s[6], "waveCount <Text \"(\\d+)\">").Groups[1].Value;
+				Assert.True(int.Parse(wave) > 6, wave);
+				Assert.Contains("popupLose <PopupLose>", s[7]);
+				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave " + wave + "\">", s[8]);
+				Assert.Matches("txtInfo0 <TextMeshProUGUI \"Best: wave " + wave + ", score [1-9]", s[8]);
+				Assert.StartsWith("ox", rows(s[8]));
+				using (var game = new GameDomain(player.m_dataDir))
+				{
+					dynamic data = game.instance("DataManager");
+					game.run(0.1f);
+					Assert.Equal("5", (string)data.m_userData.m_coupon["infinity_reward_5"]);
+					Assert.Equal(2, (int)game.instance("Globals").secondHeroIndex);
+				}
+			}
+		}
+	}
+}
