@@ -64,7 +64,7 @@ namespace Game.Tests
 					"click CanvasPopup/popupItemInfo/root/btnClose", "click " + INF + "modes/chapter1", "wait 0.5", "show " + DLG,
 					"click " + INF + "objCommon/heroSlot1", "wait 0.5", "click CanvasPopup/popupInfinity/changeHero/selectHeroSlot1",
 					"click CanvasPopup/popupInfinity/changeHero/srHero/tgHeroList/2", "click CanvasPopup/popupInfinity/changeHero/btnClose",
-					"click " + INF + "modes/infinity", "wait 0.5", "click " + INF + "objCommon/btnPlay", "wait 8", "show Canvas/Menu_Root/dlgTop/Wave", SPEED, SPEED })
+					"click " + INF + "modes/infinity", "wait 0.5", "click " + INF + "objCommon/btnPlay", "wait 8", "show scene/scroll/sceneRoot/CanvasLevel_infinity(Clone)/btnSites/btnSite1", "show Canvas/Menu_Root/dlgTop/Wave", SPEED, SPEED })
 					.Concat(Enumerable.Repeat(new[] { "click Canvas/boundary/Button_FollowStart(Clone)", "wait 5" }, 20).SelectMany(x => x))
 					.Concat(new[] { "show Canvas/Menu_Root/dlgTop/Wave", "show CanvasPopup/popupLose", "click CanvasPopup/popupLose/btnLobby", "wait 5",
 					"click Canvas/RightBottom/btnInfinity", "wait 1", "show " + DLG }).ToArray()).Split("\n[");
@@ -78,13 +78,14 @@ namespace Game.Tests
 				Assert.Contains("imgMiniMap1 <RawImage texture=Battle_BG_chapter1>", s[4]);
 				Assert.Equal("-------", rows(s[4]));
 				Assert.Matches("scene: loading\\s+scene: play", s[4]);
-				Assert.Contains("waveCount <Text \"0\">", s[5]);
-				string wave = Regex.Match(s[6], "waveCount <Text \"(\\d+)\">").Groups[1].Value;
+				Assert.Contains("btnSite1 <Image", s[5]);
+				Assert.Contains("waveCount <Text \"0\">", s[6]);
+				string wave = Regex.Match(s[7], "waveCount <Text \"(\\d+)\">").Groups[1].Value;
 				Assert.True(int.Parse(wave) > 6, wave);
-				Assert.Contains("popupLose <PopupLose>", s[7]);
-				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave " + wave + "\">", s[8]);
-				Assert.Matches("txtInfo0 <TextMeshProUGUI \"Best: wave " + wave + ", score [1-9]", s[8]);
-				Assert.StartsWith("ox", rows(s[8]));
+				Assert.Contains("popupLose <PopupLose>", s[8]);
+				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave " + wave + "\">", s[9]);
+				Assert.Matches("txtInfo0 <TextMeshProUGUI \"Best: wave " + wave + ", score [1-9]", s[9]);
+				Assert.StartsWith("ox", rows(s[9]));
 				using (var game = new GameDomain(player.m_dataDir))
 				{
 					dynamic data = game.instance("DataManager");
@@ -92,6 +93,85 @@ namespace Game.Tests
 					Assert.Equal("5", (string)data.m_userData.m_coupon["infinity_reward_5"]);
 					Assert.Equal(2, (int)game.instance("Globals").secondHeroIndex);
 				}
+			}
+		}
+
+		[Fact]
+		public void a_milestone_opens_below_the_record_a_chapters_last_at_it_and_pays_once_stored()
+		{
+			using (GameDomain game = popup("infinity_wave", "50", "chapter1_wave", "30", "chapter2_wave", "29"))
+			{
+				dynamic globals = game.instance("Globals");
+				Assert.Equal("oooooooooo-", rows(game.command("show " + DLG)));
+				Assert.Equal("ooooooo", rows(mode(game, "chapter1")));
+				int gems = (int)globals.curGems;
+				game.command("click " + ROWS + "6/Button_Get");
+				dynamic popup = game.instance("SceneLobby").m_popupInfinity;
+				popup.on_btn_get_reward(popup.m_rewardList.m_scrollContent.GetChild(6));
+				Assert.Equal(gems + 1000, (int)globals.curGems);
+				Assert.Equal("oooooox", rows(game.command("show " + DLG)));
+				Assert.Equal("oooooo-", rows(mode(game, "chapter2")));
+			}
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic data = game.instance("DataManager");
+				game.run(0.1f);
+				Assert.Equal("30", (string)data.m_userData.m_coupon["chapter1_reward_30"]);
+				Assert.False((bool)data.m_userData.m_coupon.ContainsKey("chapter1_reward_25"));
+			}
+		}
+
+		[Fact]
+		public void a_closed_chapter_hides_the_mode_and_opening_the_new_chapter_clears_both_badges_for_good()
+		{
+			using (GameDomain game = popup())
+			{
+				Assert.Contains("newChapterMark", game.command("show Canvas/RightBottom/btnInfinity"));
+				Assert.Contains("newChapter <RawImage>", game.command("show " + DLG));
+				Assert.DoesNotContain("objCommon", mode(game, "chapter5"));
+				string shown = mode(game, "chapter4");
+				Assert.Contains("txtTitle <TextMeshProUGUI \"Chapter 4\">", shown);
+				Assert.DoesNotContain("newChapter", shown);
+				Assert.DoesNotContain("newChapterMark", game.command("show Canvas/RightBottom/btnInfinity"));
+				Assert.Equal(4, (int)game.type("UnityEngine.PlayerPrefs").GetMethod("GetInt").Invoke(null, new object[] { "new_chapter", 0 }));
+			}
+		}
+
+		[Fact]
+		public void a_chapter_is_won_after_its_thirty_waves_infinity_never_ends_and_a_loss_keeps_the_best_wave_and_score()
+		{
+			using (GameDomain game = popup("infinity_wave", "12", "infinity_score", "5"))
+			{
+				dynamic data = game.instance("DataManager");
+				dynamic battle(string name)
+				{
+					mode(game, name);
+					game.command("click " + INF + "objCommon/btnPlay");
+					game.run(8f);
+					return game.instance("KgGameLogic");
+				}
+				dynamic logic = battle("infinity");
+				Assert.Equal(50, (int)logic.m_waveCount);
+				logic.m_idCurWave = 60;
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.DoesNotContain("popupWin", game.command("show CanvasPopup"));
+				logic.m_idCurWave = 8;
+				logic.m_killedLife = 30;
+				logic.record_wave();
+				Assert.Equal("12", (string)data.m_userData.m_coupon["infinity_wave"]);
+				Assert.Equal("30", (string)data.m_userData.m_coupon["infinity_score"]);
+				game.instance("LoadScene").on_lobby_scene();
+				game.run(6f);
+				game.command("click Canvas/RightBottom/btnInfinity");
+				game.run(1f);
+				logic = battle("chapter1");
+				Assert.Equal(30, (int)logic.m_waveCount);
+				logic.m_idCurWave = 30;
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.Contains("popupWin <PopupWin>", game.command("show CanvasPopup"));
+				Assert.Equal("30", (string)data.m_userData.m_coupon["chapter1_wave"]);
 			}
 		}
 	}
