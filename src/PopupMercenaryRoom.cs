@@ -74,7 +74,7 @@ public class PopupMercenaryRoom : PopupBase
   /// </summary>
   public void on_btn_upgrade_mercenary()
   {
-    int mercenaryIndex = m_curMercenaryIndex;
+    int mercenaryIndex = Globals.instance().firstMercenaryIndex;
     UnitUserData userData = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary", true);
     // Level 10 is the cap. Stopping above 9 also keeps the cost lookup below at index 8 or lower.
     if( (int)userData.gLv > 9 )
@@ -149,7 +149,7 @@ public class PopupMercenaryRoom : PopupBase
     ScrollViewItem item = tr.GetComponent<ScrollViewItem>();
 
     //old
-    Transform oldTr = m_mercenaryList.m_scrollContent.transform.GetChild(m_curMercenaryIndex - 1);
+    Transform oldTr = m_mercenaryList.m_scrollContent.transform.GetChild(Globals.instance().firstMercenaryIndex - 1);
     if(oldTr)
     {
       Transform oldTrButton = oldTr.Find("Image_Select");

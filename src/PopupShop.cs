@@ -541,7 +541,7 @@ public class PopupShop : PopupBase
 		// The request is sent only when none is outstanding. The loop below then polls until the
 		// ad loads or an error is reported.
 		if (false == GoogleAdMob.instance().HasRequestInterstitial) {
-			GoogleAdMob.instance().RequestInterstitial();
+			GoogleAdMob.instance().RequestInterstitial(true);
 		}
 		while ( false == GoogleAdMob.instance().IsLoadedInterstitial ) {
 			yield return null;

@@ -152,6 +152,8 @@ namespace Player
 				PropertyInfo pi = t.GetProperty(p);
 				if (pi != null && pi.GetValue(c) is UnityEngine.Object o && o) parts.Add(p + "=" + o.name);
 			}
+			// A UI skeleton (SkeletonGraphic) shows as its skeleton's name.
+			if (c is UnityEngine.UI.Graphic && t.GetField("skeletonDataAsset")?.GetValue(c) is UnityEngine.Object s && s) parts.Add("skeleton=" + s.name);
 			if (c is Behaviour b && !b.enabled) parts.Add("disabled");
 			return "<" + t.Name + (parts.Count > 0 ? " " + string.Join(" ", parts) : "") + ">";
 		}

@@ -28,7 +28,10 @@ namespace UnityEngine.Events
 					.Select(m => m.GetParameters().FirstOrDefault()?.ParameterType).FirstOrDefault(t => t != null && typeof(Component).IsAssignableFrom(t));
 				if (pt != null) a = ag.GetComponent(pt);
 			}
-			m_target.SendMessage(m_method, a ?? dynamicArgument, SendMessageOptions.RequireReceiver);
+			// The GameObject's own methods (SetActive) can be wired too.
+			MethodInfo own = typeof(GameObject).GetMethods().FirstOrDefault(m => m.Name == m_method && m.GetParameters().Length == 1);
+			if (own != null) own.Invoke(m_target, new[] { a ?? dynamicArgument });
+			else m_target.SendMessage(m_method, a ?? dynamicArgument, SendMessageOptions.RequireReceiver);
 		}
 	}
 
