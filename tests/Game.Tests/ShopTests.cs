@@ -114,7 +114,9 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, 3000, 0, (game, data) => own_mercenary(game, data, 2, 2));
-				string output = player.run(lobby("click " + MENU + "menuHeroRoom", "wait 1", "show " + ROOM + "mercenaryList",
+				// The shop opened and closed once before: its menu toggle must open it again.
+				string output = player.run(lobby("click " + MENU + "menuShop", "wait 0.5", "key Escape", "wait 0.5",
+					"click " + MENU + "menuHeroRoom", "wait 1", "show " + ROOM + "mercenaryList",
 					"click " + ROOM + "mercenaryList/content/mercenary1/Image_Card", "click " + ROOM + "btnUpgrade", "show " + ROOM.TrimEnd('/'),
 					"click " + ROOM + "btnUpgrade", "wait 0.2", "click " + ASK_OK, "wait 0.5", "show " + SHOP + "tabs/tglViewGold"));
 				Assert.Matches(@"mercenary0 [^\n]*\n\s*Image_Card[^\n]*\n\s*rawIcon <RawImage texture=Icon_Mercenary1>\n\s*txtLevel <Text ""Lv.1"">", output);
