@@ -3,9 +3,10 @@ using DG.Tweening;
 
 /// <summary>
 /// A scroll list of m_noOfItems rows, copies of the row template m_item (kept outside the content),
-/// laid out in m_scrollContent one row length apart, top down or left to right. initialize_list
-/// builds the rows at once, reusing those already there, so the owner fills them by walking the
-/// content's children right after. A position is normalised: 0 shows the first row, 1 the last.
+/// laid out in m_scrollContent one row length apart, top down or left to right, each named as the
+/// template with its index. initialize_list builds the rows at once, reusing those already there,
+/// so the owner fills them by walking the content's children right after. A position is
+/// normalised: 0 shows the first row, 1 the last.
 /// </summary>
 [RequireComponent(typeof(RectTransform))]
 public class DynamicScrollView : MonoBehaviour {
@@ -32,6 +33,7 @@ public class DynamicScrollView : MonoBehaviour {
 		float length = row_length();
 		for (int i = 0; i < m_noOfItems; i++) {
 			Transform row = m_scrollContent.GetChild(i);
+			row.name = m_item.name + i;
 			row.localPosition = m_horizontal ? new Vector3(i * length, 0) : new Vector3(0, -i * length);
 			row.gameObject.SetActive(true);
 		}

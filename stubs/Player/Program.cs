@@ -58,6 +58,7 @@ namespace Player
 				{
 					case "wait": Engine.run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); return "";
 					case "show": return show(w.Length > 1 ? w[1] : null);
+					case "where": return where(w[1]);
 					case "click": return click(w[1]);
 					case "send": return send(w[1], w[2], w.Length > 3 ? w[3] : null);
 					case "touch": Input.touch(float.Parse(w[1]), float.Parse(w[2])); Engine.frame(); return "";
@@ -92,10 +93,23 @@ namespace Player
 			{
 				var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
 				if (toggle == null) return "no button or toggle: " + path;
+				if (!toggle.interactable) return "not interactable: " + path;
 				toggle.isOn = !toggle.isOn;
 			}
 			Engine.frame();
 			return "";
+		}
+
+		/// <summary>An active object's position in its parent (map and battle coordinates), to the unit; pooled copies of the same name may lie beside it.</summary>
+		static string where(string path)
+		{
+			string[] names = path.Split('/');
+			Transform t = find(names[0]).transform;
+			for (int i = 1; i < names.Length && t != null; i++)
+				t = t.Cast<Transform>().FirstOrDefault(c => c.name == names[i] && c.gameObject.activeSelf);
+			if (t == null) throw new ArgumentException("no active object " + path);
+			Vector3 p = t.localPosition;
+			return path + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
 		}
 
 		static string send(string path, string method, string arg)

@@ -23,6 +23,9 @@ namespace Game.Tests
 			};
 			psi.Environment["GAME_DATA_DIR"] = m_dataDir;
 			psi.Environment["GAME_LOG"] = "0";
+			// Not what an in-process game of another test left in this process's environment.
+			psi.Environment.Remove("GAME_SERVER");
+			psi.Environment.Remove("GAME_LANGUAGE");
 			foreach (var e in m_env) psi.Environment[e.Key] = e.Value;
 			using (Process p = Process.Start(psi))
 			{
