@@ -66,5 +66,280 @@ namespace Game.Tests
 				Assert.Contains("sprBombMark", s[7]);
 			}
 		}
+
+		[Fact]
+		public void the_reinforcement_slot_summons_mercenaries_and_the_thunderbolt_strikes_each_then_recharges_with_the_tutorial_pointing()
+		{
+			using (var player = new PlayerRun())
+			{
+				string[] s = screens(player.run(play(START, "wait 6", "where TutorialProc/imgPointer", "click " + BOTTOM + "btnSlot1", "touch 400 270", "wait 1.5",
+					"show " + BATTLE, "show " + BOTTOM + "btnSlot1", "wait 15", "show " + BOTTOM + "btnSlot1",
+					"wait 9", "where TutorialProc/imgPointer", "click " + BOTTOM + "btnSlot2", "show " + BOTTOM + "btnSlot2", "show " + BATTLE,
+					"touch 140 580", "wait 1", "show " + BATTLE, "show " + BOTTOM + "btnSlot2")));
+				Assert.Contains("imgPointer at 560 60", s[0]);			// at the slot once it is ready
+				Assert.Matches("EFF_SummonMercenary[^\\n]*\\n\\s+mer1 <MercenaryProc>[\\s\\S]*mer1 <MercenaryProc>", s[1]);
+				Assert.Matches("btnSlot1 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.9", s[2]);
+				Assert.Matches("btnSlot1 [^\\n]*interactable=True[^\\n]*\\n\\s+imgProg <Image fillAmount=0>", s[3]);
+				Assert.Contains("imgPointer at 720 60", s[3]);
+				Assert.Contains("ThunderBolt_Icon", s[4]);
+				Assert.Contains("Skill_ThunderBolt", s[6]);
+				Assert.True(count(s[6], "mon1 <MonProc>") < count(s[5], "mon1 <MonProc>"));
+				Assert.Matches("btnSlot2 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.9", s[7]);
+			}
+		}
+
+		[Fact]
+		public void hon_picks_spend_the_soul_pool_a_cancel_refunds_it_and_the_path_end_sends_them_back_up_the_path()
+		{
+			using (var player = new PlayerRun())
+			{
+				own(player.m_dataDir, (game, globals, data) => data.m_userData.add_unit(unit(game, 13, "Hon", 1)));
+				const string HON = BOTTOM + "hon/";
+				string output = player.run(play(START, "wait 1", "click " + HON + "honSlot0", "click " + HON + "honSlot0", "click " + HON + "honSlot0", "show " + HON.TrimEnd('/'),
+					"show Canvas/boundary", "click " + HON + "btnHonCancel", "show " + HON.TrimEnd('/'), "click " + HON + "honSlot0", "click Canvas/boundary/Button_HonPath(Clone)",
+					"wait 0.5", "where " + BATTLE + "/mon13", "wait 3", "where " + BATTLE + "/mon13", "show Canvas/boundary"));
+				string[] s = screens(output);
+				Assert.Contains("not interactable: " + HON + "honSlot0", s[0]);		// the third pick: 1 point left, 3 needed
+				Assert.Matches("txtHonCost <Text \"1\">[\\s\\S]*honSlot0 [^\\n]*interactable=False>\\n\\s+textCost <Text \"3\">\\n\\s+textCount <Text \"2\">", s[1]);
+				Assert.Contains("Button_HonPath(Clone)", s[2]);
+				Assert.Matches("txtHonCost <Text \"7\">[\\s\\S]*honSlot0 [^\\n]*interactable=True>\\n\\s+textCost <Text \"3\">\\n\\s+textCount <Text \"\">", s[3]);
+				int[] x = Regex.Matches(s[3], "mon13 at (-?\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+				Assert.InRange(x[0], 560, 680);				// from the path's end (620) back toward its start
+				Assert.True(x[1] < x[0] - 80);
+				Assert.DoesNotContain("Button_HonPath", s[4]);
+			}
+		}
+
+		[Fact]
+		public void the_item_book_opens_with_wave_1_an_item_is_used_by_a_tap_and_bought_for_jade_unless_too_little_is_left()
+		{
+			using (var player = new PlayerRun())
+			{
+				own(player.m_dataDir, (game, globals, data) => { data.m_userData.add_item(1, "InGame", 1, 0); globals.curGems = 40; });
+				string[] s = screens(player.run(play("click " + BOTTOM + "btnItemBook", START, "wait 1", "click " + BOTTOM + "btnItemBook", "wait 1", "show " + BOOK + "0",
+					"click " + BOOK + "0/btnItem", "show " + BOOK + "0", "show TickerMessage", "touch 640 360", "wait 2.5", "show Canvas/Menu_Root/dlgTop/Gold", "show " + BOOK + "0",
+					"click " + BOOK + "0/btnItem/Button_Buy", "click " + BOOK + "1/btnItem/Button_Buy", "show " + BOOK + "0", "show Canvas/Menu_Root/dlgTop/Gem", "show TickerMessage")));
+				Assert.Contains("not interactable: " + BOTTOM + "btnItemBook", s[0]);
+				Assert.Matches("icon_item_ingame_01>\\n\\s+imgNumBG\\n\\s+txtVal <Text \"1\">", s[1]);
+				Assert.Contains("imgX", s[2]);
+				Assert.Contains("Touch the map to drop the gold.", s[3]);
+				Assert.Contains("textGold <Text \"420\">", s[4]);		// 220 + the item's 200
+				Assert.Matches("txtVal <Text \"30\">\\n\\s+Button_Buy", s[5]);		// none left: its price and the buy button
+				Assert.Matches("txtVal <Text \"1\">", s[6]);
+				Assert.Contains("curGems <TextMeshProUGUI \"10\">", s[7]);		// the big bomb's 60 refused
+				Assert.Contains("Not enough jade.", s[8]);
+			}
+		}
+
+		[Fact]
+		public void the_free_chest_plays_a_rewarded_video_then_pays_its_jade_and_saves()
+		{
+			using (var player = new PlayerRun())
+			{
+				string[] s = screens(player.run(play("click Canvas/Menu_Root/dlgTop/btnFreeChest", "wait 1", "show CanvasPopup/popupItemInfo", "show Canvas/Menu_Root/dlgTop/Gem")));
+				Assert.Contains("description <Text \"You received:\\nJade x25\">", s[1]);
+				Assert.Contains("curGems <TextMeshProUGUI \"25\">", s[2]);
+				using (var game = new GameDomain(player.m_dataDir))
+				{
+					dynamic data = game.instance("DataManager");
+					game.run(0.1f);
+					Assert.Equal(25, (int)game.instance("Globals").curGems);
+					Assert.Equal("0", (string)data.m_userData.m_seure["FreeChest"]);
+				}
+			}
+		}
+	}
+
+	/// <summary>The rules job 18 rests on, in the game loaded in this process.</summary>
+	[Collection("in-process")]
+	public class SkillRuleTests : IDisposable
+	{
+		const string BOTTOM = "Canvas/Menu_Root/dlgBottom/";
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "game-skill-" + Guid.NewGuid().ToString("N"));
+		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
+
+		/// <summary>The title's first run into stage 1, after the lobby's grants made by set; the first wave called unless asked not to.</summary>
+		GameDomain battle(Action<GameDomain, dynamic, dynamic> set = null, bool callWave = true)
+		{
+			if (set != null) SkillTests.own(m_dir, set);
+			var game = new GameDomain(m_dir);
+			game.start();
+			foreach (string c in new[] { "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 7", "key Escape", "wait 1" })
+				game.command(c);
+			if (callWave)
+				game.command("click Canvas/boundary/Button_FollowStart(Clone)");
+			return game;
+		}
+
+		/// <summary>A monster of path 1 placed as if it had walked _wavedTime seconds.</summary>
+		static dynamic spawn(GameDomain game, string name, float wavedTime)
+		{
+			dynamic logic = game.instance("KgGameLogic");
+			dynamic path = game.instance("AMap").get_path_points(0);
+			Type vt = game.type("UnityEngine.Vector3");
+			Array pts = Array.CreateInstance(vt, path.Length);
+			for (int i = 0; i < path.Length; i++) pts.SetValue(Activator.CreateInstance(vt, (float)path[i].localPosition.x * 1.25f, (float)path[i].localPosition.y * 1.25f, 0f), i);
+			dynamic go = game.instance("PrefabPool").pop_unit(name, "avatar", "/Monster/");
+			go.transform.SetParent(logic.m_rootBattle, false);
+			dynamic mon = go.GetComponent(game.type("MonProc"));
+			mon.start_wave(1, (dynamic)pts, path, name, wavedTime, 0f);
+			return mon;
+		}
+
+		/// <summary>A player's tap on the battle point (x, y).</summary>
+		static void tap(GameDomain game, float x, float y) { game.command(string.Format(System.Globalization.CultureInfo.InvariantCulture, "touch {0} {1}", x + 640, y + 360)); }
+		static void tap(GameDomain game, dynamic mon) { tap(game, (float)mon.transform.localPosition.x, (float)mon.transform.localPosition.y); }
+
+		[Fact]
+		public void a_dead_hero_locks_its_buttons_until_it_revives_and_a_skill_aimed_off_the_paths_is_refused_without_cooldown()
+		{
+			using (GameDomain game = battle())
+			{
+				dynamic hero = game.instance("KgGameLogic").m_curHero.GetComponent(game.type("HeroProc"));
+				game.run(21f);
+				hero.damage(null, 1000f);
+				Assert.Matches("btnHero1 [^\n]*interactable=False[\\s\\S]*btnActive1 [^\n]*interactable=False", game.command("show " + BOTTOM + "hero1"));
+				game.run(10f);
+				Assert.True((bool)hero.is_dead());
+				game.run(1f);
+				Assert.False((bool)hero.is_dead());
+				Assert.Equal(300f, (float)hero.m_fHp);
+				Assert.Matches("btnHero1 [^\n]*interactable=True[\\s\\S]*btnActive1 [^\n]*interactable=True", game.command("show " + BOTTOM + "hero1"));
+				game.command("click " + BOTTOM + "hero1/btnActive1Root/btnActive1");
+				tap(game, 500f, -300f);
+				game.run(0.5f);
+				string shown = game.command("show " + BOTTOM + "hero1");
+				Assert.DoesNotContain("btnActive1X", shown);
+				Assert.Contains("imgProg <Image fillAmount=0>", shown);
+				Assert.Equal(0, (int)game.instance("KgGameLogic").get_touch_mode());
+				Assert.DoesNotContain("eff_h1_s2", game.command("show scene/scroll/sceneRoot/battle"));
+			}
+		}
+
+		[Fact]
+		public void meteor_upgrades_add_thunderbolt_damage_and_a_stun_and_shorten_its_cooldown_and_a_second_press_cancels_at_no_cost()
+		{
+			using (GameDomain game = battle((g, globals, data) =>
+			{
+				data.add_upgrade_user_data(0, "Meteor", 1);	// ap +20
+				data.add_upgrade_user_data(1, "Meteor", 2);	// cooldown -5 % and -10 %
+				data.add_upgrade_user_data(2, "Meteor", 1);	// stun 0.5 s
+			}))
+			{
+				game.run(25f);
+				Assert.Contains("not interactable", game.command("click " + BOTTOM + "btnSlot2"));
+				game.run(1f);		// 30 s less 15 %: 25.5 s
+				game.command("click " + BOTTOM + "btnSlot2");
+				game.command("click " + BOTTOM + "btnSlot2");
+				Assert.DoesNotContain("btnSlot2X", game.command("show " + BOTTOM.TrimEnd('/')));
+				Assert.Contains("imgProg <Image fillAmount=0>", game.command("show " + BOTTOM + "btnSlot2"));
+				dynamic mon = spawn(game, "mon10", 15.5f);
+				game.command("click " + BOTTOM + "btnSlot2");
+				tap(game, mon);
+				game.run(0.4f);
+				Assert.Equal(100f, (float)mon.m_fHp, 3);		// 300 less 180 + 20
+				Assert.True((bool)mon.m_isNeutralized);
+				game.run(0.5f);
+				Assert.False((bool)mon.m_isNeutralized);
+			}
+		}
+
+		[Fact]
+		public void the_soul_pool_regains_a_point_every_ten_seconds_up_to_seven_sooner_with_hon_energy_and_the_hon_slot_upgrade_opens_slot_2()
+		{
+			using (GameDomain game = battle((g, globals, data) =>
+			{
+				data.m_userData.add_unit(SkillTests.unit(g, 13, "Hon", 1));
+				data.m_userData.add_unit(SkillTests.unit(g, 1, "Hon", 1));
+				globals.set_hon_index(1, 1);
+				data.add_upgrade_user_data(0, "Hon", 1);	// one more slot
+				data.add_upgrade_user_data(1, "Hon", 1);	// regeneration -10 %
+			}))
+			{
+				game.run(1f);
+				Assert.Matches("honSlot1 [^\n]*interactable=True>\n\\s+textCost <Text \"1\">", game.command("show " + BOTTOM + "hon"));
+				dynamic scene = game.instance("KgGameLogic").m_scenePlay;
+				scene.on_btn_summon_hon(0);
+				scene.on_btn_summon_hon(1);
+				game.command("click Canvas/boundary/Button_HonPath(Clone)");
+				Assert.Equal(3, (int)scene.m_honCost);
+				game.run(8.9f);		// 9.3 s less 10 %, then 0.7 s
+				Assert.Equal(3, (int)scene.m_honCost);
+				game.run(0.3f);
+				Assert.Equal(4, (int)scene.m_honCost);
+				game.run(60f);
+				Assert.Equal(7, (int)scene.m_honCost);
+			}
+		}
+
+		[Theory]
+		[InlineData(1, "click Canvas/inventory/scrollContent/item0/btnItem")]
+		[InlineData(2, "send GameLogic on_btn_add_life_item")]
+		[InlineData(3, "click Canvas/inventory/scrollContent/item3/btnItem")]
+		[InlineData(4, "click Canvas/inventory/scrollContent/item1/btnItem")]
+		[InlineData(5, "click Canvas/inventory/scrollContent/item2/btnItem")]
+		[InlineData(6, "send GameLogic on_btn_mega_bomb_item")]
+		[InlineData(7, "click Canvas/inventory/scrollContent/item4/btnItem")]
+		public void each_item_works_on_a_tap_and_uses_one_and_the_count_left_is_saved(int id, string arm)
+		{
+			using (GameDomain game = battle((g, globals, data) => data.m_userData.add_item(id, "InGame", 2, 0)))
+			{
+				dynamic logic = game.instance("KgGameLogic");
+				game.command("click " + BOTTOM + "btnItemBook");
+				game.run(1f);
+				dynamic mon = spawn(game, "mon10", 15.5f);
+				int gold = (int)logic.get_game_gold(), life = (int)logic.m_curGameLife;
+				game.command(arm);
+				tap(game, mon);
+				game.run(1f);
+				float x = (float)mon.transform.localPosition.x;
+				game.run(3.5f);
+				if (id == 3)
+					Assert.Equal(x, (float)mon.transform.localPosition.x);		// frozen from 0.5 s to 5 s
+				game.run(1f);
+				switch (id)
+				{
+					case 1: Assert.Equal(gold + 200, (int)logic.get_game_gold()); break;
+					case 2: Assert.Equal(life + 5, (int)logic.m_curGameLife); break;
+					case 3: Assert.True((float)mon.transform.localPosition.x > x); break;
+					case 7: Assert.Equal(150f, (float)mon.m_fHp, 3); break;			// 150 of its 300
+					default: Assert.True((bool)mon.is_dead()); break;				// 300, 600 and 2000
+				}
+				Assert.Equal(1, (int)game.instance("DataManager").m_userData.find_item(id, "InGame").cnt);
+			}
+			using (var game = new GameDomain(m_dir))
+			{
+				dynamic data = game.instance("DataManager");
+				game.run(0.1f);
+				Assert.Equal(1, (int)data.m_userData.find_item(id, "InGame").cnt);
+			}
+		}
+
+		[Theory]
+		[InlineData(10, 2, "Spearman")]
+		[InlineData(20, 3, "Bowman")]
+		[InlineData(30, 4, "Priest")]
+		public void clearing_stage_10_20_or_30_the_first_time_brings_a_new_mercenary_before_the_win(int level, int mercenary, string name)
+		{
+			using (GameDomain game = battle(null, false))
+			{
+				dynamic logic = game.instance("KgGameLogic");
+				dynamic globals = game.instance("Globals");
+				globals.m_level = level;		// stage 1's data stands in for the stage, which has none here
+				logic.m_idCurWave = (int)logic.m_waveCount;
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.Contains("nameMon <Text \"" + name + "\">", game.command("show CanvasPopup/popupNewMercenary"));
+				Assert.True((bool)game.type("KgGameLogic").GetMethod("is_game_paused").Invoke(null, null));
+				Assert.Equal(1, (int)game.instance("DataManager").get_unit_user_data(mercenary, "Mercenary", false).gLv);
+				game.command("click CanvasPopup/popupNewMercenary/btnClose");
+				game.run(1f);
+				Assert.Contains("popupWin <PopupWin>", game.command("show CanvasPopup"));
+				game.type("KgGameLogic").GetField("s_isGameOver").SetValue(null, false);
+				logic.gameObject.SendMessage("check_game_end");
+				game.run(2f);
+				Assert.DoesNotContain("popupNewMercenary", game.command("show CanvasPopup"));
+			}
+		}
 	}
 }
