@@ -18,8 +18,6 @@ namespace Game.Tests
 
 		static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
 		static string[] screens(string output) { return output.Split("\n[play]"); }
-		static int count(string screen, string what) { return Regex.Matches(screen, Regex.Escape(what)).Count; }
-		static int gold(string screen) { return int.Parse(Regex.Match(screen, "textGold <Text \"(\\d+)\"").Groups[1].Value); }
 
 		/// <summary>
 		/// What the lobby would have given before this run (the title's first run still ahead), made by the
@@ -42,7 +40,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void heroes_walk_the_hero_path_where_sent_but_not_onto_a_site_and_their_skill_and_trap_hit_monsters()
+		public void heroes_walk_the_hero_path_where_sent_but_not_onto_a_site_and_fire_their_blast_and_trap()
 		{
 			using (var player = new PlayerRun())
 			{
@@ -50,20 +48,21 @@ namespace Game.Tests
 				const string HERO = "scene/scroll/sceneRoot/touch/hero1(Clone)";
 				string output = player.run(play(START, "click " + BOTTOM + "hero1/btnHero1", "touch 520 350", "wait 1", "where " + HERO, "show " + BOTTOM + "hero1",
 					"touch 1090 360", "wait 3", "where " + HERO, "wait 5", "where " + HERO, "show " + BOTTOM + "hero1",
-					"wait 13", "click " + BOTTOM + "hero1/btnActive1Root/btnActive1", "touch 470 270", "wait 1.2", "show " + BATTLE, "show " + BOTTOM + "hero1", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
-					"wait 3", "click " + BOTTOM + "hero2/btnActive2Root/btnActive2", "touch 740 268", "wait 1", "show " + BATTLE, "wait 4", "show " + BATTLE));
+					"wait 13", "click " + BOTTOM + "hero1/btnActive1Root/btnActive1", "touch 470 270", "wait 1.2", "show " + BATTLE, "show " + BOTTOM + "hero1",
+					"wait 4", "click " + BOTTOM + "hero2/btnActive2Root/btnActive2", "touch 944 470", "wait 1.5", "show " + BATTLE, "show " + BOTTOM + "hero2",
+					"click " + BOTTOM + "hero2/btnHero2", "show " + BOTTOM + "hero2", "click " + BOTTOM + "hero2/btnHero2X", "show " + BOTTOM + "hero2"));
 				string[] s = screens(output);
 				Assert.Contains(HERO + " at -100 -70", s[0]);			// a tap on site 5 leaves the hero where it stands, still selected
 				Assert.Contains("btnHero1X", s[1]);
 				Assert.Matches("(?m) at 1[34]\\d -70$", s[1]);			// three seconds on: along the graph (h0 to h1), not straight to h2
 				Assert.Matches("(?m) at 4(49|50) 0$", s[1]);
 				Assert.DoesNotContain("btnHero1X", s[2]);
-				Assert.Matches("eff_h1_s2 <BltSkill>[\\s\\S]*imgExp", s[3]);
+				Assert.Matches("eff_h1_s2 <BltSkill>[\\s\\S]*imgExp[\\s\\S]*Eff_Cannon_Crack", s[3]);		// the blast at its Spine event
 				Assert.Contains("btnActive1 <RawImage texture=icon_skill_hero1_1> <Button interactable=False>", s[4]);
-				Assert.True(gold(s[5]) >= 225);
-				Assert.Contains("blt_Trap <BltTrap>", s[6]);
-				Assert.DoesNotContain("blt_Trap", s[7]);
-				Assert.Contains("sprBombMark", s[7]);
+				Assert.Contains("blt_Trap <BltTrap>", s[5]);		// landed ahead of the monsters, waiting
+				Assert.Contains("btnActive2 <RawImage texture=icon_skill_hero2_1> <Button interactable=False>", s[6]);
+				Assert.Contains("btnHero2X", s[7]);			// hero 2 selected, then its move cancelled
+				Assert.DoesNotContain("btnHero2X", s[8]);
 			}
 		}
 
@@ -74,17 +73,16 @@ namespace Game.Tests
 			{
 				string[] s = screens(player.run(play(START, "wait 6", "where TutorialProc/imgPointer", "click " + BOTTOM + "btnSlot1", "touch 400 270", "wait 1.5",
 					"show " + BATTLE, "show " + BOTTOM + "btnSlot1", "wait 15", "show " + BOTTOM + "btnSlot1",
-					"wait 9", "where TutorialProc/imgPointer", "click " + BOTTOM + "btnSlot2", "show " + BOTTOM + "btnSlot2", "show " + BATTLE,
+					"wait 9", "where TutorialProc/imgPointer", "click " + BOTTOM + "btnSlot2", "show " + BOTTOM + "btnSlot2",
 					"touch 140 580", "wait 1", "show " + BATTLE, "show " + BOTTOM + "btnSlot2")));
 				Assert.Contains("imgPointer at 560 60", s[0]);			// at the slot once it is ready
 				Assert.Matches("EFF_SummonMercenary[^\\n]*\\n\\s+mer1 <MercenaryProc>[\\s\\S]*mer1 <MercenaryProc>", s[1]);
-				Assert.Matches("btnSlot1 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.9", s[2]);
+				Assert.Matches("btnSlot1 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.[89]", s[2]);		// 15 s to recharge
 				Assert.Matches("btnSlot1 [^\\n]*interactable=True[^\\n]*\\n\\s+imgProg <Image fillAmount=0>", s[3]);
 				Assert.Contains("imgPointer at 720 60", s[3]);
 				Assert.Contains("ThunderBolt_Icon", s[4]);
-				Assert.Contains("Skill_ThunderBolt", s[6]);
-				Assert.True(count(s[6], "mon1 <MonProc>") < count(s[5], "mon1 <MonProc>"));
-				Assert.Matches("btnSlot2 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.9", s[7]);
+				Assert.Matches("Skill_ThunderBolt[\\s\\S]*sprGold", s[5]);		// wave 2's first monsters, near the portal, struck: their coins
+				Assert.Matches("btnSlot2 [^\\n]*interactable=False[^\\n]*\\n\\s+imgProg <Image fillAmount=0\\.9", s[6]);
 			}
 		}
 
@@ -213,6 +211,30 @@ namespace Game.Tests
 				Assert.Contains("imgProg <Image fillAmount=0>", shown);
 				Assert.Equal(0, (int)game.instance("KgGameLogic").get_touch_mode());
 				Assert.DoesNotContain("eff_h1_s2", game.command("show scene/scroll/sceneRoot/battle"));
+			}
+		}
+
+		[Fact]
+		public void hero_1s_blast_hurts_a_monster_at_its_point_at_once_and_hero_2s_trap_waits_until_one_comes_near()
+		{
+			using (GameDomain game = battle((g, globals, data) => { data.m_userData.add_unit(SkillTests.unit(g, 2, "Hero", 0)); globals.secondHeroIndex = 2; }))
+			{
+				game.run(27.5f);		// wave 2 called (its call clears a pending aim)
+				var list = (System.Collections.IEnumerable)game.type("MonProc").GetField("s_listMonster").GetValue(null);
+				foreach (dynamic m in list.Cast<object>().ToList()) m.damage(null, 1000f);
+				dynamic first = spawn(game, "mon10", 15.5f), second = spawn(game, "mon10", 5f);
+				game.command("click " + BOTTOM + "hero1/btnActive1Root/btnActive1");
+				tap(game, first);
+				game.run(0.5f);
+				Assert.InRange((float)first.m_fHp, 99f, 260f);		// 60 to 100 less the fall-off, doubled by a critical
+				game.command("click " + BOTTOM + "hero2/btnActive2Root/btnActive2");
+				tap(game, -248f, 100f);			// on the path, 2.6 s ahead of the second
+				game.run(1.5f);
+				Assert.Equal(300f, (float)second.m_fHp);
+				Assert.Contains("blt_Trap <BltTrap>", game.command("show scene/scroll/sceneRoot/battle"));
+				game.run(2f);
+				Assert.InRange((float)second.m_fHp, 139f, 251f);		// 50 to 80 in full, doubled by a critical
+				Assert.DoesNotContain("blt_Trap", game.command("show scene/scroll/sceneRoot/battle"));
 			}
 		}
 
