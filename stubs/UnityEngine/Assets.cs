@@ -18,16 +18,10 @@ namespace UnityEngine
 	{
 		public virtual int width { get; set; } = 4;
 		public virtual int height { get; set; } = 4;
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { ARGB32 = 5, RGBA32 = 4, RGB24 = 3 }
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		/// <summary>Reads the size from PNG bytes; the pixels stay blank.</summary>
 		public bool LoadImage(byte[] data)
 		{
@@ -36,7 +30,6 @@ namespace UnityEngine
 			height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
 			return true;
 		}
-		public void Apply() { }
 	}
 	public class Sprite : Object
 	{
@@ -44,23 +37,9 @@ namespace UnityEngine
 		public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
 		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get { return new Vector2(texture.width / 2f, texture.height / 2f); } }
-		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(texture.width / 100f, texture.height / 100f, 0)); } }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, name = texture.name }; }
 	}
-	public struct Bounds
-	{
-		public Vector3 center, extents;
-		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size / 2f; }
-		public Vector3 size { get { return extents * 2f; } }
-	}
 	public class AudioClip : Object { public float length { get { return 1f; } } }
-	public class Material : Object
-	{
-		public Color color { get; set; } = Color.white;
-		public Material(Material source) { color = source.color; }
-		public Material(Shader shader) { }
-	}
-	public class Shader : Object { public static Shader Find(string name) { return new Shader { name = name }; } }
 	public class RuntimeAnimatorController : Object { }
 	public class ScriptableObject : Object
 	{
@@ -125,7 +104,6 @@ namespace UnityEngine
 			T one = Load<T>(path);
 			return one == null ? new T[0] : new[] { one };
 		}
-		public static void UnloadUnusedAssets() { }
 	}
 }
 

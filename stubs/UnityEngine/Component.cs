@@ -52,7 +52,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal readonly List<StandIn.Invocation> m_invokes = new List<StandIn.Invocation>();
 
-		public bool useGUILayout { get; set; }
 		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine)

@@ -14,9 +14,6 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static int frameCount { get { return (int)StandIn.Engine.frameCount; } }
 		internal static void advance(float frame)
 		{
@@ -37,7 +34,6 @@ namespace UnityEngine
 			if (t == LogType.Log || t == LogType.Warning) { if (Environment.GetEnvironmentVariable("GAME_LOG") == "0") return; }
 			Console.Error.WriteLine("[" + t + "] " + m);
 		};
-		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { s_sink(LogType.Log, message?.ToString()); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { s_sink(LogType.Warning, message?.ToString()); }
@@ -45,12 +41,8 @@ namespace UnityEngine
 		public static void LogError(object message) { s_sink(LogType.Error, message?.ToString()); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { s_sink(LogType.Exception, e?.ToString()); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 	}
 
-	public enum RuntimePlatform { Android = 11, IPhonePlayer = 8, WindowsPlayer = 2, LinuxPlayer = 13 }
 	public enum SystemLanguage
 	{
 		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
@@ -70,8 +62,6 @@ namespace UnityEngine
 		}
 		public static string persistentDataPath { get { return dataDir(); } }
 		public static string temporaryCachePath { get { string d = Path.Combine(dataDir(), "cache"); Directory.CreateDirectory(d); return d; } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 		public static SystemLanguage systemLanguage
 		{
 			get
@@ -80,19 +70,12 @@ namespace UnityEngine
 				return Enum.TryParse(Environment.GetEnvironmentVariable("GAME_LANGUAGE") ?? "", true, out l) ? l : SystemLanguage.English;
 			}
 		}
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static string version { get { return "1.0"; } }
-		public static string identifier { get { return "com.velrovo.hdking"; } }
 		public static int targetFrameRate { get; set; } = 60;
-		public static bool runInBackground { get; set; }
-		public static event Action<string, string, LogType> logMessageReceived;
 		/// <summary>Pages the game opens are printed, as the stand-in's browser.</summary>
 		public static void OpenURL(string url) { Console.WriteLine("open url: " + url); }
 		public static void Quit() { StandIn.Engine.quitRequested = true; Console.WriteLine("application quit"); }
-		internal static void log(string c, string s, LogType t) { logMessageReceived?.Invoke(c, s, t); }
 	}
 
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
@@ -103,8 +86,7 @@ namespace UnityEngine
 		public static int height { get; private set; } = 720;
 		public static float dpi { get { return 320f; } }
 		public static int sleepTimeout { get; set; }
-		public static bool fullScreen { get; set; } = true;
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+		public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
 	}
 
 	/// <summary>Plain preferences kept in a file "prefs.txt" in the data folder (one key a line: type, key, value).</summary>
@@ -156,22 +138,8 @@ namespace UnityEngine
 		public void Remove() { }
 	}
 
-	public static class SystemInfo
-	{
-		public static string deviceUniqueIdentifier { get { return "standin-device"; } }
-		public static string deviceModel { get { return "stand-in"; } }
-		public static string operatingSystem { get { return "Android OS (stand-in)"; } }
-	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string m) { } }
 }

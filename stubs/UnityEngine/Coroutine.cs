@@ -75,8 +75,6 @@ namespace UnityEngine
 		internal readonly float m_seconds;
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -107,12 +105,6 @@ namespace UnityEngine
 		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
 		public override bool keepWaiting { get { return !m_predicate(); } }
 	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
@@ -122,8 +114,6 @@ namespace UnityEngine
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get { return m_progress; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
-		internal void finish() { m_progress = 1f; m_isDone = true; completed?.Invoke(this); }
+		internal void finish() { m_progress = 1f; m_isDone = true; }
 	}
 }

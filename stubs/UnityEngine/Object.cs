@@ -13,8 +13,6 @@ namespace UnityEngine
 		readonly int m_id = ++s_nextId;
 
 		public virtual string name { get { return m_name; } set { m_name = value; } }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return m_id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		static bool alive(Object o) { return !ReferenceEquals(o, null) && !o.m_destroyed; }
@@ -35,7 +33,6 @@ namespace UnityEngine
 			if (!alive(obj)) return;
 			StandIn.Engine.schedule_destroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) { if (alive(obj)) StandIn.Engine.destroy_now(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -75,6 +72,5 @@ namespace UnityEngine
 		}
 	}
 
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene { public string name; public int buildIndex; public bool isLoaded { get { return true; } } }
-	public enum LoadSceneMode { Single, Additive }
 	public static class SceneManager
 	{
-		public static Scene GetActiveScene() { return new Scene { name = StandIn.Engine.activeScene }; }
 		public static void LoadScene(string sceneName) { StandIn.Engine.s_pendingScene = sceneName; }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
 			var op = new AsyncOperation();
@@ -18,7 +14,6 @@ namespace UnityEngine.SceneManagement
 			StandIn.Engine.s_pendingAsync = op;
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return LoadSceneAsync(sceneName); }
 	}
 }
 
@@ -29,9 +24,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, A = 97, Menu = 319, Mouse0 = 323 }
 
@@ -42,24 +35,16 @@ namespace UnityEngine
 		static readonly List<Touch> s_next = new List<Touch>();
 		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
 		public static Touch[] touches { get { return s_touches.ToArray(); } }
-		public static int touchCount { get { return s_touches.Count; } }
-		public static Touch GetTouch(int i) { return s_touches[i]; }
 		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key); }
-		public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButtonDown(int b) { return b == 0 && s_touches.Exists(t => t.phase == TouchPhase.Began); }
-		public static bool GetMouseButtonUp(int b) { return b == 0 && s_touches.Exists(t => t.phase == TouchPhase.Ended); }
-		public static bool GetMouseButton(int b) { return b == 0 && s_touches.Count > 0; }
 		public static Vector3 mousePosition { get; private set; }
-		public static bool multiTouchEnabled { get; set; }
 
 		/// <summary>A key held down for the next frame.</summary>
 		public static void press_key(KeyCode key) { s_keys.Add(key); }
 		/// <summary>A tap: began this frame, ended the next.</summary>
 		public static void touch(float x, float y)
 		{
-			s_touches.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Began, tapCount = 1 });
-			s_next.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Ended, tapCount = 1 });
+			s_touches.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Began });
+			s_next.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Ended });
 			mousePosition = new Vector3(x, y, 0);
 		}
 		internal static void end_frame()
@@ -75,9 +60,6 @@ namespace UnityEngine
 	{
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; } = true;
-		public float fieldOfView { get; set; } = 60f;
-		public Color backgroundColor { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public static Camera main
 		{
@@ -99,8 +81,6 @@ namespace UnityEngine
 			Vector3 c = transform.position;
 			return new Vector3((p.x - c.x) / scale + Screen.width / 2f, (p.y - c.y) / scale + Screen.height / 2f, p.z - c.z);
 		}
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 	}
 
 	public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
@@ -108,19 +88,8 @@ namespace UnityEngine
 	public sealed class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
-		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public bool overrideSorting { get; set; }
-		public float scaleFactor { get; set; } = 1f;
-		public float planeDistance { get; set; } = 100f;
-		public static void ForceUpdateCanvases() { }
-	}
-	public sealed class CanvasGroup : Behaviour
-	{
-		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public class Renderer : Component
@@ -128,15 +97,12 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public Material material { get; set; } = new Material((Shader)null);
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 	}
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 	public sealed class MeshRenderer : Renderer { }
 	public sealed class ParticleSystemRenderer : Renderer { }
@@ -151,14 +117,10 @@ namespace UnityEngine
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip c) { }
 		public void PlayOneShot(AudioClip c, float volumeScale) { }
 	}
@@ -168,29 +130,11 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> m_params = new Dictionary<string, object>();
 		public float speed { get; set; } = 1f;
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public string m_state;
 		public void Play(string stateName) { m_state = stateName; }
 		public void Play(string stateName, int layer, float normalizedTime) { m_state = stateName; }
 		public void SetTrigger(string name) { m_params[name] = true; m_state = name; }
-		public void ResetTrigger(string name) { m_params.Remove(name); }
-		public void SetBool(string name, bool v) { m_params[name] = v; }
-		public bool GetBool(string name) { object v; return m_params.TryGetValue(name, out v) && (bool)v; }
-		public void SetInteger(string name, int v) { m_params[name] = v; }
 		public void SetFloat(string name, float v) { m_params[name] = v; }
 	}
 
-	/// <summary>Legacy Animation: plays its clip by name for the clip's length on game time.</summary>
-	public sealed class Animation : Behaviour, System.Collections.IEnumerable
-	{
-		float m_until = -1f;
-		public AudioClip clipDummy;
-		public bool isPlaying { get { return Time.time < m_until; } }
-		public bool Play() { m_until = Time.time + 1f; return true; }
-		public bool Play(string animation) { return Play(); }
-		public void Stop() { m_until = -1f; }
-		public void Stop(string name) { Stop(); }
-		public bool IsPlaying(string name) { return isPlaying; }
-		public System.Collections.IEnumerator GetEnumerator() { yield break; }
-	}
 }
