@@ -17,7 +17,6 @@ namespace UnityEngine.Purchasing
 
 		/// <summary>For tests only: the next purchases are paid (true) or declined (false, the default).</summary>
 		public static void set_paid(bool paid) { s_paid = paid; }
-		internal static bool is_paid() { return s_paid; }
 
 		StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> defs)
 		{

@@ -158,11 +158,6 @@ namespace Spine
 			end(cur);
 		}
 
-		public void ClearTracks()
-		{
-			for (int i = 0; i < m_tracks.Count; i++) ClearTrack(i);
-		}
-
 		void end(TrackEntry e) { e.m_next = null; e.on_end(); End?.Invoke(e); }
 
 		public void Update(float delta)
