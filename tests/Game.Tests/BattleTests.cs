@@ -187,9 +187,11 @@ namespace Game.Tests
 				dynamic logic = into_battle(game);
 				dynamic site = logic.m_mapCanvas.transform.Find("btnSites/btnSite1");
 				logic.build_tower(key, site.position, site.GetComponent(game.type("UnityEngine.UI.Button")), 1);
+				int gold = (int)logic.get_game_gold();
 				logic.start_wave();
 				game.run(12f);
-				Assert.Contains(monsters(game), m => (float)m.m_fHp < 40f);
+				// Hurt a monster still walking, or killed one (a kill pays gold).
+				Assert.True(monsters(game).Any(m => (float)m.m_fHp < 40f) || (int)logic.get_game_gold() > gold);
 				if (key == "BT_1") Assert.Contains(monsters(game), m => m.m_blocker != null && m.m_blocker.name == "war1");
 			}
 		}
