@@ -69,7 +69,7 @@ public class PopupMercenaryRoom : PopupBase
   }
 
   /// <summary>
-  /// Upgrades the unit at m_curMercenaryIndex. Gold is only spent after the level cap, item lookup
+  /// Upgrades the selected unit (Globals.firstMercenaryIndex). Gold is only spent after the level cap, item lookup
   /// and gold checks all pass.
   /// </summary>
   public void on_btn_upgrade_mercenary()
