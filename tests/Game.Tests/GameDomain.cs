@@ -55,6 +55,19 @@ namespace Game.Tests
 		public string command(string line) { return (string)m_player.GetType("Player.Program").GetMethod("command").Invoke(null, new object[] { line }); }
 		public void run(float seconds) { call("StandIn.Engine", "run", seconds); }
 
+		/// <summary>A data folder set up by a run in this process with the game's own calls; pastTitle puts the title's first run behind it.</summary>
+		public static void prepare(string dir, bool pastTitle, Action<GameDomain, dynamic, dynamic> set)
+		{
+			using (var game = new GameDomain(dir))
+			{
+				dynamic data = game.instance("DataManager");
+				game.run(0.1f);
+				dynamic globals = game.instance("Globals");
+				if (pastTitle) globals.firstRun = false;
+				set?.Invoke(game, globals, data);
+			}
+		}
+
 		public void Dispose()
 		{
 			m_reflection.Dispose();

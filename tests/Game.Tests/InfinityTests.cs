@@ -20,14 +20,11 @@ namespace Game.Tests
 		/// <summary>A data folder past the title's first run, with these records in the coupon table.</summary>
 		static void prepare(string dir, params string[] coupon)
 		{
-			using (var game = new GameDomain(dir))
+			GameDomain.prepare(dir, true, (game, globals, data) =>
 			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
-				game.instance("Globals").firstRun = false;
 				for (int i = 0; i < coupon.Length; i += 2) data.m_userData.m_coupon[coupon[i]] = coupon[i + 1];
 				data.save_etc_data4();
-			}
+			});
 		}
 
 		/// <summary>The game in this process with the lobby's infinity popup open.</summary>

@@ -17,17 +17,7 @@ namespace Game.Tests
 		const string MAP = "CanvasPopup/popupMapSelect/";
 
 		/// <summary>A data folder whose title run is behind it (the next touch opens the lobby), set up in-process.</summary>
-		static void prepare(string dir, Action<GameDomain, dynamic, dynamic> set = null)
-		{
-			using (var game = new GameDomain(dir))
-			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
-				dynamic globals = game.instance("Globals");
-				globals.firstRun = false;
-				set?.Invoke(game, globals, data);
-			}
-		}
+		static void prepare(string dir, Action<GameDomain, dynamic, dynamic> set = null) { GameDomain.prepare(dir, true, set); }
 
 		static void clear_stages(dynamic globals, params int[] stars)
 		{
@@ -38,12 +28,6 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>The title's touch, then the commands in the lobby.</summary>
-		static string[] lobby(params string[] commands)
-		{
-			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
-		}
-
 		/// <summary>The game in this process, in the lobby, over a data folder prepared by an earlier run.</summary>
 		GameDomain lobby_game(Action<GameDomain, dynamic, dynamic> set = null, Action<dynamic> atTitle = null)
 		{
@@ -51,7 +35,7 @@ namespace Game.Tests
 			var game = new GameDomain(m_dir);
 			game.start();
 			atTitle?.Invoke(game.instance("Globals"));
-			foreach (string c in lobby()) game.command(c);
+			foreach (string c in PlayerRun.lobby()) game.command(c);
 			return game;
 		}
 
@@ -83,7 +67,7 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, (game, globals, data) => { globals.curGold = 1500; clear_stages(globals, 3, 3, 3, 3, 1); });
-				string output = player.run(lobby("show Canvas", "show CanvasPopup/popupStarRating", "click CanvasPopup/popupStarRating/btnOk", "wait 1",
+				string output = player.run(PlayerRun.lobby("show Canvas", "show CanvasPopup/popupStarRating", "click CanvasPopup/popupStarRating/btnOk", "wait 1",
 					"show Canvas/Top", "click " + MENU + "menuOption", "key Escape", "wait 0.2", "show CanvasPopup", "key Escape", "wait 0.2",
 					"show CanvasPopup/popupQuit", "click CanvasPopup/popupQuit/btnOk"));
 				Assert.Contains("txtCurGold <TextMeshProUGUI \"1,500\">", output);
@@ -114,7 +98,7 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, (game, globals, data) => clear_stages(globals, 3));
-				string output = player.run(lobby("click Canvas/canvasMap/area0/gate0", "wait 1", "click " + MAP + "objMainDlg/dropItemList/content/rewardItem2/imgBG",
+				string output = player.run(PlayerRun.lobby("click Canvas/canvasMap/area0/gate0", "wait 1", "click " + MAP + "objMainDlg/dropItemList/content/rewardItem2/imgBG",
 					"show " + MAP + "objMainDlg", "click " + MAP + "objMainDlg/heroSlot1", "wait 0.5", "click " + MAP + "changeHero/selectHeroSlot1",
 					"click " + MAP + "changeHero/srHero/tgHeroList/2", "click " + MAP + "changeHero/btnClose", "show " + MAP + "objMainDlg/heroSlot1",
 					"click " + MAP + "objMainDlg/btnPlay", "wait 3"));
@@ -137,7 +121,7 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, (game, globals, data) => clear_stages(globals, 3, 3, 3, 3, 3));
-				string output = player.run(lobby("show Canvas/RightBottom/btnFreeChest", "click Canvas/RightBottom/btnFreeChest", "wait 1",
+				string output = player.run(PlayerRun.lobby("show Canvas/RightBottom/btnFreeChest", "click Canvas/RightBottom/btnFreeChest", "wait 1",
 					"show Canvas/RightBottom/btnFreeChest", "show CanvasPopup/popupItemInfo", "click CanvasPopup/popupItemInfo/root/btnClose",
 					"click Canvas/Top/btnTrophy", "wait 1", "show CanvasPopup/popupOpenChest", "show Canvas/Top"));
 				Assert.Contains("txtFreeChestReward <Text \"x 25\">", output);
@@ -156,13 +140,13 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir);
-				string output = player.run(lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnLanguage", "wait 0.1",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnLanguage", "wait 0.1",
 					"click CanvasPopup/popupLanguage/langs/toggleKorean", "show", "key Escape", "key Escape", "click " + MENU + "menuOption", "show CanvasPopup/popupOption"));
 				Assert.Contains("label <Text \"상점\">", output);
 				Assert.Contains("TMP_Title <TextMeshProUGUI \"무한 모드\">", output);
 				Assert.Contains("title <Text \"언어\">", output);
 				Assert.Matches(@"btnQuit [^\n]*\n\s*label <Text ""종료"">", output);
-				output = player.run(lobby("show " + MENU + "menuShop"));
+				output = player.run(PlayerRun.lobby("show " + MENU + "menuShop"));
 				Assert.Contains("label <Text \"상점\">", output);
 			}
 		}
@@ -175,7 +159,7 @@ namespace Game.Tests
 				prepare(player.m_dataDir);
 				player.m_env["GAME_SIGNED_IN"] = "1";
 				player.m_env["GAME_LOG"] = "1";
-				string output = player.run(lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnSignIn",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnSignIn",
 					"click CanvasPopup/popupOption/btnLeaderboard", "click CanvasPopup/popupOption/btnAchievement"));
 				Assert.Contains("pgs logined~", output);
 				Assert.Contains("Play Games leaderboards:", output);
@@ -190,7 +174,7 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir);
-				string output = player.run(lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnCoupon", "wait 0.1",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnCoupon", "wait 0.1",
 					"type " + COUPON + "text SAMPLE", "click " + COUPON + "btnOk", "wait 0.5", "show CanvasPopup/popupOkCancel",
 					"click CanvasPopup/popupOkCancel/objPopupOk/btnOk", "wait 0.5",
 					"type " + COUPON + "text SAMPLECOUPON0001", "click " + COUPON + "btnOk", "wait 1", "show CanvasPopup/popupItemInfo", "show Canvas/Top/txtCurGem",

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Game.Tests
 {
@@ -36,6 +37,12 @@ namespace Game.Tests
 				if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output); }
 				return output + err.Result;
 			}
+		}
+
+		/// <summary>A later run's title (the more-games popup's start, the touch), then the commands in the lobby.</summary>
+		public static string[] lobby(params string[] commands)
+		{
+			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
 		}
 
 		public void Dispose() { try { Directory.Delete(m_dataDir, true); } catch (IOException) { } }

@@ -25,21 +25,12 @@ namespace Game.Tests
 		/// <summary>A data folder whose title run is behind it, with gold, gems and what else the test sets.</summary>
 		static void prepare(string dir, int gold, int gems, Action<GameDomain, dynamic> set = null)
 		{
-			using (var game = new GameDomain(dir))
+			GameDomain.prepare(dir, true, (game, globals, data) =>
 			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
-				dynamic globals = game.instance("Globals");
-				globals.firstRun = false;
 				globals.curGold = gold;
 				globals.curGems = gems;
 				set?.Invoke(game, data);
-			}
-		}
-
-		static string[] lobby(params string[] commands)
-		{
-			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
+			});
 		}
 
 		/// <summary>The game in this process, in the lobby with the shop open.</summary>
@@ -48,7 +39,7 @@ namespace Game.Tests
 			prepare(m_dir, gold, gems, set);
 			var game = new GameDomain(m_dir);
 			game.start();
-			foreach (string c in lobby("click " + MENU + "menuShop", "wait 2")) game.command(c);
+			foreach (string c in PlayerRun.lobby("click " + MENU + "menuShop", "wait 2")) game.command(c);
 			return game;
 		}
 
@@ -75,7 +66,7 @@ namespace Game.Tests
 			{
 				prepare(player.m_dataDir, 1500, 2000);
 				player.m_env["GAME_LOG"] = "1";
-				string output = player.run(lobby("click " + MENU + "menuShop", "wait 2", "show " + SHOP + "Root",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuShop", "wait 2", "show " + SHOP + "Root",
 					"click " + CHEST + "1/btnSilverChest", "click CanvasPopup/popupOpenChest/btnClose", "show " + CHEST + "1",
 					"click " + CHEST + "1/btnSilverChest", "wait 0.2", "show CanvasPopup/popupOkCancel", "click " + ASK_OK, "wait 0.5", "show " + SHOP + "Root",
 					"click " + ROOT + "Scroll_Gold/content/gold0/Button_Buy", "click " + OK, "wait 0.5",
@@ -115,7 +106,7 @@ namespace Game.Tests
 			{
 				prepare(player.m_dataDir, 3000, 0, (game, data) => own_mercenary(game, data, 2, 2));
 				// The shop opened and closed once before: its menu toggle must open it again.
-				string output = player.run(lobby("click " + MENU + "menuShop", "wait 0.5", "key Escape", "wait 0.5",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuShop", "wait 0.5", "key Escape", "wait 0.5",
 					"click " + MENU + "menuHeroRoom", "wait 1", "show " + ROOM + "mercenaryList",
 					"click " + ROOM + "mercenaryList/content/mercenary1/Image_Card", "click " + ROOM + "btnUpgrade", "show " + ROOM.TrimEnd('/'),
 					"click " + ROOM + "btnUpgrade", "wait 0.2", "click " + ASK_OK, "wait 0.5", "show " + SHOP + "tabs/tglViewGold"));
@@ -140,7 +131,7 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, 0, 0);
-				string output = player.run(lobby("click " + MENU + "menuBook", "wait 1", "click " + BOOK + "monsters/monsterList/content/monster4/Image_Card",
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuBook", "wait 1", "click " + BOOK + "monsters/monsterList/content/monster4/Image_Card",
 					"show " + BOOK + "monsters", "click " + BOOK + "tabs/tglTower", "click " + BOOK + "towers/towerScroll/towerList/card7", "wait 0.2", "show " + BOOK + "towers"));
 				Assert.Contains("rawIcon <RawImage texture=Icon_mon40>", output);
 				Assert.Contains("spineMonster <SkeletonGraphic skeleton=M05>", output);
@@ -256,7 +247,7 @@ namespace Game.Tests
 			using (var game = new GameDomain(m_dir))
 			{
 				game.start();
-				foreach (string c in lobby("click " + MENU + "menuHeroRoom", "wait 1")) game.command(c);
+				foreach (string c in PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1")) game.command(c);
 				dynamic globals = game.instance("Globals");
 				game.command("click " + ROOM + "btnUpgrade");
 				Assert.Equal(10000 - 3500, (int)globals.curGold);

@@ -24,13 +24,11 @@ namespace Game.Tests
 		/// </summary>
 		internal static void own(string dir, Action<GameDomain, dynamic, dynamic> set)
 		{
-			using (var game = new GameDomain(dir))
+			GameDomain.prepare(dir, false, (game, globals, data) =>
 			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
-				set(game, game.instance("Globals"), data);
+				set(game, globals, data);
 				data.save(false);
-			}
+			});
 		}
 
 		internal static dynamic unit(GameDomain game, int id, string type, int level)
