@@ -12,12 +12,12 @@ namespace Game.Tests
 	{
 		const string SITES = "click scene/scroll/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";
 		const string BUILD = "click CanvasPopup/popupSite_build/imgBG/btnBuild";
-		const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
+		internal const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
 		const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
 		static readonly string[] INTO_BATTLE = { "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 7", "key Escape", "wait 1" };
 
-		static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
-		static string[] screens(string output) { return output.Split("\n[play]"); }
+		internal static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
+		internal static string[] screens(string output) { return output.Split("\n[play]"); }
 		static string[] build(int site, string kind = "AT") { return new[] { SITES + site, BUILD + kind, BUILD + kind, "click CanvasPopup/popupSite_build/btnClose" }; }
 		static string[] call_waves(int times) { return Enumerable.Repeat(new[] { START, "wait 5" }, times).SelectMany(x => x).ToArray(); }
 

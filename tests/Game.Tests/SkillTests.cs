@@ -11,12 +11,10 @@ namespace Game.Tests
 	{
 		const string BOTTOM = "Canvas/Menu_Root/dlgBottom/";
 		const string BATTLE = "scene/scroll/sceneRoot/battle";
-		const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
+		const string START = BattleTests.START;
 		const string BOOK = "Canvas/inventory/scrollContent/item";
-		static readonly string[] INTO_BATTLE = { "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 7", "key Escape", "wait 1" };
-
-		static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
-		static string[] screens(string output) { return output.Split("\n[play]"); }
+		static string[] play(params string[] commands) { return BattleTests.play(commands); }
+		static string[] screens(string output) { return BattleTests.screens(output); }
 
 		/// <summary>
 		/// What the lobby would have given before this run (the title's first run still ahead), made by the
