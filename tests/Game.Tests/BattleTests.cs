@@ -129,7 +129,7 @@ namespace Game.Tests
 		static List<dynamic> monsters(GameDomain game) { return ((System.Collections.IEnumerable)game.type("MonProc").GetField("s_listMonster").GetValue(null)).Cast<dynamic>().ToList(); }
 
 		/// <summary>A monster on path 1, placed as if it had walked _wavedTime seconds.</summary>
-		static dynamic spawn(GameDomain game, dynamic logic, string name, float wavedTime)
+		internal static dynamic spawn(GameDomain game, dynamic logic, string name, float wavedTime)
 		{
 			dynamic path = game.instance("AMap").get_path_points(0);
 			Type vt = game.type("UnityEngine.Vector3");

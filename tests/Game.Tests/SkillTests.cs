@@ -164,20 +164,7 @@ namespace Game.Tests
 			return game;
 		}
 
-		/// <summary>A monster of path 1 placed as if it had walked _wavedTime seconds.</summary>
-		static dynamic spawn(GameDomain game, string name, float wavedTime)
-		{
-			dynamic logic = game.instance("KgGameLogic");
-			dynamic path = game.instance("AMap").get_path_points(0);
-			Type vt = game.type("UnityEngine.Vector3");
-			Array pts = Array.CreateInstance(vt, path.Length);
-			for (int i = 0; i < path.Length; i++) pts.SetValue(Activator.CreateInstance(vt, (float)path[i].localPosition.x * 1.25f, (float)path[i].localPosition.y * 1.25f, 0f), i);
-			dynamic go = game.instance("PrefabPool").pop_unit(name, "avatar", "/Monster/");
-			go.transform.SetParent(logic.m_rootBattle, false);
-			dynamic mon = go.GetComponent(game.type("MonProc"));
-			mon.start_wave(1, (dynamic)pts, path, name, wavedTime, 0f);
-			return mon;
-		}
+		static dynamic spawn(GameDomain game, string name, float wavedTime) { return BattleRuleTests.spawn(game, game.instance("KgGameLogic"), name, wavedTime); }
 
 		/// <summary>A player's tap on the battle point (x, y).</summary>
 		static void tap(GameDomain game, float x, float y) { game.command(string.Format(System.Globalization.CultureInfo.InvariantCulture, "touch {0} {1}", x + 640, y + 360)); }
