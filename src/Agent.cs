@@ -323,11 +323,6 @@ public class Agent : KgUnit
 		_target.damage(this, fDamage * 100f / (100f + fDefence), _type);
 	}
 
-	float param_at(string[] _values)
-	{
-		return float.Parse(_values[Mathf.Min(m_nLevel, _values.Length - 1)]);
-	}
-
 	/// <summary>
 	/// Hits the current target with the skill's function for _bullet (magic for units with magic
 	/// attack).

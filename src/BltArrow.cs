@@ -56,10 +56,7 @@ public class BltArrow : KgUnit
 		if (m_skill.funcs == null || m_skill.bullet == null || false == m_skill.funcs.ContainsKey(m_skill.bullet))
 			return 0;
 		_FuncParam func = m_skill.funcs[m_skill.bullet];
-		if (false == func.param.ContainsKey(_key))
-			return 0;
-		string[] values = func.param[_key];
-		return float.Parse(values[Mathf.Min(m_nLevel, values.Length - 1)]);
+		return func.param.ContainsKey(_key) ? param_at(func.param[_key]) : 0;
 	}
 
 	public void fire(float _fDamage, MonProc _target, Vector2 _vFrom, Vector2 _vTo, bool _isMass)

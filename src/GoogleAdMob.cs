@@ -202,7 +202,7 @@ public class GoogleAdMob : StaticObject
 		//전면 광고 출력 권한 X false
         if( Globals.instance().m_eDifficulty == Globals.DIFFICULTY.Story )
 		{
-			// Normal difficulty needs a nonzero value from get_clear_state_star(16), and every
+			// Story difficulty needs a nonzero value from get_clear_state_star(16), and every
 			// other difficulty checks 6 instead. A zero blocks the full-screen ad unless it is
 			// requested from the shop.
 			if( Globals.instance().get_clear_state_star(16) == 0)

@@ -55,6 +55,11 @@ public class KgUnit : MonoBehaviour
 		DOTween.Kill(m_tagTween);
 	}
 
+	protected float param_at(string[] _values)
+	{
+		return float.Parse(_values[Mathf.Min(m_nLevel, _values.Length - 1)]);
+	}
+
 	public virtual void pause()
 	{
 		set_speed(0, true);

@@ -25,10 +25,8 @@ public class MonProc : Agent
 	Vector3[] m_arrPoints;
 	float m_fDist = 0;
 	int m_idxPoint = 0;
-	float m_fSpeedDecA = 0;
-	float m_fSpeedDecP = 0;
-	int m_idSpeedDecA = 0;
-	int m_idSpeedDecP = 0;
+	float[] m_fSpeedDec = new float[2];	// 0: less speed, 1: less by a fraction of the speed
+	int[] m_idSpeedDec = new int[2];
 	int m_idStun = 0;
 
 	void OnDisable()
@@ -64,8 +62,7 @@ public class MonProc : Agent
 		m_blocker = null;
 		m_isFrozen = false;
 		m_isUnAttackable = false;
-		m_fSpeedDecA = 0;
-		m_fSpeedDecP = 0;
+		m_fSpeedDec[0] = m_fSpeedDec[1] = 0;
 		m_fDist = Mathf.Max(0, _fWavedTime) * m_curData.fSpeed;
 		gameObject.SetActive(true);
 		m_idxPoint = place();
@@ -81,7 +78,7 @@ public class MonProc : Agent
 
 	float get_speed()
 	{
-		return Mathf.Max(0, m_curData.fSpeed - m_fSpeedDecA) * Mathf.Max(0, 1 - m_fSpeedDecP);
+		return Mathf.Max(0, m_curData.fSpeed - m_fSpeedDec[0]) * Mathf.Max(0, 1 - m_fSpeedDec[1]);
 	}
 
 	/// <summary>
@@ -222,26 +219,24 @@ public class MonProc : Agent
 	}
 
 	/// <summary>
-	/// Slows by _fSpeed for _fTime; a newer slow replaces an older one.
+	/// Slows by _fSpeed, or by the fraction _fRate of the speed, for _fTime; a newer slow replaces an older one of its kind.
 	/// </summary>
 	public IEnumerator co_speed_dec_a_buff(float _fSpeed, float _fTime)
 	{
-		int id = ++m_idSpeedDecA;
-		m_fSpeedDecA = _fSpeed;
-		yield return StartCoroutine(co_wait_for_time(_fTime));
-		if (id == m_idSpeedDecA)
-			m_fSpeedDecA = 0;
+		return co_speed_dec(0, _fSpeed, _fTime);
 	}
 
-	/// <summary>
-	/// Slows by the fraction _fRate of the speed for _fTime; a newer slow replaces an older one.
-	/// </summary>
 	public IEnumerator co_speed_dec_p_buff(float _fRate, float _fTime)
 	{
-		int id = ++m_idSpeedDecP;
-		m_fSpeedDecP = _fRate;
+		return co_speed_dec(1, _fRate, _fTime);
+	}
+
+	IEnumerator co_speed_dec(int _kind, float _fValue, float _fTime)
+	{
+		int id = ++m_idSpeedDec[_kind];
+		m_fSpeedDec[_kind] = _fValue;
 		yield return StartCoroutine(co_wait_for_time(_fTime));
-		if (id == m_idSpeedDecP)
-			m_fSpeedDecP = 0;
+		if (id == m_idSpeedDec[_kind])
+			m_fSpeedDec[_kind] = 0;
 	}
 }

@@ -181,10 +181,10 @@ public class PopupBook : PopupBase
         
         m_listmonsterMotion.Clear();
 
-        ExposedList<Spine.Animation> animationList = m_spineMonster.SkeletonData.Animations;
+        ExposedList<Animation> animationList = m_spineMonster.SkeletonData.Animations;
         for (int i = 0; i < animationList.Count; ++i)
         {
-            Spine.Animation ani = animationList.Items[i];
+            Animation ani = animationList.Items[i];
 
             if (ani.Name != "idle" && ani.Name != "death" && ani.Name != "death_end" && ani.Name != "death_idle" && ani.Name != "revive")
             {

@@ -350,7 +350,7 @@ public class PopupTowerBuild : PopupBase
 	#endregion	// [External Functions]
 
 	#region [Internal Functions]
-	void	enable_button(Transform _btn, string _name, string _tag)
+	public static int	get_price(string _name, string _tag)
 	{
 		KgGameLogic		cLogic = KgGameLogic.instance();
 		ObscuredInt		nPriceGold = TowerInfoLoader.instance().get_data(_name).nBuyGold;
@@ -369,6 +369,12 @@ public class PopupTowerBuild : PopupBase
 
 			nPriceGold -= (int)(nPriceGold * fPercent + 0.5f);
 		}
+		return nPriceGold;
+	}
+	void	enable_button(Transform _btn, string _name, string _tag)
+	{
+		KgGameLogic		cLogic = KgGameLogic.instance();
+		ObscuredInt		nPriceGold = get_price(_name, _tag);
 
 		Text		txtPrice = _btn.Find("txtPrice").GetComponent<Text>();
 		txtPrice.text = string.Format("{0}", nPriceGold);

@@ -98,25 +98,7 @@ public class PopupTowerUpgrade : PopupBase
 	}
 	int		get_price(string _name)
 	{
-		KgGameLogic		cLogic = KgGameLogic.instance();
-		ObscuredInt		nPriceGold = TowerInfoLoader.instance().get_data(_name).nBuyGold;
-		float			fPercent = 0;
-		string			strTag = get_cost_tag(_name);
-
-		if(cLogic.m_dicUpgradeBuff.ContainsKey(strTag))
-		{
-			List<_UpgradeBuff>	list = cLogic.m_dicUpgradeBuff[strTag];
-			for(int i = 0; i < list.Count; i++)
-			{
-				if(list[i].dicStat.ContainsKey("buy_p"))
-				{
-					fPercent += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
-				}
-			}
-
-			nPriceGold -= (int)(nPriceGold * fPercent + 0.5f);
-		}
-		return nPriceGold;
+		return PopupTowerBuild.get_price(_name, get_cost_tag(_name));
 	}
 	static	string	get_cost_tag(string _name)
 	{

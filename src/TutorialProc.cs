@@ -12,8 +12,7 @@ public class TutorialProc : MonoBehaviour
 {
 	public enum STEP
 	{
-		STORY_1,
-		BUILD_TOWER,
+		BUILD_TOWER = 1,	// a new install's Globals.tutorialStep
 		PNT_CALL_WAVE,
 		REINFORCE,
 		PNT_REINFORCE_BTN,

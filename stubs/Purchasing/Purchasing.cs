@@ -27,8 +27,7 @@ namespace UnityEngine.Purchasing
 	{
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
-		public bool availableToPurchase { get; private set; }
-		internal Product(ProductDefinition definition, ProductMetadata metadata, bool available) { this.definition = definition; this.metadata = metadata; availableToPurchase = available; }
+		internal Product(ProductDefinition definition, ProductMetadata metadata) { this.definition = definition; this.metadata = metadata; }
 	}
 
 	public class ProductCollection

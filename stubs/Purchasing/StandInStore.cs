@@ -1,4 +1,4 @@
-// Stand-in for the app store behind Unity IAP (and the StoreKit stand-in): lists the products the app defines, prices them from StoreCatalog.json, and declines every payment unless a test set it to pay.
+// Stand-in for the app store behind Unity IAP: lists the products the app defines, prices them from StoreCatalog.json, and declines every payment unless a test set it to pay.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +21,7 @@ namespace UnityEngine.Purchasing
 		StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> defs)
 		{
 			m_listener = listener;
-			products = new ProductCollection(defs.Select(d => new Product(d, metadata(d.id), true)).ToArray());
+			products = new ProductCollection(defs.Select(d => new Product(d, metadata(d.id))).ToArray());
 		}
 
 		internal static void connect(IStoreListener listener, ConfigurationBuilder builder)
@@ -47,7 +47,7 @@ namespace UnityEngine.Purchasing
 		public void InitiatePurchase(string productId)
 		{
 			Product p = products.WithID(productId);
-			if (p == null) m_listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, ProductType.Consumable), metadata(productId), false), PurchaseFailureReason.ProductUnavailable);
+			if (p == null) m_listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, ProductType.Consumable), metadata(productId)), PurchaseFailureReason.ProductUnavailable);
 			else if (!s_paid) m_listener.OnPurchaseFailed(p, PurchaseFailureReason.PaymentDeclined);
 			else m_listener.ProcessPurchase(new PurchaseEventArgs(p));
 		}

@@ -29,7 +29,6 @@ namespace StandIn
 		public static Func<string, bool> sceneBuilder;
 		public static bool quitRequested;
 		public static string activeScene = "";
-		public static long frameCount;
 
 		internal static void register(GameObject go) { s_objects.Add(go); }
 		internal static GameObject[] all_objects() { return s_objects.Where(g => !g.m_destroyed && !g.m_asset).ToArray(); }
@@ -139,7 +138,6 @@ namespace StandIn
 		/// <summary>Runs one frame of simulated time.</summary>
 		public static void frame()
 		{
-			frameCount++;
 			Time.advance(FRAME);
 			MonoBehaviour[] live = live_behaviours();
 			foreach (MonoBehaviour b in live)

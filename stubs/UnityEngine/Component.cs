@@ -12,7 +12,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_gameObject.transform; } }
 		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
@@ -26,7 +25,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Behaviour : Component
@@ -80,7 +78,5 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_invokes.Add(new StandIn.Invocation(methodName, time, repeatRate)); }
 		public void CancelInvoke() { m_invokes.Clear(); }
 		public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.m_method == methodName); }
-		public bool IsInvoking() { return m_invokes.Count > 0; }
-		public bool IsInvoking(string methodName) { return m_invokes.Exists(i => i.m_method == methodName); }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static int frameCount { get { return (int)StandIn.Engine.frameCount; } }
 		internal static void advance(float frame)
 		{
 			unscaledDeltaTime = frame;
@@ -117,7 +116,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) { set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { set(key, value ?? ""); }
 		public static bool HasKey(string key) { return prefs().ContainsKey(key); }
-		public static void DeleteKey(string key) { prefs().Remove(key); Save(); }
 		public static void DeleteAll() { prefs().Clear(); Save(); }
 		public static void Save()
 		{

@@ -110,7 +110,6 @@ namespace UnityEngine
 	{
 		internal float m_progress;
 		internal bool m_isDone;
-		internal Action m_onActivate;
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get { return m_progress; } }
 		public bool allowSceneActivation { get; set; } = true;

@@ -36,7 +36,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
 		public static Touch[] touches { get { return s_touches.ToArray(); } }
 		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key); }
-		public static Vector3 mousePosition { get; private set; }
 
 		/// <summary>A key held down for the next frame.</summary>
 		public static void press_key(KeyCode key) { s_keys.Add(key); }
@@ -45,7 +44,6 @@ namespace UnityEngine
 		{
 			s_touches.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Began });
 			s_next.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Ended });
-			mousePosition = new Vector3(x, y, 0);
 		}
 		internal static void end_frame()
 		{
@@ -60,7 +58,6 @@ namespace UnityEngine
 	{
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; } = true;
-		public float depth { get; set; }
 		public static Camera main
 		{
 			get
@@ -76,15 +73,9 @@ namespace UnityEngine
 			Vector3 c = transform.position;
 			return new Vector3(c.x + (p.x - Screen.width / 2f) * scale, c.y + (p.y - Screen.height / 2f) * scale, c.z + p.z);
 		}
-		public Vector3 WorldToScreenPoint(Vector3 p)
-		{
-			Vector3 c = transform.position;
-			return new Vector3((p.x - c.x) / scale + Screen.width / 2f, (p.y - c.y) / scale + Screen.height / 2f, p.z - c.z);
-		}
 	}
 
 	public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 	public sealed class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
@@ -115,13 +106,7 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
-		public float volume { get; set; } = 1f;
-		public bool loop { get; set; }
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
-		public void PlayOneShot(AudioClip c) { }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip c, float volumeScale) { }
 	}
 
