@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace Game.Tests
@@ -119,10 +118,7 @@ namespace Game.Tests
 		static dynamic into_battle(GameDomain game)
 		{
 			game.start();
-			game.run(1f);
-			game.command("click Canvas/SceneStartVelrovo/touch");
-			game.run(8f);
-			game.command("key Escape");
+			foreach (string c in BattleTests.play()) game.command(c);
 			return game.instance("KgGameLogic");
 		}
 
@@ -142,26 +138,34 @@ namespace Game.Tests
 			return mon;
 		}
 
-		static object call(object target, string method, params object[] args)
-		{
-			return target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
-		}
+		static void set(object o, string field, object value) { o.GetType().GetField(field).SetValue(o, value); }
 
 		[Fact]
-		public void damage_is_cut_by_defence_doubled_by_a_critical_a_kill_pays_gold_and_an_exit_costs_the_monsters_lives()
+		public void a_blast_is_cut_by_defence_doubled_by_a_critical_a_kill_pays_gold_and_an_exit_costs_the_monsters_lives()
 		{
 			using (var game = new GameDomain(m_dir))
 			{
 				dynamic logic = into_battle(game);
 				dynamic mon = spawn(game, logic, "mon3", 0f);
-				object param = Activator.CreateInstance(game.type("_FuncParam"));
+				// The hero's blast of ap 13 on the monster's point, ended by the game's finalize_skill.
+				object param = Activator.CreateInstance(game.type("_FuncParam")), skill = Activator.CreateInstance(game.type("_AgentSkill"));
 				var dic = (System.Collections.IDictionary)Activator.CreateInstance(param.GetType().GetField("param").FieldType);
 				dic["ap"] = new[] { "13" };
-				param.GetType().GetField("param").SetValue(param, dic);
-				object hero = logic.m_curHero.GetComponent(game.type("HeroProc"));
-				call(hero, "calc_damage", param, mon, false, null, 1f, false, Enum.ToObject(game.type("KgUnit+eTowerType"), 0), null);
+				set(param, "param", dic);
+				var funcs = (System.Collections.IDictionary)Activator.CreateInstance(skill.GetType().GetField("funcs").FieldType);
+				funcs["blast"] = param;
+				set(skill, "funcs", funcs);
+				set(skill, "bullet", "blast");
+				dynamic blast = ((dynamic)Activator.CreateInstance(game.type("UnityEngine.GameObject"), "blast")).AddComponent(game.type("BltSkill"));
+				blast.m_parent = logic.m_curHero.GetComponent(game.type("HeroProc"));
+				blast.transform.SetParent(logic.m_rootBattle, false);
+				blast.transform.localPosition = mon.transform.localPosition;
+				blast.m_skill = (dynamic)skill;
+				logic.finalize_skill(blast.gameObject);
 				Assert.Equal(30f, (float)mon.m_fHp, 3);		// 13 × 100 / (100 + dp 30) = 10
-				call(hero, "calc_damage", param, mon, false, null, 1f, true, Enum.ToObject(game.type("KgUnit+eTowerType"), 0), null);
+				set(skill, "isCritical", true);
+				blast.m_skill = (dynamic)skill;
+				logic.finalize_skill(blast.gameObject);
 				Assert.Equal(10f, (float)mon.m_fHp, 3);
 				int gold = (int)logic.get_game_gold();
 				mon.damage(null, 100f);
@@ -240,12 +244,7 @@ namespace Game.Tests
 				random = ((System.Collections.IEnumerable)logic.m_randomRewards).Cast<dynamic>().Where(r => r.type == "Money").Sum(r => (int)r.cnt);
 				Assert.Equal(gold + 100 + random, (int)globals.curGold);
 			}
-			using (var game = new GameDomain(m_dir))
-			{
-				game.instance("DataManager");
-				game.run(0.1f);
-				Assert.Equal(20, (int)game.instance("Globals").curGems);
-			}
+			GameDomain.saved(m_dir, (globals, data) => Assert.Equal(20, (int)globals.curGems));
 		}
 
 		[Fact]

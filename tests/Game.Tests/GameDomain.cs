@@ -68,6 +68,26 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The game started over the data folder, with the player's commands run in this process.</summary>
+		public static GameDomain started(string dir, params string[] commands)
+		{
+			var game = new GameDomain(dir);
+			game.start();
+			foreach (string c in commands) game.command(c);
+			return game;
+		}
+
+		/// <summary>The saved game, as a new run over the data folder reads it.</summary>
+		public static void saved(string dir, Action<dynamic, dynamic> check)
+		{
+			using (var game = new GameDomain(dir))
+			{
+				game.instance("DataManager");
+				game.run(0.1f);
+				check(game.instance("Globals"), game.instance("DataManager"));
+			}
+		}
+
 		public void Dispose()
 		{
 			m_reflection.Dispose();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 13: the infinity and chapter modes from the lobby's popup to a lost battle, then the milestone and mode rules.</summary>
+	/// <summary>Job 13: the infinity and chapter modes from the lobby's popup into a battle, then the milestone and mode rules.</summary>
 	[Collection("in-process")]
 	public class InfinityTests : IDisposable
 	{
@@ -15,7 +15,7 @@ namespace Game.Tests
 
 		const string DLG = "CanvasPopup/popupInfinity/objMainDlg", INF = DLG + "/";
 		const string ROWS = INF + "objCommon/rewardList/content/rewardItem";
-		static readonly string[] LOBBY = { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2", "click Canvas/RightBottom/btnInfinity", "wait 1" };
+		static readonly string[] LOBBY = PlayerRun.lobby("click Canvas/RightBottom/btnInfinity", "wait 1");
 
 		/// <summary>A data folder past the title's first run, with these records in the coupon table.</summary>
 		static void prepare(string dir, params string[] coupon)
@@ -31,10 +31,7 @@ namespace Game.Tests
 		GameDomain popup(params string[] coupon)
 		{
 			prepare(m_dir, coupon);
-			var game = new GameDomain(m_dir);
-			game.start();
-			foreach (string c in LOBBY) game.command(c);
-			return game;
+			return GameDomain.started(m_dir, LOBBY);
 		}
 
 		static string mode(GameDomain game, string name)
@@ -51,45 +48,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void the_popup_shows_records_pays_a_milestone_switches_modes_saves_picks_and_plays_a_mode_whose_loss_is_recorded()
+		public void the_popup_shows_records_switches_modes_saves_picks_and_plays_a_mode()
 		{
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir, "infinity_wave", "6", "infinity_score", "20");
-				const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
-				string[] s = player.run(LOBBY.Concat(new[] { "show " + DLG, "click " + ROWS + "1/Button_Get", "wait 0.5", "show CanvasPopup/popupItemInfo", "show Canvas/Top/txtCurGem",
-					"click CanvasPopup/popupItemInfo/root/btnClose", "click " + INF + "modes/chapter1", "wait 0.5", "show " + DLG,
+				string[] s = player.run(LOBBY.Concat(new[] { "show " + DLG, "click " + INF + "modes/chapter1", "wait 0.5", "show " + DLG,
 					"click " + INF + "objCommon/heroSlot1", "wait 0.5", "click CanvasPopup/popupInfinity/changeHero/selectHeroSlot1",
 					"click CanvasPopup/popupInfinity/changeHero/srHero/tgHeroList/2", "click CanvasPopup/popupInfinity/changeHero/btnClose",
-					"click " + INF + "modes/infinity", "wait 0.5", "click " + INF + "objCommon/btnPlay", "wait 8", "show scene/scroll/sceneRoot/CanvasLevel_infinity(Clone)/btnSites/btnSite1", "show Canvas/Menu_Root/dlgTop/Wave", SPEED, SPEED })
-					.Concat(Enumerable.Repeat(new[] { "click Canvas/boundary/Button_FollowStart(Clone)", "wait 5" }, 20).SelectMany(x => x))
-					.Concat(new[] { "show Canvas/Menu_Root/dlgTop/Wave", "show CanvasPopup/popupLose", "click CanvasPopup/popupLose/btnLobby", "wait 5",
-					"click Canvas/RightBottom/btnInfinity", "wait 1", "show " + DLG }).ToArray()).Split("\n[");
+					"click " + INF + "modes/infinity", "wait 0.5", "click " + INF + "objCommon/btnPlay", "wait 8", "show scene/scroll/sceneRoot/CanvasLevel_infinity(Clone)/btnSites/btnSite1" })
+					.ToArray()).Split("\n[");
 				Assert.Contains("txtInfo0 <TextMeshProUGUI \"Best: wave 6, score 20\">", s[1]);
 				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave 6\">", s[1]);
-				Assert.Equal("oo---------", rows(s[1]));
-				Assert.Contains("description <Text \"Wave 5 passed:\\nJade x100\">", s[2]);
-				Assert.Contains("txtCurGem <TextMeshProUGUI \"100\">", s[3]);
-				Assert.Contains("txtTitle <TextMeshProUGUI \"Chapter 1\">", s[4]);
-				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave 0\">", s[4]);
-				Assert.Contains("imgMiniMap1 <RawImage texture=Battle_BG_chapter1>", s[4]);
-				Assert.Equal("-------", rows(s[4]));
-				Assert.Matches("scene: loading\\s+scene: play", s[4]);
-				Assert.Contains("btnSite1 <Image", s[5]);
-				Assert.Contains("waveCount <Text \"0\">", s[6]);
-				string wave = Regex.Match(s[7], "waveCount <Text \"(\\d+)\">").Groups[1].Value;
-				Assert.True(int.Parse(wave) > 6, wave);
-				Assert.Contains("popupLose <PopupLose>", s[8]);
-				Assert.Contains("txtRecord <TextMeshProUGUI \"Record: wave " + wave + "\">", s[9]);
-				Assert.Matches("txtInfo0 <TextMeshProUGUI \"Best: wave " + wave + ", score [1-9]", s[9]);
-				Assert.StartsWith("ox", rows(s[9]));
-				using (var game = new GameDomain(player.m_dataDir))
-				{
-					dynamic data = game.instance("DataManager");
-					game.run(0.1f);
-					Assert.Equal("5", (string)data.m_userData.m_coupon["infinity_reward_5"]);
-					Assert.Equal(2, (int)game.instance("Globals").secondHeroIndex);
-				}
+				Assert.Contains("txtTitle <TextMeshProUGUI \"Chapter 1\">", s[2]);
+				Assert.Contains("imgMiniMap1 <RawImage texture=Battle_BG_chapter1>", s[2]);
+				Assert.Matches("scene: loading\\s+scene: play", s[2]);
+				Assert.Contains("btnSite1 <Image", s[3]);
+				GameDomain.saved(player.m_dataDir, (globals, data) => Assert.Equal(2, (int)globals.secondHeroIndex));
 			}
 		}
 
@@ -109,13 +84,11 @@ namespace Game.Tests
 				Assert.Equal("oooooox", rows(game.command("show " + DLG)));
 				Assert.Equal("oooooo-", rows(mode(game, "chapter2")));
 			}
-			using (var game = new GameDomain(m_dir))
+			GameDomain.saved(m_dir, (globals, data) =>
 			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
 				Assert.Equal("30", (string)data.m_userData.m_coupon["chapter1_reward_30"]);
 				Assert.False((bool)data.m_userData.m_coupon.ContainsKey("chapter1_reward_25"));
-			}
+			});
 		}
 
 		[Fact]

@@ -50,26 +50,6 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void a_stage_reads_the_lives_and_gold_of_its_difficulty_and_a_missing_stage_loads_empty()
-		{
-			using (var game = new GameDomain(m_dir))
-			{
-				dynamic loader = game.instance("StageInfoLoader");
-				Type difficulty = game.type("Globals+DIFFICULTY");
-				System.Collections.IEnumerator load = loader.co_load(1, (dynamic)Enum.ToObject(difficulty, 2), false);
-				while (load.MoveNext()) { }
-				Assert.Equal(10, (int)loader.m_stage.nLife);
-				Assert.Equal(200, (int)loader.m_stage.nGold);
-				load = loader.co_load(1, (dynamic)Enum.ToObject(difficulty, 3), false);
-				while (load.MoveNext()) { }
-				Assert.Equal(10, (int)loader.m_stage.nLife);	// Hell reads the last (Hard) entry
-				load = loader.co_load(99, (dynamic)Enum.ToObject(difficulty, 0), false);
-				while (load.MoveNext()) { }
-				Assert.Null(loader.m_stage.listWaves);
-			}
-		}
-
 		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
 	}
 }

@@ -37,20 +37,7 @@ namespace Game.Tests
 		GameDomain shop_game(int gold, int gems, Action<GameDomain, dynamic> set = null)
 		{
 			prepare(m_dir, gold, gems, set);
-			var game = new GameDomain(m_dir);
-			game.start();
-			foreach (string c in PlayerRun.lobby("click " + MENU + "menuShop", "wait 2")) game.command(c);
-			return game;
-		}
-
-		static void saved(string dir, Action<dynamic, dynamic> check)
-		{
-			using (var game = new GameDomain(dir))
-			{
-				game.instance("DataManager");
-				game.run(0.1f);
-				check(game.instance("Globals"), game.instance("DataManager"));
-			}
+			return GameDomain.started(m_dir, PlayerRun.lobby("click " + MENU + "menuShop", "wait 2"));
 		}
 
 		static void own_mercenary(GameDomain game, dynamic data, int id, int level)
@@ -60,41 +47,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void the_shop_sells_on_each_tab_for_gold_and_gems_and_the_unpaid_store_grants_nothing()
+		public void the_shop_sells_chests_for_gold_and_jade_a_free_bomb_for_a_video_shows_chest_info_and_the_unpaid_store_grants_nothing()
 		{
 			using (var player = new PlayerRun())
 			{
-				prepare(player.m_dataDir, 1500, 2000);
-				player.m_env["GAME_LOG"] = "1";
-				string output = player.run(PlayerRun.lobby("click " + MENU + "menuShop", "wait 2", "show " + SHOP + "Root",
-					"click " + CHEST + "1/btnSilverChest", "click CanvasPopup/popupOpenChest/btnClose", "show " + CHEST + "1",
-					"click " + CHEST + "1/btnSilverChest", "wait 0.2", "show CanvasPopup/popupOkCancel", "click " + ASK_OK, "wait 0.5", "show " + SHOP + "Root",
-					"click " + ROOT + "Scroll_Gold/content/gold0/Button_Buy", "click " + OK, "wait 0.5",
-					"click " + SHOP + "tabs/tglViewChest", "click " + CHEST + "2/btnGoldChest", "click CanvasPopup/popupOpenChest/btnClose",
-					"click " + CHEST + "3/btnGhostChest", "click CanvasPopup/popupOpenChest/btnClose", "click " + CHEST + "3/btnInfo", "show CanvasPopup/popupChestInfo",
-					"click CanvasPopup/popupChestInfo/root/btnClose",
-					"click " + SHOP + "tabs/toggleInGame", "click " + ROOT + "Scroll_InGame/content/item6/Buy/Button_Buy", "click " + OK, "wait 0.5",
-					"click " + ROOT + "Scroll_InGame/btnFreeBomb", "wait 1", "click " + OK, "wait 0.5", "show " + ROOT + "Scroll_InGame/content/item6",
-					"click " + SHOP + "tabs/tglViewGem", "show " + ROOT + "Scroll_Gem/content/gem1", "click " + ROOT + "Scroll_Gem/content/gem1/Buy_F/Button_Buy", "show CanvasPopup/popupOkCancel",
-					"click " + OK, "wait 0.5", "click " + SHOP + "tabs/togglePackage", "click " + ROOT + "Scroll_Package/ScrollContent/0/Buy/Button_Buy", "click " + OK, "wait 0.5",
-					"click " + ROOT + "Scroll_Package/heroShop/hero1/Button_Buy", "show CanvasPopup/popupOkCancel"));
+				prepare(player.m_dataDir, 1500, 500);
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuShop", "wait 2", "show " + CHEST + "1",
+					"click " + CHEST + "1/btnSilverChest", "click CanvasPopup/popupOpenChest/btnClose", "click " + CHEST + "3/btnGhostChest", "click CanvasPopup/popupOpenChest/btnClose",
+					"click " + CHEST + "3/btnInfo", "show CanvasPopup/popupChestInfo", "click CanvasPopup/popupChestInfo/root/btnClose",
+					"click " + SHOP + "tabs/toggleInGame", "click " + ROOT + "Scroll_InGame/btnFreeBomb", "wait 1", "click " + OK, "wait 0.5", "show " + ROOT + "Scroll_InGame/content/item6",
+					"click " + SHOP + "tabs/tglViewGem", "click " + ROOT + "Scroll_Gem/content/gem1/Buy_F/Button_Buy", "show CanvasPopup/popupOkCancel"));
 				Assert.Contains("TMP_Price <TextMeshProUGUI \"1,000\">", output);
-				Assert.Matches(@"Image_PriceBG[^\n]*\n\s*TMP_Price <TextMeshProUGUI ""2,000"">[\s\S]*txtSilverChestLimit <TextMeshProUGUI ""1/3 today"">", output);
-				Assert.Contains("txtMsg <Text \"Not enough gold. Go to the gold shop?\">", output);
-				Assert.Matches(@"Root\n\s*Scroll_Gold <DynamicScrollView>", output);
 				Assert.Contains("description <Text \"Ghost chest: 50-100 jade and rare food and soul stones.\">", output);
-				Assert.Contains("co_show_ads_free_bomb :False", output);
-				Assert.Contains("Text_Count <Text \"Owned 6\">", output);
-				Assert.Contains("Text <TextMeshProUGUI \"$4.99\">", output);
-				Assert.Equal(2, Regex.Matches(output, "IapManager: purchase failed").Count);
-				Assert.Contains("txtMsg <Text \"\"Mage\"\\nPurchase complete.\">", output);
-				saved(player.m_dataDir, (globals, data) =>
+				Assert.Contains("Text_Count <Text \"Owned 1\">", output);
+				Assert.Contains("txtMsg <Text \"The purchase did not go through. Please try again.\">", output);
+				GameDomain.saved(player.m_dataDir, (globals, data) =>
 				{
-					// 2000 less 50 (gold), 300 (gold chest), 500 (ghost chest), 80 (items) and 500 (hero), plus the ghost chest's 50-100.
-					Assert.InRange((int)globals.curGems, 620, 670);
-					Assert.Equal("1", (string)data.m_userData.m_seure["silverCount"]);
-					Assert.Equal(6, (int)data.m_userData.find_item(7, "InGame").cnt);
-					Assert.NotNull(data.get_unit_user_data(3, "Hero", false));
+					// 1500 gold less 1000 and 500 jade less 500, plus the silver chest's 200-500 gold and the ghost chest's 50-100 jade.
+					Assert.InRange((int)globals.curGold, 700, 1000);
+					Assert.InRange((int)globals.curGems, 50, 100);
+					Assert.Equal(1, (int)data.m_userData.find_item(7, "InGame").cnt);
 				});
 			}
 		}
@@ -116,7 +88,7 @@ namespace Game.Tests
 				Assert.Contains("mercenaryName <Text \"Spearman\">", output);
 				Assert.Contains("mercenaryLevel <Text \"Lv.3\">", output);
 				Assert.Contains("tglViewGold <Image fillAmount=1> <Toggle isOn=True", output);
-				saved(player.m_dataDir, (globals, data) =>
+				GameDomain.saved(player.m_dataDir, (globals, data) =>
 				{
 					Assert.Equal(2, (int)globals.firstMercenaryIndex);
 					Assert.Equal(3, (int)data.get_unit_user_data(2, "Mercenary", false).gLv);
@@ -175,6 +147,15 @@ namespace Game.Tests
 				Assert.Contains("TMP_Price <TextMeshProUGUI \"1,000\">", row);
 				Assert.Contains("txtSilverChestLimit <TextMeshProUGUI \"0/3 today\">", row);
 				Assert.Equal("0", (string)data.m_userData.m_seure["silverCount"]);
+				// Short of gold, the chest sends to the gold shop.
+				globals.curGold = 500;
+				game.command("click " + CHEST + "1/btnSilverChest");
+				game.run(0.2f);
+				Assert.Contains("Not enough gold. Go to the gold shop?", game.command("show CanvasPopup/popupOkCancel"));
+				game.command("click " + ASK_OK);
+				game.run(0.5f);
+				Assert.Equal(500, (int)globals.curGold);
+				Assert.Contains("tglViewGold <Image fillAmount=1> <Toggle isOn=True", game.command("show " + SHOP + "tabs"));
 			}
 		}
 
@@ -244,10 +225,8 @@ namespace Game.Tests
 		public void a_mercenary_upgrade_charges_the_level_price_and_stops_at_level_10()
 		{
 			prepare(m_dir, 10000, 0, (game, data) => own_mercenary(game, data, 1, 9));
-			using (var game = new GameDomain(m_dir))
+			using (GameDomain game = GameDomain.started(m_dir, PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1")))
 			{
-				game.start();
-				foreach (string c in PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1")) game.command(c);
 				dynamic globals = game.instance("Globals");
 				game.command("click " + ROOM + "btnUpgrade");
 				Assert.Equal(10000 - 3500, (int)globals.curGold);

@@ -132,13 +132,11 @@ namespace Game.Tests
 				string[] s = screens(player.run(play("click Canvas/Menu_Root/dlgTop/btnFreeChest", "wait 1", "show CanvasPopup/popupItemInfo", "show Canvas/Menu_Root/dlgTop/Gem")));
 				Assert.Contains("description <Text \"You received:\\nJade x25\">", s[1]);
 				Assert.Contains("curGems <TextMeshProUGUI \"25\">", s[2]);
-				using (var game = new GameDomain(player.m_dataDir))
+				GameDomain.saved(player.m_dataDir, (globals, data) =>
 				{
-					dynamic data = game.instance("DataManager");
-					game.run(0.1f);
-					Assert.Equal(25, (int)game.instance("Globals").curGems);
+					Assert.Equal(25, (int)globals.curGems);
 					Assert.Equal("0", (string)data.m_userData.m_seure["FreeChest"]);
-				}
+				});
 			}
 		}
 	}
@@ -155,10 +153,7 @@ namespace Game.Tests
 		GameDomain battle(Action<GameDomain, dynamic, dynamic> set = null, bool callWave = true)
 		{
 			if (set != null) SkillTests.own(m_dir, set);
-			var game = new GameDomain(m_dir);
-			game.start();
-			foreach (string c in new[] { "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 7", "key Escape", "wait 1" })
-				game.command(c);
+			GameDomain game = GameDomain.started(m_dir, BattleTests.play());
 			if (callWave)
 				game.command("click Canvas/boundary/Button_FollowStart(Clone)");
 			return game;
@@ -311,12 +306,7 @@ namespace Game.Tests
 				}
 				Assert.Equal(1, (int)game.instance("DataManager").m_userData.find_item(id, "InGame").cnt);
 			}
-			using (var game = new GameDomain(m_dir))
-			{
-				dynamic data = game.instance("DataManager");
-				game.run(0.1f);
-				Assert.Equal(1, (int)data.m_userData.find_item(id, "InGame").cnt);
-			}
+			GameDomain.saved(m_dir, (globals, data) => Assert.Equal(1, (int)data.m_userData.find_item(id, "InGame").cnt));
 		}
 
 		[Theory]

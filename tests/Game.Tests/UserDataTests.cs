@@ -32,19 +32,15 @@ namespace Game.Tests
 			first_run();
 			Assert.True(File.Exists(Path.Combine(m_dir, "userData.dat")));
 			Assert.DoesNotContain("1234", File.ReadAllText(Path.Combine(m_dir, "prefs.txt")));
-			using (var game = new GameDomain(m_dir))
+			GameDomain.saved(m_dir, (globals, data) =>
 			{
-				game.instance("DataManager");
-				game.run(0.1f);
-				dynamic globals = game.instance("Globals");
 				Assert.Equal(1234, (int)globals.curGold);
 				Assert.Equal(56, (int)globals.curGems);
-				dynamic data = game.instance("DataManager");
 				Assert.Equal(1, (int)data.get_unit_user_data(1, "Mercenary", false).gLv);
 				Assert.NotNull(data.get_unit_user_data(26, "Hon", false));
 				Assert.NotNull(data.get_unit_user_data(1, "Hero", false));
 				Assert.Equal(2, (int)data.m_userData.find_item(3, "InGame").cnt);
-			}
+			});
 		}
 
 		[Fact]
@@ -53,13 +49,11 @@ namespace Game.Tests
 			first_run();
 			foreach (string f in new[] { "userEtcData1.dat", "BuserEtcData1.dat" })
 				if (File.Exists(Path.Combine(m_dir, f))) File.WriteAllBytes(Path.Combine(m_dir, f), new byte[] { 1, 2, 3, 4, 5 });
-			using (var game = new GameDomain(m_dir))
+			GameDomain.saved(m_dir, (globals, data) =>
 			{
-				game.instance("DataManager");
-				game.run(0.1f);
-				Assert.Equal(1234, (int)game.instance("Globals").curGold);
-				Assert.Null(game.instance("DataManager").m_userData.find_item(3, "InGame"));
-			}
+				Assert.Equal(1234, (int)globals.curGold);
+				Assert.Null(data.m_userData.find_item(3, "InGame"));
+			});
 		}
 
 		public void Dispose() { try { Directory.Delete(m_dir, true); } catch (IOException) { } }
