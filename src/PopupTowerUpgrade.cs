@@ -6,13 +6,16 @@ using CodeStage.AntiCheat.ObscuredTypes;
 /// <summary>
 /// Menu of a built tower: upgrade to the next tower (_TowerData.strNextTower) for that tower's price,
 /// less the "buy_p" buffs as in PopupTowerBuild, or sell for nSellGold. No upgrade is offered past
-/// the last tower or the stage's nMaxTowerGrade. Closing hides the tower's range.
+/// the last tower or the stage's nMaxTowerGrade. A barrack also offers its rally point: the next
+/// touch on the map moves its soldiers there (KgGameLogic's EWAIT_RESET_BARRACK_POS). Closing hides
+/// the tower's range.
 /// </summary>
 public class PopupTowerUpgrade : PopupBase
 {
 	#region [Variables]
 	public	Transform	m_btnUpgrade;
 	public	Transform	m_btnSell;
+	public	Transform	m_btnRallyPoint;
 	private	Agent		m_tower;
 	private	_TowerData	m_data;
 	#endregion	// [Variables]
@@ -44,6 +47,7 @@ public class PopupTowerUpgrade : PopupBase
 			m_btnUpgrade.Find("txtPrice").GetComponent<Text>().text = nPriceGold.ToString();
 		}
 		m_btnSell.Find("txtPrice").GetComponent<Text>().text = m_data.nSellGold.ToString();
+		m_btnRallyPoint.gameObject.SetActive(m_tower is BarrackTower);
 	}
 	public	void	on_btn_close()
 	{
@@ -84,6 +88,18 @@ public class PopupTowerUpgrade : PopupBase
 		// build_tower disabled the site button; selling frees the site.
 		tower.m_btnSite.enabled = true;
 		tower.release(0);
+	}
+	public	void	on_btn_rally_point()
+	{
+		KgGameLogic		cLogic = KgGameLogic.instance();
+		GameObject		tower = m_tower.gameObject;
+
+		on_btn_close();
+
+		// Closing released the tower; it stays the current one, its range shown, until the touch.
+		cLogic.m_curTower = tower;
+		tower.transform.Find("imgArea").gameObject.SetActive(true);
+		cLogic.set_touch_mode(KgGameLogic.E_WAIT_TOUCH.EWAIT_RESET_BARRACK_POS);
 	}
 	#endregion	// [External Functions]
 

@@ -72,6 +72,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void a_barracks_rally_point_takes_a_touch_by_the_road_within_its_reach_and_its_soldiers_go_there()
+		{
+			using (var player = new PlayerRun())
+			{
+				const string SOLDIER = "where scene/scroll/sceneRoot/battle/war1";
+				string output = player.run(play(build(3, "BT").Concat(new[] { "wait 3", "click scene/scroll/sceneRoot/touch/BT_1/ui/btnTower",
+					"click CanvasPopup/popupSite_upgrade/btnRallyPoint", "touch 740 270", "wait 2", SOLDIER, "touch 392 380", "wait 3", SOLDIER }).ToArray()));
+				// The road at 100 -90 is out of reach: the soldiers stay by the tower; at -248 20 it is near: they go there.
+				Assert.Matches("war1 at -2\\d\\d [6-9]\\d\\s+\\S*war1 at -2[2-7]\\d [1-5]\\d", output);
+			}
+		}
+
+		[Fact]
 		public void beating_every_wave_wins_stars_and_a_reward_box_then_next_opens_stage_2()
 		{
 			using (var player = new PlayerRun())
