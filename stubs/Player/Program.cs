@@ -87,14 +87,14 @@ namespace Player
 			var button = go.GetComponent<UnityEngine.UI.Button>();
 			if (button != null)
 			{
-				if (!button.interactable) return "not interactable: " + path;
+				if (!button.isActiveAndEnabled || !button.interactable) return "not interactable: " + path;
 				button.onClick.Invoke();
 			}
 			else
 			{
 				var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
 				if (toggle == null) return "no button or toggle: " + path;
-				if (!toggle.interactable) return "not interactable: " + path;
+				if (!toggle.isActiveAndEnabled || !toggle.interactable) return "not interactable: " + path;
 				toggle.isOn = !toggle.isOn;
 			}
 			Engine.frame();
