@@ -16,8 +16,8 @@ using Random = UnityEngine.Random;
 public class PopupMercenaryRoom : PopupBase
 {
   /// <summary>
-  /// Ten entries, one per level. An upgrade at level n charges entry n-1, so going from level 2 to
-  /// 3 costs 1500.
+  /// Ten entries, one per level. An upgrade at level n charges entry n, the price the room shows, so
+  /// going from level 2 to 3 costs 2000.
   /// </summary>
   public static ObscuredInt[] s_needGoldPerMerLevel = new ObscuredInt[]{
     0,1500,2000,2500,2500,3000,3000,3500,3500,4000
@@ -76,7 +76,7 @@ public class PopupMercenaryRoom : PopupBase
   {
     int mercenaryIndex = Globals.instance().firstMercenaryIndex;
     UnitUserData userData = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary", true);
-    // Level 10 is the cap. Stopping above 9 also keeps the cost lookup below at index 8 or lower.
+    // Level 10 is the cap. Stopping above 9 also keeps the cost lookup below at index 9 or lower.
     if( (int)userData.gLv > 9 )
     {
       //maxLV
@@ -92,7 +92,7 @@ public class PopupMercenaryRoom : PopupBase
       return;
     }
     
-    int needGold = (int)(s_needGoldPerMerLevel[(int)userData.gLv-1]);
+    int needGold = (int)(s_needGoldPerMerLevel[(int)userData.gLv]);
     // With too little gold nothing changes. The dialog's OK opens the gold shop.
     if( (int)Globals.instance().curGold < needGold )
     {
