@@ -73,11 +73,11 @@ namespace Game.Tests
 					"click " + SHOP + "tabs/tglViewChest", "click " + CHEST + "2/btnGoldChest", "click CanvasPopup/popupOpenChest/btnClose",
 					"click " + CHEST + "3/btnGhostChest", "click CanvasPopup/popupOpenChest/btnClose", "click " + CHEST + "3/btnInfo", "show CanvasPopup/popupChestInfo",
 					"click CanvasPopup/popupChestInfo/root/btnClose",
-					"click " + SHOP + "tabs/toggleInGame", "click " + ROOT + "Scroll_InGame/content/item6/Buy/Button_Buy", "click " + OK, "wait 0.5",
-					"click " + ROOT + "Scroll_InGame/btnFreeBomb", "wait 1", "click " + OK, "wait 0.5", "show " + ROOT + "Scroll_InGame/content/item6",
+					"click " + SHOP + "tabs/toggleInGame", "click " + ROOT + "Scroll_InGame/content/item4/Buy/Button_Buy", "click " + OK, "wait 0.5",
+					"click " + ROOT + "Scroll_InGame/btnFreeBomb", "wait 1", "click " + OK, "wait 0.5", "show " + ROOT + "Scroll_InGame/content/item4",
 					"click " + SHOP + "tabs/tglViewGem", "show " + ROOT + "Scroll_Gem/content/gem1", "click " + ROOT + "Scroll_Gem/content/gem1/Buy_F/Button_Buy", "show CanvasPopup/popupOkCancel",
 					"click " + OK, "wait 0.5", "click " + SHOP + "tabs/togglePackage", "click " + ROOT + "Scroll_Package/ScrollContent/0/Buy/Button_Buy", "click " + OK, "wait 0.5",
-					"click " + ROOT + "Scroll_Package/heroShop/hero1/Button_Buy", "show CanvasPopup/popupOkCancel"));
+					"click " + ROOT + "Scroll_Package/heroShop/hero0/Button_Buy", "show CanvasPopup/popupOkCancel"));
 				Assert.Contains("TMP_Price <TextMeshProUGUI \"1,000\">", output);
 				Assert.Matches(@"Image_PriceBG[^\n]*\n\s*TMP_Price <TextMeshProUGUI ""2,000"">[\s\S]*txtSilverChestLimit <TextMeshProUGUI ""1/3 today"">", output);
 				Assert.Contains("txtMsg <Text \"Not enough gold. Go to the gold shop?\">", output);
@@ -120,8 +120,21 @@ namespace Game.Tests
 				{
 					Assert.Equal(2, (int)globals.firstMercenaryIndex);
 					Assert.Equal(3, (int)data.get_unit_user_data(2, "Mercenary", false).gLv);
-					Assert.Equal(1500, (int)globals.curGold);
+					Assert.Equal(1000, (int)globals.curGold);
 				});
+			}
+		}
+
+		[Fact]
+		public void the_mercenary_room_takes_the_gold_it_shows_level_after_level()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir, 10000, 0);
+				const string PRICE = "show " + ROOM + "btnUpgrade/txtMercenaryNeedGold", UPGRADE = "click " + ROOM + "btnUpgrade";
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1", PRICE, UPGRADE, PRICE, UPGRADE, PRICE, UPGRADE));
+				Assert.Matches("\"1,500\"[\\s\\S]*\"2,000\"[\\s\\S]*\"2,500\"", output);
+				saved(player.m_dataDir, (globals, data) => Assert.Equal(10000 - 1500 - 2000 - 2500, (int)globals.curGold));
 			}
 		}
 
@@ -202,14 +215,13 @@ namespace Game.Tests
 				buy("tglViewGold", "Scroll_Gold/content/gold1/Button_Buy");
 				Assert.Equal(380, (int)globals.curGems);
 				Assert.Equal(gold + 5500, (int)globals.curGold);
-				buy("togglePackage", "Scroll_Package/heroShop/hero0/Button_Buy");
-				Assert.Equal(80, (int)globals.curGems);
 				// Hero 5 asks 900 jade: nothing is taken and the jade tab opens.
-				game.command("click " + ROOT + "Scroll_Package/heroShop/hero3/Button_Buy");
+				game.command("click " + SHOP + "tabs/togglePackage");
+				game.command("click " + ROOT + "Scroll_Package/heroShop/hero2/Button_Buy");
 				Assert.Contains("Not enough jade. Go to the jade shop?", game.command("show CanvasPopup/popupOkCancel"));
 				game.command("click " + ASK_OK);
 				game.run(0.5f);
-				Assert.Equal(80, (int)globals.curGems);
+				Assert.Equal(380, (int)globals.curGems);
 				Assert.Null(data.get_unit_user_data(5, "Hero", false));
 				Assert.Contains("tglViewGem <Image fillAmount=1> <Toggle isOn=True", game.command("show " + SHOP + "tabs"));
 			}
@@ -250,9 +262,9 @@ namespace Game.Tests
 				foreach (string c in PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1")) game.command(c);
 				dynamic globals = game.instance("Globals");
 				game.command("click " + ROOM + "btnUpgrade");
-				Assert.Equal(10000 - 3500, (int)globals.curGold);
+				Assert.Equal(10000 - 4000, (int)globals.curGold);
 				game.command("click " + ROOM + "btnUpgrade");
-				Assert.Equal(10000 - 3500, (int)globals.curGold);
+				Assert.Equal(10000 - 4000, (int)globals.curGold);
 				string room = game.command("show " + ROOM.TrimEnd('/'));
 				Assert.Contains("mercenaryLevel <Text \"Lv.10\">", room);
 				Assert.Contains("txtMercenaryNeedGold <TextMeshProUGUI \"0\">", room);
