@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW: a GET sent to the servers' stand-in when made, so it is done before the first yield.
+// Stand-in for UnityEngine.WWW: a GET sent to the servers' stand-in when made; as in Unity, it is done from the next frame on.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -9,6 +9,7 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		readonly WebReply m_reply;
+		readonly long m_frame = StandIn.Engine.frameCount;
 
 		public WWW(string url)
 		{
@@ -16,7 +17,7 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return !isDone; } }
-		public bool isDone { get { return true; } }
+		public bool isDone { get { return StandIn.Engine.frameCount > m_frame; } }
 		public string error { get { return m_reply.error ?? m_reply.status; } }
 		public byte[] bytes { get { return m_reply.bytes; } }
 		public int size { get { return m_reply.bytes.Length; } }
