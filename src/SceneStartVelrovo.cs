@@ -6,7 +6,7 @@ using TMPro;
 using DG.Tweening;
 
 /// <summary>
-/// Entry scene. Shows the loading spinner and runs the terms, GDPR and more-game popups in order,
+/// Entry scene. Shows the loading spinner and runs the terms, GDPR, cross-promotion and more-game popups in order,
 /// then waits for a touch to open the first stage or the lobby.
 /// </summary>
 public class SceneStartVelrovo : MonoBehaviour
@@ -125,9 +125,13 @@ public class SceneStartVelrovo : MonoBehaviour
             yield return null;
         }
 
-        // The more-game popup with the rating prompt appears only on later launches.
+        // The cross-promotion and the more-game popup with the rating prompt appear only on later launches.
         if (!firstRun)
         {
+            m_popupCrossPromotion.on_check();
+            while (m_popupCrossPromotion.working)
+                yield return null;
+
             m_popupMoreGame.m_checkRate = true; //rate 노출 처리
             PopupManager.instance().on_add_popup("popupMoreGame");
             while (m_popupMoreGame.working)

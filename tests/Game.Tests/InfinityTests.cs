@@ -15,7 +15,7 @@ namespace Game.Tests
 
 		const string DLG = "CanvasPopup/popupInfinity/objMainDlg", INF = DLG + "/";
 		const string ROWS = INF + "objCommon/rewardList/content/rewardItem";
-		static readonly string[] LOBBY = { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2", "click Canvas/RightBottom/btnInfinity", "wait 1" };
+		static readonly string[] LOBBY = { "wait 1.1", "click CanvasPopup/popupCrossPromotion/root/btnClose", "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2", "click Canvas/RightBottom/btnInfinity", "wait 1" };
 
 		/// <summary>A data folder past the title's first run, with these records in the coupon table.</summary>
 		static void prepare(string dir, params string[] coupon)

@@ -39,10 +39,10 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A later run's title (the more-games popup's start, the touch), then the commands in the lobby.</summary>
+		/// <summary>A later run's title (the cross-promotion's close, the more-games popup's start, the touch), then the commands in the lobby.</summary>
 		public static string[] lobby(params string[] commands)
 		{
-			return new[] { "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
+			return new[] { "wait 1.1", "click CanvasPopup/popupCrossPromotion/root/btnClose", "wait 1", "click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 2" }.Concat(commands).ToArray();
 		}
 
 		public void Dispose() { try { Directory.Delete(m_dataDir, true); } catch (IOException) { } }

@@ -26,13 +26,32 @@ namespace Game.Tests
 			using (var player = new PlayerRun())
 			{
 				player.run("wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
-				string output = player.run("wait 1", "show CanvasPopup/popupMoreGame", "click CanvasPopup/popupMoreGame/root/btnApp0",
+				string output = player.run("wait 1.1", "click CanvasPopup/popupCrossPromotion/root/btnClose", "wait 1", "show CanvasPopup/popupMoreGame", "click CanvasPopup/popupMoreGame/root/btnApp0",
 					"click CanvasPopup/popupMoreGame/root/btnStart", "wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
 				Assert.Contains("rawAppIcon2 <RawImage texture=", output);
 				Assert.Contains("open url: market://details?id=com.example.game", output);
 				Assert.Contains("scene: lobbyVelrovo", output);
 				// The cross-promotion list's images are cached in the data folder.
 				Assert.True(System.IO.File.Exists(System.IO.Path.Combine(player.m_dataDir, "game1_row.png")));
+			}
+		}
+
+		[Fact]
+		public void a_later_run_shows_the_cross_promotion_cached_by_the_first_whose_button_opens_the_store_and_escape_closes_it()
+		{
+			using (var player = new PlayerRun())
+			{
+				player.run("wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
+				// With the servers stopped, only the first run's cached list and images can show it.
+				player.m_env["GAME_SERVER"] = "none";
+				string output = player.run("wait 1.1", "show CanvasPopup/popupCrossPromotion", "click CanvasPopup/popupCrossPromotion/root/btnGo");
+				Assert.Contains("rawCrossPromotion <RawImage texture=", output);
+				Assert.Contains("open url: market://details?id=com.example.game", output);
+				output = player.run("wait 1.1", "show CanvasPopup/popupCrossPromotion", "key Escape", "wait 0.5", "show");
+				Assert.Contains("rawCrossPromotion <RawImage texture=", output);
+				output = output.Substring(output.LastIndexOf("[start]"));
+				Assert.DoesNotContain("popupCrossPromotion", output);
+				Assert.Contains("touch <Image", output);
 			}
 		}
 
@@ -60,7 +79,7 @@ namespace Game.Tests
 			{
 				player.m_env["GAME_SERVER"] = "none";
 				player.run("wait 1", "click Canvas/SceneStartVelrovo/touch", "wait 1");
-				string output = player.run("wait 1", "show Canvas");
+				string output = player.run("wait 1.5", "show Canvas");
 				Assert.Contains("touch <Image", output);
 				Assert.DoesNotContain("rawAppIcon", output);
 			}
