@@ -135,6 +135,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void a_second_free_chest_within_the_cooldown_is_refused()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir);
+				string output = player.run(PlayerRun.lobby("click Canvas/RightBottom/btnFreeChest", "wait 1", "click CanvasPopup/popupItemInfo/root/btnClose",
+					"wait 40", "click Canvas/RightBottom/btnFreeChest", "wait 1", "show Canvas/Top/txtCurGem"));
+				Assert.Contains("not interactable: Canvas/RightBottom/btnFreeChest", output);
+				Assert.Contains("txtCurGem <TextMeshProUGUI \"25\">", output);
+			}
+		}
+
+		[Fact]
 		public void the_language_popup_switches_every_label_and_keeps_the_choice()
 		{
 			using (var player = new PlayerRun())
