@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (time, cross-promotion list, more-games list and images, push topics, coupon check): an HttpListener on a free loopback port answering from the files in data/.
+// Stand-in for the game's servers (time, cross-promotion list, more-games list and images, push topics, coupon check): an HttpListener on a free loopback port answering from the files in data/ (the coupons redeemed are kept under the data folder).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -100,15 +100,22 @@ namespace StandIn.Servers
 			return Array.IndexOf(deny.Split('|'), country) < 0;
 		}
 
-		static readonly HashSet<string> s_redeemed = new HashSet<string>();
+		static readonly object s_lock = new object();
 
-		// "OK" and the coupon's key for a code listed in coupons.json, once (while the servers run); else "ERR".
+		// "OK" and the coupon's key for a code listed in coupons.json, once (the codes redeemed are kept, a line each, in
+		// servers/coupons_redeemed.txt of the data folder, across runs); else "ERR".
 		static string coupon_check(HttpListenerRequest r)
 		{
-			string code = HttpUtility.ParseQueryString(new StreamReader(r.InputStream).ReadToEnd())["coupon"];
+			string code = HttpUtility.ParseQueryString(new StreamReader(r.InputStream).ReadToEnd())["coupon"]?.ToUpperInvariant();
 			var codes = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file("coupons.json")));
-			lock (s_redeemed)
-				return code != null && codes.TryGetValue(code.ToUpperInvariant(), out string key) && s_redeemed.Add(code.ToUpperInvariant()) ? "OK" + key : "ERR";
+			string redeemed = Path.Combine(UnityEngine.Application.dataDir(), "servers", "coupons_redeemed.txt");
+			lock (s_lock)
+			{
+				if (code == null || !codes.TryGetValue(code, out string key) || (File.Exists(redeemed) && Array.IndexOf(File.ReadAllLines(redeemed), code) >= 0)) return "ERR";
+				Directory.CreateDirectory(Path.GetDirectoryName(redeemed));
+				File.AppendAllLines(redeemed, new[] { code });
+				return "OK" + key;
+			}
 		}
 	}
 }
