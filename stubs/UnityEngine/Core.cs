@@ -71,7 +71,7 @@ namespace UnityEngine
 			}
 		}
 		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.0"; } }
+		public static string version { get { return "1.0.0"; } }
 		public static int targetFrameRate { get; set; } = 60;
 		/// <summary>Pages the game opens are printed, as the stand-in's browser.</summary>
 		public static void OpenURL(string url) { Console.WriteLine("open url: " + url); }

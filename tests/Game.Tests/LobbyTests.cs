@@ -93,6 +93,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void a_newer_version_in_the_store_asks_to_update_and_ok_opens_the_store_page()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir);
+				player.m_env["GAME_STORE_VERSION"] = "1.0.1";
+				string output = player.run(PlayerRun.lobby("show CanvasPopup/popupOkCancel", "click CanvasPopup/popupOkCancel/objPopupOkCancel/btnOk", "wait 0.5"));
+				Assert.Contains("txtMsg <Text \"A new version is in the store. Update now?\">", output);
+				Assert.Contains("open url: market://details?id=com.velrovo.hdking", output);
+			}
+		}
+
+		[Fact]
 		public void a_gate_opens_the_stage_whose_pickers_save_and_play_goes_through_loading()
 		{
 			using (var player = new PlayerRun())
