@@ -9,7 +9,7 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		readonly WebReply m_reply;
-		readonly long m_frame = StandIn.Engine.frameCount;
+		readonly float m_made = Time.unscaledTime;
 
 		public WWW(string url)
 		{
@@ -17,7 +17,7 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return !isDone; } }
-		public bool isDone { get { return StandIn.Engine.frameCount > m_frame; } }
+		public bool isDone { get { return Time.unscaledTime > m_made; } }
 		public string error { get { return m_reply.error ?? m_reply.status; } }
 		public byte[] bytes { get { return m_reply.bytes; } }
 		public int size { get { return m_reply.bytes.Length; } }
