@@ -72,6 +72,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void a_newer_version_in_the_store_asks_to_update_and_ok_opens_the_store_page()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir);
+				player.m_env["GAME_STORE_VERSION"] = "1.0.1";
+				string output = player.run(PlayerRun.lobby("show CanvasPopup/popupOkCancel", "click CanvasPopup/popupOkCancel/objPopupOkCancel/btnOk", "wait 0.5"));
+				Assert.Contains("txtMsg <Text \"A new version is in the store. Update now?\">", output);
+				Assert.Contains("open url: market://details?id=com.velrovo.hdking", output);
+			}
+		}
+
+		[Fact]
 		public void a_gate_opens_the_stage_whose_pickers_save_and_play_goes_through_loading()
 		{
 			using (var player = new PlayerRun())
@@ -110,6 +123,19 @@ namespace Game.Tests
 				Assert.Matches(@"itemCards0 <ItemCard>\n[^\n]*\n\s*txtCount <Text ""x\d+"">", output);
 				Assert.Contains("txtCurTrophy <Text \"0/5\">", output);
 				Assert.Matches(@"btnTrophy [^\n]*interactable=False", output);
+			}
+		}
+
+		[Fact]
+		public void a_second_free_chest_within_the_cooldown_is_refused()
+		{
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir);
+				string output = player.run(PlayerRun.lobby("click Canvas/RightBottom/btnFreeChest", "wait 1", "click CanvasPopup/popupItemInfo/root/btnClose",
+					"wait 40", "click Canvas/RightBottom/btnFreeChest", "wait 1", "show Canvas/Top/txtCurGem"));
+				Assert.Contains("not interactable: Canvas/RightBottom/btnFreeChest", output);
+				Assert.Contains("txtCurGem <TextMeshProUGUI \"25\">", output);
 			}
 		}
 
