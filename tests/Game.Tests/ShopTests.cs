@@ -106,7 +106,7 @@ namespace Game.Tests
 				const string PRICE = "show " + ROOM + "btnUpgrade/txtMercenaryNeedGold", UPGRADE = "click " + ROOM + "btnUpgrade";
 				string output = player.run(PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1", PRICE, UPGRADE, PRICE, UPGRADE, PRICE, UPGRADE));
 				Assert.Matches("\"1,500\"[\\s\\S]*\"2,000\"[\\s\\S]*\"2,500\"", output);
-				saved(player.m_dataDir, (globals, data) => Assert.Equal(10000 - 1500 - 2000 - 2500, (int)globals.curGold));
+				GameDomain.saved(player.m_dataDir, (globals, data) => Assert.Equal(10000 - 1500 - 2000 - 2500, (int)globals.curGold));
 			}
 		}
 
