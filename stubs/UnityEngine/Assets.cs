@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 
 namespace UnityEngine
 {
@@ -85,7 +86,10 @@ namespace UnityEngine
 			{
 				f = file(path, ".prefab.json");
 				if (f == null) return type == typeof(Object) ? load_new(path, typeof(TextAsset)) : null;
-				GameObject prefab = StandIn.SceneBuilder.build_prefab(File.ReadAllText(f), Path.GetFileName(path));
+				// A prefab variant, {"base":"<path>"}, is its base's objects; like any loaded asset it takes its own name.
+				string json = File.ReadAllText(f);
+				for (JsonNode b; (b = JsonNode.Parse(json)["base"]) != null; ) json = File.ReadAllText(file((string)b, ".prefab.json"));
+				GameObject prefab = StandIn.SceneBuilder.build_prefab(json, Path.GetFileName(path));
 				return type == typeof(GameObject) || type == typeof(Object) ? prefab : (Object)prefab.GetComponent(type);
 			}
 			if (type == typeof(Sprite)) return new Sprite();
