@@ -7,10 +7,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 16, 17, 19 and 20: a stage from setup to win or lose, through the player from the title's first run.</summary>
+	/// <summary>Jobs 16, 17, 19 and 20: a stage from setup to win or lose, through the player from the title's first run (stage 10 from the lobby).</summary>
 	public class BattleTests
 	{
 		const string SITES = "click scene/scroll/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";
+		const string SITES_10 = "click scene/scroll/sceneRoot/CanvasLevel_10(Clone)/btnSites/btnSite";
 		const string BUILD = "click CanvasPopup/popupSite_build/imgBG/btnBuild";
 		internal const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
 		const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
@@ -18,7 +19,8 @@ namespace Game.Tests
 
 		internal static string[] play(params string[] commands) { return INTO_BATTLE.Concat(commands).ToArray(); }
 		internal static string[] screens(string output) { return output.Split("\n[play]"); }
-		static string[] build(int site, string kind = "AT") { return new[] { SITES + site, BUILD + kind, BUILD + kind, "click CanvasPopup/popupSite_build/btnClose" }; }
+		// A tap beside the closed popup (btnPopupX) frees the sites again.
+		static string[] build(int site, string kind = "AT", string sites = SITES) { return new[] { sites + site, BUILD + kind, BUILD + kind, "click CanvasPopup/btnPopupX" }; }
 		static string[] call_waves(int times) { return Enumerable.Repeat(new[] { START, "wait 5" }, times).SelectMany(x => x).ToArray(); }
 
 		[Fact]
@@ -87,6 +89,25 @@ namespace Game.Tests
 				Assert.Contains("btnNext <Image fillAmount=1> <Button interactable=True>", s[2]);
 				Assert.Contains("waveCount <Text \"0/8\">", s[3]);
 				Assert.Contains("curGems <TextMeshProUGUI \"20\">", s[3]);
+			}
+		}
+
+		[Fact]
+		public void the_first_clear_of_stage_10_brings_the_new_mercenary_before_the_win_and_saves_it()
+		{
+			using (var player = new PlayerRun())
+			{
+				GameDomain.prepare(player.m_dataDir, true, (game, globals, data) => LobbyTests.clear_stages(globals, 3, 3, 3, 3, 3, 3, 3, 3, 3));
+				var c = new List<string> { "click Canvas/canvasMap/area0/gate4", "wait 1", "click CanvasPopup/popupMapSelect/objMainDlg/btnPlay", "wait 8", SPEED, SPEED };
+				foreach (var b in new[] { (5, "AT"), (6, "AT"), (3, "MT"), (2, "AT") }) c.AddRange(build(b.Item1, b.Item2, SITES_10));
+				c.AddRange(new[] { START, "wait 1", "key Escape" });		// the hon tutorial of stage 5 on
+				foreach (int site in new[] { 7, 1, 8, 4 }) c.AddRange(new[] { "wait 15" }.Concat(build(site, "AT", SITES_10)));
+				c.AddRange(new[] { "wait 60", "show CanvasPopup", "click CanvasPopup/popupNewMercenary/btnClose", "wait 1", "show CanvasPopup" });
+				string[] s = screens(player.run(PlayerRun.lobby(c.ToArray())));
+				Assert.Contains("nameMon <Text \"Spearman\">", s[1]);
+				Assert.DoesNotContain("popupWin", s[1]);
+				Assert.Contains("popupWin <PopupWin>", s[2]);
+				LobbyTests.saved(player.m_dataDir, (globals, data) => Assert.Equal(1, (int)data.get_unit_user_data(2, "Mercenary", false).gLv));
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace Game.Tests
 		/// <summary>A data folder whose title run is behind it (the next touch opens the lobby), set up in-process.</summary>
 		static void prepare(string dir, Action<GameDomain, dynamic, dynamic> set = null) { GameDomain.prepare(dir, true, set); }
 
-		static void clear_stages(dynamic globals, params int[] stars)
+		internal static void clear_stages(dynamic globals, params int[] stars)
 		{
 			for (int i = 0; i < stars.Length; i++)
 			{
@@ -51,7 +51,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The saved game, as a new run reads it.</summary>
-		static void saved(string dir, Action<dynamic, dynamic> check)
+		internal static void saved(string dir, Action<dynamic, dynamic> check)
 		{
 			using (var game = new GameDomain(dir))
 			{

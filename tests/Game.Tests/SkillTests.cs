@@ -329,7 +329,7 @@ namespace Game.Tests
 			{
 				dynamic logic = game.instance("KgGameLogic");
 				dynamic globals = game.instance("Globals");
-				globals.m_level = level;		// stage 1's data stands in for the stage, which has none here
+				globals.m_level = level;		// stage 1's battle stands in for the stage
 				logic.m_idCurWave = (int)logic.m_waveCount;
 				logic.gameObject.SendMessage("check_game_end");
 				game.run(2f);
