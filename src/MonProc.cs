@@ -219,13 +219,16 @@ public class MonProc : Agent
 	}
 
 	/// <summary>
-	/// Slows by _fSpeed, or by the fraction _fRate of the speed, for _fTime; a newer slow replaces an older one of its kind.
+	/// Slows by _fSpeed for _fTime; a newer slow of this kind replaces an older one.
 	/// </summary>
 	public IEnumerator co_speed_dec_a_buff(float _fSpeed, float _fTime)
 	{
 		return co_speed_dec(0, _fSpeed, _fTime);
 	}
 
+	/// <summary>
+	/// Slows by the fraction _fRate of the speed for _fTime; a newer slow of this kind replaces an older one.
+	/// </summary>
 	public IEnumerator co_speed_dec_p_buff(float _fRate, float _fTime)
 	{
 		return co_speed_dec(1, _fRate, _fTime);

@@ -59,6 +59,27 @@ public class PopupTowerBuild : PopupBase
 			s_objCheck = null;
 		}
 	}
+	public	static	int		get_price(string _name, string _tag)
+	{
+		KgGameLogic		cLogic = KgGameLogic.instance();
+		ObscuredInt		nPriceGold = TowerInfoLoader.instance().get_data(_name).nBuyGold;
+		float			fPercent = 0;
+
+		if(cLogic.m_dicUpgradeBuff.ContainsKey(_tag))
+		{
+			List<_UpgradeBuff>	list = cLogic.m_dicUpgradeBuff[_tag];
+			for(int i = 0; i < list.Count; i++)
+			{
+				if(list[i].dicStat.ContainsKey("buy_p"))
+				{
+					fPercent += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+				}
+			}
+
+			nPriceGold -= (int)(nPriceGold * fPercent + 0.5f);
+		}
+		return nPriceGold;
+	}
 	#endregion	// [Static External Functions]
 
 	#region [MonoBehaviour Events]
@@ -350,27 +371,6 @@ public class PopupTowerBuild : PopupBase
 	#endregion	// [External Functions]
 
 	#region [Internal Functions]
-	public static int	get_price(string _name, string _tag)
-	{
-		KgGameLogic		cLogic = KgGameLogic.instance();
-		ObscuredInt		nPriceGold = TowerInfoLoader.instance().get_data(_name).nBuyGold;
-		float			fPercent = 0;
-
-		if(cLogic.m_dicUpgradeBuff.ContainsKey(_tag))
-		{
-			List<_UpgradeBuff>	list = cLogic.m_dicUpgradeBuff[_tag];
-			for(int i = 0; i < list.Count; i++)
-			{
-				if(list[i].dicStat.ContainsKey("buy_p"))
-				{
-					fPercent += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
-				}
-			}
-
-			nPriceGold -= (int)(nPriceGold * fPercent + 0.5f);
-		}
-		return nPriceGold;
-	}
 	void	enable_button(Transform _btn, string _name, string _tag)
 	{
 		KgGameLogic		cLogic = KgGameLogic.instance();

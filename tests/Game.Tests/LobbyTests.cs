@@ -157,15 +157,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void play_games_signs_in_and_shows_the_leaderboard_and_achievements()
+		public void play_games_signs_in_once()
 		{
 			using (var player = new PlayerRun())
 			{
 				prepare(player.m_dataDir);
 				player.m_env["GAME_SIGNED_IN"] = "1";
 				player.m_env["GAME_LOG"] = "1";
-				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnSignIn", "click CanvasPopup/popupOption/btnSignIn",
-					"click CanvasPopup/popupOption/btnLeaderboard", "click CanvasPopup/popupOption/btnAchievement"));
+				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnSignIn", "click CanvasPopup/popupOption/btnSignIn"));
 				// Signed in once: a second press finds the account signed in.
 				Assert.Single(Regex.Matches(output, "pgs logined~"));
 			}

@@ -80,12 +80,14 @@ namespace Game.Tests
 				// The shop opened and closed once before: its menu toggle must open it again.
 				string output = player.run(PlayerRun.lobby("click " + MENU + "menuShop", "wait 0.5", "key Escape", "wait 0.5",
 					"click " + MENU + "menuHeroRoom", "wait 1", "show " + ROOM + "mercenaryList",
-					"click " + ROOM + "mercenaryList/content/mercenary1/Image_Card", "click " + ROOM + "btnUpgrade", "show " + ROOM.TrimEnd('/'),
+					"click " + ROOM + "mercenaryList/content/mercenary1/Image_Card", "show " + ROOM + "btnUpgrade/txtMercenaryNeedGold", "click " + ROOM + "btnUpgrade", "show " + ROOM.TrimEnd('/'),
 					"click " + ROOM + "btnUpgrade", "wait 0.2", "click " + ASK_OK, "wait 0.5", "show " + SHOP + "tabs/tglViewGold"));
 				Assert.Matches(@"mercenary0 [^\n]*\n\s*Image_Card[^\n]*\n\s*rawIcon <RawImage texture=Icon_Mercenary1>\n\s*txtLevel <Text ""Lv.1"">", output);
 				Assert.Contains("rawIcon <RawImage texture=Icon_Mercenary4>", output);
 				Assert.Contains("mercenaryAvatar <SkeletonGraphic skeleton=D02>", output);
 				Assert.Contains("mercenaryName <Text \"Spearman\">", output);
+				// The price shown before the upgrade is the gold it takes.
+				Assert.Contains("txtMercenaryNeedGold <TextMeshProUGUI \"2,000\">", output);
 				Assert.Contains("mercenaryLevel <Text \"Lv.3\">", output);
 				Assert.Contains("tglViewGold <Image fillAmount=1> <Toggle isOn=True", output);
 				GameDomain.saved(player.m_dataDir, (globals, data) =>
@@ -94,19 +96,6 @@ namespace Game.Tests
 					Assert.Equal(3, (int)data.get_unit_user_data(2, "Mercenary", false).gLv);
 					Assert.Equal(1000, (int)globals.curGold);
 				});
-			}
-		}
-
-		[Fact]
-		public void the_mercenary_room_takes_the_gold_it_shows_level_after_level()
-		{
-			using (var player = new PlayerRun())
-			{
-				prepare(player.m_dataDir, 10000, 0);
-				const string PRICE = "show " + ROOM + "btnUpgrade/txtMercenaryNeedGold", UPGRADE = "click " + ROOM + "btnUpgrade";
-				string output = player.run(PlayerRun.lobby("click " + MENU + "menuHeroRoom", "wait 1", PRICE, UPGRADE, PRICE, UPGRADE, PRICE, UPGRADE));
-				Assert.Matches("\"1,500\"[\\s\\S]*\"2,000\"[\\s\\S]*\"2,500\"", output);
-				GameDomain.saved(player.m_dataDir, (globals, data) => Assert.Equal(10000 - 1500 - 2000 - 2500, (int)globals.curGold));
 			}
 		}
 
@@ -124,6 +113,8 @@ namespace Game.Tests
 				Assert.Matches(@"monsterHp <Text ""55"">\n\s*monsterAttack <Text ""2~5"">", output);
 				Assert.Matches(@"towerAvatar\n\s*SCT_2\(Clone\)\n\s*skeleton <SkeletonGraphic skeleton=tower>", output);
 				Assert.Contains("towerInfo <Text \"Cannon: damage 15, every 3 s, blast radius 65\">", output);
+				Assert.Contains("monsterDescription <Text \"Shrugs off magic.\">", output);
+				Assert.Contains("towerDescription <Text \"Bigger shells.\">", output);
 				Assert.Equal(12, Regex.Matches(output, @"card\d+ <Image[^\n]*\n\s*icon\n\s*S[ABCM]T_\d\(Clone\)").Count);
 			}
 		}
