@@ -11,6 +11,7 @@ namespace Game.Tests
 	{
 		const string SITES = "click scene/scroll/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";
 		const string SITES_10 = "click scene/scroll/sceneRoot/CanvasLevel_10(Clone)/btnSites/btnSite";
+		const string SITES_11 = "click scene/scroll/sceneRoot/CanvasLevel_11(Clone)/btnSites/btnSite";
 		const string BUILD = "click CanvasPopup/popupSite_build/imgBG/btnBuild";
 		internal const string START = "click Canvas/boundary/Button_FollowStart(Clone)";
 		const string SPEED = "click Canvas/Menu_Root/dlgTop/btnSpeed";
@@ -49,26 +50,36 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void a_site_builds_a_previewed_tower_a_locked_site_opens_for_gold_and_a_tower_upgrades_and_sells()
+		public void on_stage_11_a_previewed_tower_builds_upgrades_to_grade_4_fires_and_sells_and_a_locked_site_opens_for_gold()
 		{
 			using (var player = new PlayerRun())
 			{
-				const string TOWER = "click scene/scroll/sceneRoot/touch/";
-				string[] s = screens(player.run(play(SITES + 3, BUILD + "AT", "show", BUILD + "AT", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
-					TOWER + "AT_1/ui/btnTower", "show CanvasPopup/popupSite_upgrade", "click CanvasPopup/popupSite_upgrade/btnUpgrade", "wait 1",
-					TOWER + "AT_2/ui/btnTower", "show CanvasPopup/popupSite_upgrade", "click CanvasPopup/popupSite_upgrade/btnSell", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
-					SITES + 4, "show CanvasPopup/popupSite_repair", "click CanvasPopup/popupSite_repair/btnRepair", "wait 1", "show", SPEED, SPEED, START, "wait 30", "show Canvas/Menu_Root/dlgTop/Gold")));
-				Assert.Contains("textArcherInfo <TextMeshProUGUI \"Archer: damage 4, every 0.8 s\">", s[1]);
-				Assert.Matches("AT_1 <ArcherTower>\\s+skeletonUnit <SkeletonAnimation>\\s+imgArea", s[1]);
-				Assert.Contains("textGold <Text \"150\">", s[2]);
-				Assert.Contains("txtPrice <Text \"110\">", s[3]);
-				Assert.Contains("txtPrice <Text \"130\">", s[4]);
-				Assert.Contains("textGold <Text \"170\">", s[5]);
-				Assert.Contains("txtPrice <Text \"100\">", s[6]);
-				Assert.Contains("Img_Site <SpriteRenderer sprite=Site_On>", s[7]);
-				Assert.Contains("textGold <Text \"70\">", s[7]);
-				Assert.DoesNotContain("AT_2 <ArcherTower>", s[7]);
-				Assert.DoesNotContain("textGold <Text \"70\">", s[8]);
+				GameDomain.prepare(player.m_dataDir, true, (game, globals, data) => LobbyTests.clear_stages(globals, 3, 3, 3, 3, 3, 3, 3, 3, 3, 3));
+				const string TOWER = "click scene/scroll/sceneRoot/touch/", MENU = "show CanvasPopup/popupSite_upgrade", UPGRADE = "click CanvasPopup/popupSite_upgrade/btnUpgrade";
+				var c = new List<string> { "click Canvas/canvasMap/area2/gate0", "wait 1", "click CanvasPopup/popupMapSelect/objMainDlg/btnPlay", "wait 8", "show CanvasPopup/popupOkCancel",
+					"click CanvasPopup/popupOkCancel/popupOk/btnOk", "wait 1", SITES_11 + 3, BUILD + "AT", "show", BUILD + "AT", "wait 1", "show Canvas/Menu_Root/dlgTop/Gold",
+					TOWER + "AT_1/ui/btnTower", MENU, UPGRADE, "wait 1", TOWER + "AT_2/ui/btnTower", MENU, UPGRADE, "wait 1", SPEED, SPEED, START, "wait 1", "key Escape" };
+				// Waves called early pay the gold for grade 4 while monsters are still on the road.
+				c.AddRange(call_waves(5));
+				c.AddRange(new[] { TOWER + "AT_3/ui/btnTower", MENU, UPGRADE });
+				c.AddRange(Enumerable.Repeat(new[] { "wait 0.3", "show scene/scroll/sceneRoot/battle" }, 5).SelectMany(x => x));
+				c.AddRange(new[] { TOWER + "AT_4/ui/btnTower", MENU, "click CanvasPopup/popupSite_upgrade/btnSell", "wait 1",
+					SITES_11 + 5, "show CanvasPopup/popupSite_repair", "click CanvasPopup/popupSite_repair/btnRepair", "wait 1", "show scene/scroll/sceneRoot" });
+				string[] s = screens(player.run(PlayerRun.lobby(c.ToArray())));
+				Assert.Contains("txtMsg <Text \"Grade 4 towers are now open.\">", s[1]);
+				Assert.Contains("textArcherInfo <TextMeshProUGUI \"Archer: damage 4, every 0.8 s\">", s[2]);
+				Assert.Matches("AT_1 <ArcherTower>\\s+skeletonUnit <SkeletonAnimation>\\s+imgArea", s[2]);
+				Assert.Contains("textGold <Text \"320\">", s[3]);
+				Assert.Contains("txtPrice <Text \"110\">", s[4]);
+				Assert.Contains("txtPrice <Text \"160\">", s[5]);
+				Assert.Matches("btnUpgrade <Image fillAmount=1> <Button interactable=True>\\s+txtPrice <Text \"220\">", s[6]);
+				Assert.Contains(s.Skip(7).Take(5), screen => screen.Contains("blt_arrow_4 <BltArrow>"));
+				// The last grade offers no upgrade; it sells for its own price.
+				Assert.DoesNotContain("btnUpgrade", s[12]);
+				Assert.Contains("txtPrice <Text \"390\">", s[12]);
+				Assert.Contains("txtPrice <Text \"150\">", s[13]);
+				Assert.Contains("Img_Site <SpriteRenderer sprite=Site_On>", s[14]);
+				Assert.DoesNotContain("AT_4 <ArcherTower>", s[14]);
 			}
 		}
 
@@ -79,9 +90,11 @@ namespace Game.Tests
 			{
 				const string SOLDIER = "where scene/scroll/sceneRoot/battle/war1";
 				string output = player.run(play(build(3, "BT").Concat(new[] { "wait 3", "click scene/scroll/sceneRoot/touch/BT_1/ui/btnTower",
-					"click CanvasPopup/popupSite_upgrade/btnRallyPoint", "touch 740 270", "wait 2", SOLDIER, "touch 392 380", "wait 3", SOLDIER }).ToArray()));
+					"show CanvasPopup/popupSite_upgrade", "click CanvasPopup/popupSite_upgrade/btnRallyPoint", "touch 740 270", "wait 2", SOLDIER, "touch 392 380", "wait 3", SOLDIER }).ToArray()));
 				// The road at 100 -90 is out of reach: the soldiers stay by the tower; at -248 20 it is near: they go there.
 				Assert.Matches("war1 at -2\\d\\d [6-9]\\d\\s+\\S*war1 at -2[2-7]\\d [1-5]\\d", output);
+				// Stage 1 allows grade 1 only: the menu offers no upgrade.
+				Assert.DoesNotContain("btnUpgrade", output);
 			}
 		}
 

@@ -115,7 +115,7 @@ namespace Game.Tests
 				Assert.Contains("towerInfo <Text \"Cannon: damage 15, every 3 s, blast radius 65\">", output);
 				Assert.Contains("monsterDescription <Text \"Shrugs off magic.\">", output);
 				Assert.Contains("towerDescription <Text \"Bigger shells.\">", output);
-				Assert.Equal(12, Regex.Matches(output, @"card\d+ <Image[^\n]*\n\s*icon\n\s*S[ABCM]T_\d\(Clone\)").Count);
+				Assert.Equal(16, Regex.Matches(output, @"card\d+ <Image[^\n]*\n\s*icon\n\s*S[ABCM]T_\d\(Clone\)").Count);
 			}
 		}
 
