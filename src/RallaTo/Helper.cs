@@ -54,7 +54,7 @@ public static class Helper
 
 			client.Port = 587;
 			client.Credentials = new NetworkCredential("crashreport@studio", (string)s1 + k1 + (string)s0 + (string)s2) as ICredentialsByHost;
-			client.EnableSsl = false;
+			client.EnableSsl = true;
 
 			s_sendComplete = false;
 
