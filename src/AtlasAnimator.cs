@@ -136,11 +136,11 @@ public class AtlasAnimator : MonoBehaviour
         // to fade out
         if ( null != m_imgPic )
         {
-            m_imgPic.DOFade(0, 0.3f).OnComplete( () => { m_bQuitAni = true; } );
+            m_imgPic.DOFade(0, 0.3f).SetId(m_tagTween).OnComplete( () => { m_bQuitAni = true; } );
         }
         else
         {
-            m_sprPic.DOFade(0, 0.3f).OnComplete(()=> { m_bQuitAni = true; } );
+            m_sprPic.DOFade(0, 0.3f).SetId(m_tagTween).OnComplete(()=> { m_bQuitAni = true; } );
         }
 
     }
@@ -213,11 +213,11 @@ public class AtlasAnimator : MonoBehaviour
         // make to not-showed
         if( null != m_imgPic )
         {
-            m_imgPic.DOFade(0, 0.3f).OnComplete( ()=> { m_imgPic.enabled = false; } );
+            m_imgPic.DOFade(0, 0.3f).SetId(m_tagTween).OnComplete( ()=> { m_imgPic.enabled = false; } );
         }
         else
         {
-            m_sprPic.DOFade(0,0.3f).OnComplete(()=> { m_sprPic.enabled = false; } );
+            m_sprPic.DOFade(0,0.3f).SetId(m_tagTween).OnComplete(()=> { m_sprPic.enabled = false; } );
         }
     }
 

@@ -388,6 +388,7 @@ public class CpManager : StaticObject
 
 		if (www.size == 0)
 		{
+			www.Dispose();
 			yield break;
 		}
 

@@ -35,5 +35,6 @@ public class JSONLoader : MonoBehaviour
             // Overwrites any earlier copy; the temporary cache may be cleared by the system.
             System.IO.File.WriteAllBytes(Application.temporaryCachePath + "/topic_push.json", imageByte);
         }
+        wwwObject.Dispose();
     }
 }

@@ -90,6 +90,7 @@ public class PopupCoupon : PopupBase
     {
         if (this.m_text.text.Length == 8)
         {
+            this.StartCoroutine(this.co_check_event_coupon());
             return;
         }
 
@@ -124,6 +125,7 @@ public class PopupCoupon : PopupBase
         if (awWWW.isError == true)
         {
             Debug.Log(awWWW.error);
+            awWWW.Dispose();
             this.m_inputMode = true;
             this.m_button.SetActive(true);
             this.m_wait.SetActive(false);
@@ -134,6 +136,7 @@ public class PopupCoupon : PopupBase
 
         {
             string result = awWWW.downloadHandler.text;
+            awWWW.Dispose();
             if (result.Substring(0, 2) == "OK")
             {
                 string key = result.Substring(2);
@@ -195,7 +198,7 @@ public class PopupCoupon : PopupBase
 
         if (m_eventCoupon.ContainsKey(inputCode))
         {
-            if (DataManager.instance().m_userData.m_coupon.ContainsKey("ECoupon_" + inputCode))
+            if (DataManager.instance().m_userData.m_coupon.ContainsKey("ECoupon_" + m_eventCoupon[inputCode].group))
             {
                 PopupOkCancel.instance().show_msg_popup(LocalTextLoader.instance().get_string("not_match_coupon"), gameObject, false, "notMatchCoupon", m_root);
             }

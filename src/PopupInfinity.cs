@@ -395,7 +395,7 @@ public class PopupInfinity : PopupBase
 		}
 
 		m_txtTitle.text = LocalTextLoader.instance().get_string(m_mode + "_title");
-		m_txtInfo[index].text = string.Format(LocalTextLoader.instance().get_string("infinity_info"), m_waveRecord, m_score);
+		m_txtInfo[index].text = string.Format(LocalTextLoader.instance().get_string(m_mode + "_info"), m_waveRecord, m_score);
 		m_txtRecord.text = string.Format(LocalTextLoader.instance().get_string("infinity_record"), m_waveRecord);
 
 		m_selectedHeroIndex.Clear();
@@ -1071,7 +1071,7 @@ public class PopupInfinity : PopupBase
 		{
 			expSlider.gameObject.SetActive(true);
 
-			expSlider.value = ((int)user.gLv / 10);
+			expSlider.value = ((int)user.gLv / 10f);
 		}
 	}
 
@@ -1402,7 +1402,7 @@ public class PopupInfinity : PopupBase
 		{
 			expSlider.gameObject.SetActive(true);
 
-			expSlider.value = ((int)user.gLv / 10);
+			expSlider.value = ((int)user.gLv / 10f);
 		}
 	}
 
@@ -1512,7 +1512,7 @@ public class PopupInfinity : PopupBase
 			if(null != expSlider)
 			{
 				expSlider.gameObject.SetActive(true);
-				expSlider.value = ((int)unitData.gLv / 10);
+				expSlider.value = ((int)unitData.gLv / 10f);
 			}
 		}
 

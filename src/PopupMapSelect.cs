@@ -1271,9 +1271,8 @@ public class PopupMapSelect : PopupBase
 		if (imgSlider != null)
 		{
 			imgSlider.gameObject.SetActive(true);
-			// Integer division, so levels 0 to 9 give 0 and level 10 or more give 1 or above. The
-			// bar reads empty or full.
-			imgSlider.value = (int)data.gLv / 10;
+			// Level 10 is the cap, so the bar fills a tenth a level.
+			imgSlider.value = (int)data.gLv / 10f;
 
 		}
 	}
@@ -1586,7 +1585,7 @@ public class PopupMapSelect : PopupBase
 		if (imgSlider != null)
 		{
 			imgSlider.gameObject.SetActive(true);
-			imgSlider.value = (int)data.gLv / 10;
+			imgSlider.value = (int)data.gLv / 10f;
 
 		}
 	}
@@ -1697,7 +1696,7 @@ public class PopupMapSelect : PopupBase
 				if (imgSlider != null)
 				{
 					imgSlider.gameObject.SetActive(true);
-					imgSlider.value = (int)userData.gLv / 10;
+					imgSlider.value = (int)userData.gLv / 10f;
 				}
 			}
 		}

@@ -127,7 +127,7 @@ public class PopupMercenaryRoom : PopupBase
   /// </summary>
   public void on_btn_mercenary_clicked()
   {
-    int motionIndex = UnityEngine.Random.Range(0, m_listMercenaryMotion.Count - 1);
+    int motionIndex = UnityEngine.Random.Range(0, m_listMercenaryMotion.Count);
     m_mercenaryAvatar.AnimationState.SetAnimation(0, m_listMercenaryMotion[motionIndex], false);
     m_mercenaryAvatar.AnimationState.AddAnimation(0, "idle", true, 0f);
   }
@@ -360,6 +360,10 @@ public class PopupMercenaryRoom : PopupBase
       {
         m_mercenaryBow.SetActive(false);
       }
+    }
+    else
+    {
+      m_mercenaryBow.SetActive(false);
     }
     
     //defence

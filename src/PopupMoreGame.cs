@@ -194,7 +194,7 @@ public class PopupMoreGame : PopupBase {
     {
       // Each pick is removed from the pool, so no app is picked twice. A rejected pick retries the
       // same slot through i--.
-      int nRand = Random.Range( 0, lTemp.Count-1 );
+      int nRand = Random.Range( 0, lTemp.Count );
       int nIndex = lTemp[nRand];
 
       IDictionary target = lApp[nIndex] as IDictionary;
@@ -379,6 +379,8 @@ public class PopupMoreGame : PopupBase {
     }
     if( 0 == www.size )
     {
+      www.Dispose();
+      www = null;
       m_loadFailured = true;
       yield break;
     }

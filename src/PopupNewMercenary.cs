@@ -48,7 +48,7 @@ public class PopupNewMercenary : PopupBase
 	
 	public void on_btn_mon_clicked()
 	{
-		int motionIndex = Random.Range(0, m_listHonMotion.Count - 1);
+		int motionIndex = Random.Range(0, m_listHonMotion.Count);
 		m_spineMon.AnimationState.SetAnimation(0, m_listHonMotion[motionIndex], false);
 		m_spineMon.AnimationState.AddAnimation(0, "idle", true, 0f);
 	}

@@ -230,8 +230,13 @@ public class PopupOkCancel : PopupBase
 		}
 		if( m_objCurPopup )
 		{
+			if( PopupManager.instance() )
+			{
+				PopupManager.instance().on_close_one_popup( false );
+			}
 			m_objCurPopup.SetActive( false );
 		}
+		m_objCurPopup = null;
 		m_blocker.gameObject.SetActive( false );
 	}
 }

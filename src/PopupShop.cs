@@ -725,7 +725,7 @@ public class PopupShop : PopupBase
 
 	public void on_btn_hero_clicked()
 	{
-		int rndAni = UnityEngine.Random.Range(0, m_listHeroMotion.Count - 1);
+		int rndAni = UnityEngine.Random.Range(0, m_listHeroMotion.Count);
 		m_avatar.AnimationState.SetAnimation(0, m_listHeroMotion[rndAni], false);
 		// Idle is queued to loop once the random motion finishes.
 		m_avatar.AnimationState.AddAnimation(0, "idle", true, 0f);

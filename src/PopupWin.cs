@@ -67,8 +67,12 @@ public class PopupWin : PopupBase
 		}
 
 		// StartCoroutine below needs an active object, so callers can open the popup through
-		// on_start.
-		gameObject.SetActive(true);
+		// on_start. Activating it runs on_start again through OnEnable, which starts the stars.
+		if (!gameObject.activeSelf)
+		{
+			gameObject.SetActive(true);
+			return;
+		}
 
 		for (int i = 0; i < m_spineCard.Length; ++i)
 		{

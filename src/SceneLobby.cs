@@ -446,7 +446,7 @@ public class SceneLobby : MonoBehaviour {
             Debug.Log(www.error);
             www.Dispose();
 
-            int rand = UnityEngine.Random.Range(0, 1);
+            int rand = UnityEngine.Random.Range(0, 2);
             if (rand == 0) {
                 url = "https://docs.google.com/uc?id=FILE_ID_1";
             }

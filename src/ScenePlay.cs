@@ -1917,7 +1917,7 @@ public class ScenePlay : MonoBehaviour
         // Ten relative yoyo loops of 0.2 s pulse the heart for 2 s.
         imgHeart.transform.DOScale(0.3f, 0.2f).SetRelative(true).SetLoops(10, LoopType.Yoyo);
 
-        int nCnt = 1;
+        int nCnt = 0;
         Text txtValue = GameObject.Find("Canvas/Menu_Root/dlgTop/Life_Star/Text_Value").GetComponent<Text>();
         // The shown number counts up every 0.1 s. m_curGameLife is raised by nAddCount only after
         // the count finishes.

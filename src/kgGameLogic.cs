@@ -1893,7 +1893,7 @@ public class KgGameLogic : MonoBehaviour
     {
         yield return StartCoroutine(co_wait_for_time());
 
-        if (null == arrow || null == arrow.m_target || arrow.m_target.is_dead() && false == arrow.m_target.m_isUnAttackable)
+        if (null == arrow || null == arrow.m_target || arrow.m_target.is_dead() || arrow.m_target.m_isUnAttackable)
         {
             arrow.release(0);
             yield break;

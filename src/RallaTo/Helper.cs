@@ -539,7 +539,7 @@ public static class Helper
 		string stackTrace = UnityEngine.StackTraceUtility.ExtractStackTrace();
 		for (; skipLine > 0; --skipLine)
 		{
-			var idx = stackTrace.IndexOf(Environment.NewLine, 0);
+			var idx = stackTrace.IndexOf('\n', 0);
 			if (idx != -1)
 			{
 				stackTrace = stackTrace.Substring(idx + 1);

@@ -3,7 +3,7 @@ using StandIn.Web;
 
 namespace UnityEngine.Networking
 {
-	public class UnityWebRequest
+	public class UnityWebRequest : System.IDisposable
 	{
 		string m_url;
 		WWWForm m_form;
@@ -28,6 +28,10 @@ namespace UnityEngine.Networking
 		public bool isError { get { return m_reply != null && m_reply.error != null; } }
 		public string error { get { return m_reply?.error; } }
 		public DownloadHandler downloadHandler { get { return new DownloadHandler(m_reply?.bytes ?? new byte[0]); } }
+
+		public void Dispose()
+		{
+		}
 	}
 
 	public class DownloadHandler
