@@ -149,7 +149,8 @@ public class AMap : MonoBehaviour
     /// <summary>
     /// Foot of the perpendicular from vO onto the line through vA and vB, found from
     /// slope-intercept forms. For A(0,0), B(2,2) and O(2,0): slopes 1 and -1, intercepts 0 and 2,
-    /// giving x = 2/2 = 1 and the point (1,1).
+    /// giving x = 2/2 = 1 and the point (1,1). A vertical or horizontal line has no such slope,
+    /// so its foot is taken straight across.
     /// </summary>
     public Vector2 get_intersect_point(Vector2 vA, Vector2 vB, Vector2 vO)
     {
@@ -157,6 +158,10 @@ public class AMap : MonoBehaviour
 
         float aa = vB.x - vA.x;
         float bb = vB.y - vA.y;
+        if (aa == 0)
+            return new Vector2(vA.x, vO.y);
+        if (bb == 0)
+            return new Vector2(vO.x, vA.y);
         float aSlop = bb / aa;
         float bSlop = -aa / bb;
         float aB = vA.y - (aSlop * vA.x);

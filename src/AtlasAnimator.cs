@@ -112,6 +112,7 @@ public class AtlasAnimator : MonoBehaviour
     {
         // set parameters
         m_idxCurrent = 0;
+        m_bQuitAni = false;
         // This overwrites the inspector loop flag. A bare call plays the animation once.
         m_isLoop = isLoop;
 

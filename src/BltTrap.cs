@@ -91,7 +91,7 @@ public class BltTrap : Agent
 
 		m_data = FighterInfoLoader.instance().get_data(_avatar);
 		m_unitStat = m_data.stat;
-		m_unitStat.copy_data(ref m_curData, (int)m_nLevel);
+		m_unitStat.copy_data(ref m_curData, _level);
 		m_unitInfo = m_data.info;
 		m_unitInfo.reset_data(_level);
 		m_skill = m_unitInfo.arrSkills[_skillId];

@@ -383,12 +383,17 @@ public class CpManager : StaticObject
 			if(www.error != null)
 				Debug.Log(www.error);
 			www.Dispose();
+			// A failed image leaves the count, so the others can still turn the promotion on.
+			if (--m_loadingCount > 0 && m_loadingCount == m_loadedCount)
+				isCrossOn = true;
 			yield break;
 		}
 
 		if (www.size == 0)
 		{
 			www.Dispose();
+			if (--m_loadingCount > 0 && m_loadingCount == m_loadedCount)
+				isCrossOn = true;
 			yield break;
 		}
 

@@ -219,9 +219,12 @@ public class DataManager : StaticObject
             return;
 
         BinaryFormatter formatter = new BinaryFormatter();
-        FileStream f = File.Open(Application.persistentDataPath + "/userData.dat", FileMode.Open);
-        m_secureData = (UserSecureData)formatter.Deserialize(f);
-        f.Close();
+        // A file that does not read back counts as none: the start seeds a new install.
+        using (FileStream f = File.Open(Application.persistentDataPath + "/userData.dat", FileMode.Open))
+        {
+            try { m_secureData = (UserSecureData)formatter.Deserialize(f); }
+            catch (Exception) { }
+        }
     }
 
     public void load_user_data1()

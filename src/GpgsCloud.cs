@@ -316,12 +316,10 @@ public class GpgsCloud
         {
             savedGameClient.ShowSelectSavedGameUI(user.userName + "'s saves", maxSaves, showCreateSaveUI, showDeleteSaveUI, (SelectUIStatus status, ISavedGameMetadata saveGame) =>
             {
-                // Any status other than a selection reopens the picker, so it closes only after a
-                // save is chosen.
+                // Any status other than a selection (a cancel or an error) closes the picker
+                // without a save.
                 if (status != SelectUIStatus.SavedGameSelected)
                 {
-                    //User did not pick a saved game show the UI again
-                    ShowSaveSystemUI(user, callback);
                     return;
                 }
 

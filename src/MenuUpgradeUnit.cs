@@ -67,7 +67,7 @@ public class MenuUpgradeUnit : MonoBehaviour
 		// Slot i shows skills[i+1], because skills[0] is the base slot. Slots without a skill
 		// become empty locks.
 		for (int i = 0; i < m_upgradeSkills.Length; i++) {
-			if( m_upgradeInfo.skills.Count > i+1 || true == bOpen ) {
+			if( m_upgradeInfo.skills.Count > i+1 ) {
 				UpgradeUserData _upgradeUserData2 = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i+1].id, m_upgradeInfo.type);
 
 				if( null == _upgradeUserData2 ) {

@@ -118,7 +118,7 @@ public class PopupCoupon : PopupBase
         WWWForm form = new WWWForm();
         form.AddField("coupon", this.m_text.text);
 
-        UnityWebRequest awWWW = UnityWebRequest.Post("http://coupon-server.example:33364/GameData/CouponCheck.aspx", form);
+        UnityWebRequest awWWW = UnityWebRequest.Post("https://coupon-server.example:33364/GameData/CouponCheck.aspx", form);
         awWWW.timeout = 5;
         yield return awWWW.Send();
 

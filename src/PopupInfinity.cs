@@ -1585,7 +1585,7 @@ public class PopupInfinity : PopupBase
 				btnUnit.interactable = true;
 		}
 		
-		for(; idx < 3; ++idx)
+		for(; idx < m_selectHonSlot2.Length; ++idx)
 		{
 			lock_hon_slot(idx);
 		}

@@ -75,7 +75,7 @@ public class PopupItemInfo : PopupBase
 	{		
 		if (!GoogleAdMob.instance().IsLoadedInterstitial)
 		{
-			LoadScene.instance().on_lobby_scene();
+			PopupManager.instance().on_close_one_popup(false);
 			yield break;
 		}
 

@@ -725,7 +725,7 @@ public class PopupMapSelect : PopupBase
 			_SubReward reward = group.subItem[i];
 			if(reward.type == "Money")
 			{
-				str += LocalTextLoader.instance().get_string(string.Format("map_random_item_gold", reward.count, reward.max));
+				str += string.Format(LocalTextLoader.instance().get_string("map_random_item_gold"), reward.count, reward.max);
 			}
 			else if (reward.type == "Food")
 			{
@@ -1722,8 +1722,8 @@ public class PopupMapSelect : PopupBase
 	private void update_hon_2()
 	{
 		int idx = 0;
-		// Fills at most four hon slots, as many as m_honSoltCount allows. The remaining slots up
-		// to index 2 are locked.
+		// Fills at most four hon slots, as many as m_honSoltCount allows. The remaining slots are
+		// locked.
 		for (; idx < m_honSoltCount && idx < 4; ++idx)
 		{
 			int honIdx = Globals.instance().get_hon_index(idx);
@@ -1766,7 +1766,7 @@ public class PopupMapSelect : PopupBase
 				btnSelect.interactable = true;
 		}
 
-		for (; idx < 3; ++idx)
+		for (; idx < m_selectHonSlot2.Length; ++idx)
 			lock_hon_slot(idx);
 	}
 

@@ -193,7 +193,12 @@ public class PopupMoreGame : PopupBase {
     for( int i = 0; i < m_rawAppIcon.Length; ++i )
     {
       // Each pick is removed from the pool, so no app is picked twice. A rejected pick retries the
-      // same slot through i--.
+      // same slot through i--. With the pool spent before every slot is filled, the popup stops.
+      if( lTemp.Count == 0 )
+      {
+        Invoke( "on_stop_download", 0.0f );
+        yield break;
+      }
       int nRand = Random.Range( 0, lTemp.Count );
       int nIndex = lTemp[nRand];
 

@@ -156,12 +156,14 @@ public class PopupOkCancel : PopupBase
 	public void on_btn_ok()
 	{
 		Helper.tween_scale( m_objCurPopup.transform, m_objCurPopup.transform.transform.localScale.x, 0.01f, 0.08f, DG.Tweening.Ease.Linear );
+		StopAllCoroutines();
 		StartCoroutine( co_finalize_popup( true ) );
 	}
 
 	public void on_btn_cancel()
 	{
 		Helper.tween_scale( m_objCurPopup.transform, m_objCurPopup.transform.transform.localScale.x, 0.01f, 0.08f, DG.Tweening.Ease.Linear );
+		StopAllCoroutines();
 		StartCoroutine( co_finalize_popup( false ) );
 	}
 
@@ -183,22 +185,28 @@ public class PopupOkCancel : PopupBase
 
     m_blocker.gameObject.SetActive(false);
 
+    // The callbacks are cleared before either runs, so a popup that one opens keeps its own.
+    ClosedDelegate callbackOK = m_callbackOK;
+    ClosedDelegate callbackCancel = m_callbackCancel;
+    m_callbackOK = null;
+    m_callbackCancel = null;
+
     // Callbacks take precedence. SendMessage is used only when neither is set, and
     // DontRequireReceiver avoids an error when the caller has no handler.
-    if( m_callbackOK != null || m_callbackCancel != null )
+    if( callbackOK != null || callbackCancel != null )
     {
       if( isOK )
       {
-        if( m_callbackOK != null )
+        if( callbackOK != null )
         {
-          m_callbackOK();
+          callbackOK();
         }
       }
       else
       {
-        if( m_callbackCancel != null )
+        if( callbackCancel != null )
         {
-          m_callbackCancel();
+          callbackCancel();
         }
       }
     }
@@ -213,9 +221,6 @@ public class PopupOkCancel : PopupBase
         m_objCaller.SendMessage("on_popup_closed_cancel", SendMessageOptions.DontRequireReceiver);
       }
     }
-
-    m_callbackOK = null;
-    m_callbackCancel = null;
   }
 
 	/// <summary>

@@ -490,8 +490,9 @@ public class SceneLobby : MonoBehaviour {
 
         www.Dispose();
 
-        DateTime curTime = DateTime.UtcNow;
-        DateTime.TryParse(serverTime, out curTime);
+        DateTime curTime;
+        if (!DateTime.TryParse(serverTime, out curTime))
+            curTime = DateTime.UtcNow;
 
         // Dates become yyyyMMdd integers, so a later day always compares as a larger number across
         // month and year boundaries.
@@ -688,8 +689,13 @@ public class SceneLobby : MonoBehaviour {
         if (result) {
             Debug.Log("pgs logined~");
 
-            GooglePlayGames.BasicApi.LeaderboardScoreData score = new GooglePlayGames.BasicApi.LeaderboardScoreData("LEADERBOARD_ID");
-            Globals.instance().m_infinityHighScore = (ObscuredLong) score.PlayerScore.value;
+            // The player's score comes loaded from the service; a player with none keeps the local one.
+            GooglePlayGames.PlayGamesPlatform.Instance.LoadScores("LEADERBOARD_ID", GooglePlayGames.BasicApi.LeaderboardStart.PlayerCentered, 1,
+                GooglePlayGames.BasicApi.LeaderboardCollection.Public, GooglePlayGames.BasicApi.LeaderboardTimeSpan.AllTime, (score) => {
+                if (score.PlayerScore != null) {
+                    Globals.instance().m_infinityHighScore = (ObscuredLong) score.PlayerScore.value;
+                }
+            });
         }
         else {
             Debug.Log("pgs login failed! : " + errorMessage);
@@ -810,6 +816,7 @@ public class SceneLobby : MonoBehaviour {
             // This resets to "0" so the next claim goes through the ad path again.
             DataManager.instance().m_userData.m_seure["FreeChest"] = "0";
             DataManager.instance().save_etc_data3(true);
+            m_cover.SetActive(false);
         }
     }
 

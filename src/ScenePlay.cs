@@ -1578,6 +1578,11 @@ public class ScenePlay : MonoBehaviour
 
 			m_spineHonCost.gameObject.SetActive (true);
 
+			// A pending tick is replaced, so only one regeneration runs.
+			if(m_tweenHonCost != null)
+			{
+				m_tweenHonCost.Kill (false);
+			}
 			m_tweenHonCost = DOVirtual.DelayedCall(offset, () =>
             {
 				Invoke("on_increase_hon_cost", 0f);
@@ -1638,6 +1643,11 @@ public class ScenePlay : MonoBehaviour
 		}
 
 		m_honCost += _cost;
+		// A refund never lifts the pool above 7 either.
+		if (m_honCost > 7)
+		{
+			m_honCost = 7;
+		}
 		m_spineHonCost.transform.localPosition = new Vector3 (-175 + (m_honCost * 39), 0f);
 
 		update_hon_cost_ui ();
@@ -2109,6 +2119,7 @@ public class ScenePlay : MonoBehaviour
             // ad.
             DataManager.instance().m_userData.m_seure["FreeChest"] = "0";
             DataManager.instance().save_etc_data3();
+            m_cover.SetActive(false);
         }
     }
 

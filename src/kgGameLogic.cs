@@ -3566,7 +3566,7 @@ public class KgGameLogic : MonoBehaviour
             {
                 int idPath = pathGroup[0];
                 Transform[] path = AMap.instance().get_path_points(idPath);
-                Vector3 finalPos = path[path.Length - 1].localPosition;
+                Vector3 finalPos = path[path.Length - 1].localPosition * 1.25f;
                 kill_monster_at_point(finalPos);
             }
         }
@@ -3591,7 +3591,7 @@ public class KgGameLogic : MonoBehaviour
                 int idPath = pathGroup[0];
                 Transform[] path = AMap.instance().get_path_points(idPath);
                 // This uses the second-to-last point, so each path needs at least two points.
-                Vector3 pos = path[path.Length-2].localPosition;
+                Vector3 pos = path[path.Length-2].localPosition * 1.25f;
 
                 StartCoroutine(co_fire_super_bomb(5, pos));
             }

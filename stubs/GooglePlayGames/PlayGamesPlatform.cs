@@ -77,9 +77,14 @@ namespace GooglePlayGames
 				Debug.Log("Play Games leaderboards: " + string.Join(", ", reportedScores.GroupBy(s => s.board).Select(g => g.Key + " " + g.Max(s => s.score))));
 		}
 
-		internal long best_score(string board)
+		// The player's best score reported this run, when signed in; the stand-in keeps no other rows.
+		public void LoadScores(string leaderboardId, LeaderboardStart start, int rowCount, LeaderboardCollection collection, LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
 		{
-			return reportedScores.Where(s => s.board == board).Select(s => s.score).DefaultIfEmpty(0).Max();
+			var data = new LeaderboardScoreData(leaderboardId);
+			var best = reportedScores.Where(s => s.board == leaderboardId).Select(s => (long?)s.score).Max();
+			if (m_user.authenticated && best.HasValue)
+				data.PlayerScore = new LeaderboardScoreData.Score { value = best.Value };
+			callback?.Invoke(data);
 		}
 	}
 
@@ -109,19 +114,22 @@ namespace GooglePlayGames.BasicApi
 		}
 	}
 
-	// The player's best score on a leaderboard: the highest reported this run, 0 when none.
+	// A leaderboard's scores: a new one holds none; LoadScores gives the player's, when there is one.
 	public class LeaderboardScoreData
 	{
-		sealed class Score : IScore
+		internal sealed class Score : IScore
 		{
 			public long value { get; init; }
 		}
 
 		public LeaderboardScoreData(string leaderboardId)
 		{
-			PlayerScore = new Score { value = PlayGamesPlatform.Instance.best_score(leaderboardId) };
 		}
 
-		public IScore PlayerScore { get; }
+		public IScore PlayerScore { get; internal set; }
 	}
+
+	public enum LeaderboardStart { PlayerCentered }
+	public enum LeaderboardCollection { Public }
+	public enum LeaderboardTimeSpan { AllTime }
 }

@@ -324,7 +324,12 @@ namespace Game.Tests
 				spawn(game, logic, "mon1", 1000f);
 				game.run(1f);
 				Assert.Contains("textContinue <TextMeshProUGUI \"-300\">", game.command("show CanvasPopup"));
+				// A monster 150 past the road's end, in battle units: the continue kills it.
+				dynamic end = game.instance("AMap").get_path_points(0)[game.instance("AMap").get_path_points(0).Length - 1].localPosition;
+				dynamic near = spawn(game, logic, "mon1", 0f);
+				near.transform.localPosition = (dynamic)Activator.CreateInstance(game.type("UnityEngine.Vector3"), (float)end.x * 1.25f + 150f, (float)end.y * 1.25f, 0f);
 				game.command("click CanvasPopup/popupLose/btnContinue");
+				Assert.True((bool)near.is_dead());
 				Assert.Equal(700, (int)game.instance("Globals").curGems);
 				Assert.Equal(20, (int)logic.m_curGameLife);
 				Assert.False((bool)game.type("KgGameLogic").GetMethod("is_game_paused").Invoke(null, null));
@@ -333,6 +338,21 @@ namespace Game.Tests
 				spawn(game, logic, "mon1", 1000f);
 				game.run(1f);
 				Assert.Contains("textContinue <TextMeshProUGUI \"-600\">", game.command("show CanvasPopup"));
+			}
+		}
+
+		[Fact]
+		public void a_point_by_a_straight_stretch_of_road_is_on_the_path_only_within_reach()
+		{
+			using (var game = new GameDomain(m_dir))
+			{
+				// Stage 6's roads end in a level stretch (y 20 in battle units) up to x 620.
+				object map = game.type("UnityEngine.Resources").GetMethod("Load", new[] { typeof(string), typeof(Type) }).Invoke(null, new object[] { "stage/stage6/CanvasLevel_6", game.type("UnityEngine.GameObject") });
+				dynamic amap = game.instance("AMap");
+				amap.set_map_path(((dynamic)map).transform);
+				int group = -1;
+				Assert.True((int)amap.get_available_path((dynamic)Activator.CreateInstance(game.type("UnityEngine.Vector3"), 300f, 60f, 0f), ref group) >= 0);
+				Assert.Equal(-1, (int)amap.get_available_path((dynamic)Activator.CreateInstance(game.type("UnityEngine.Vector3"), 300f, 300f, 0f), ref group));
 			}
 		}
 

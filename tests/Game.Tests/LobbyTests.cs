@@ -127,6 +127,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void a_free_chest_already_earned_pays_at_once_and_frees_the_lobby()
+		{
+			using (GameDomain game = lobby_game((g, globals, data) => { data.m_userData.m_seure["FreeChest"] = "1"; data.save(false); }))
+			{
+				game.command("click Canvas/RightBottom/btnFreeChest");
+				Assert.Equal(25, (int)game.instance("Globals").curGems);
+				Assert.False((bool)game.instance("SceneLobby").m_cover.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void a_time_server_answer_that_is_no_date_counts_the_days_from_the_device_clock()
+		{
+			using (var server = new TestServer(path => path == "/gettime.php" ? TestServer.utf8("busy") : null))
+			using (var player = new PlayerRun())
+			{
+				prepare(player.m_dataDir);
+				player.m_env["GAME_SERVER"] = server.m_url;
+				player.run(PlayerRun.lobby("wait 2"));
+				GameDomain.saved(player.m_dataDir, (globals, data) => Assert.Equal(DateTime.UtcNow.ToString("yyyyMMdd"), (string)data.m_userData.m_seure["daily_time"]));
+			}
+		}
+
+		[Fact]
 		public void a_second_free_chest_within_the_cooldown_is_refused()
 		{
 			using (var player = new PlayerRun())
@@ -167,6 +191,7 @@ namespace Game.Tests
 				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnSignIn", "click CanvasPopup/popupOption/btnSignIn"));
 				// Signed in once: a second press finds the account signed in.
 				Assert.Single(Regex.Matches(output, "pgs logined~"));
+				Assert.DoesNotContain("error:", output);
 			}
 		}
 
@@ -179,7 +204,8 @@ namespace Game.Tests
 				prepare(player.m_dataDir);
 				string output = player.run(PlayerRun.lobby("click " + MENU + "menuOption", "click CanvasPopup/popupOption/btnCoupon", "wait 0.1",
 					"type " + COUPON + "text SAMPLE", "click " + COUPON + "btnOk", "wait 0.5", "show CanvasPopup/popupOkCancel",
-					"click CanvasPopup/popupOkCancel/objPopupOk/btnOk", "wait 0.5",
+					// A double tap closes the message once; the coupon popup stays.
+					"click CanvasPopup/popupOkCancel/objPopupOk/btnOk", "click CanvasPopup/popupOkCancel/objPopupOk/btnOk", "wait 0.5",
 					"type " + COUPON + "text SAMPLECOUPON0001", "click " + COUPON + "btnOk", "wait 1", "show CanvasPopup/popupItemInfo", "show Canvas/Top/txtCurGem",
 					"click CanvasPopup/popupItemInfo/root/btnClose", "wait 0.5",
 					"type " + COUPON + "text UNLISTEDCOUPON00", "click " + COUPON + "btnOk", "wait 1", "show CanvasPopup/popupOkCancel", "show Canvas/Top/txtCurGem"));

@@ -262,12 +262,31 @@ namespace Game.Tests
 				scene.on_btn_summon_hon(1);
 				game.command("click Canvas/boundary/Button_HonPath(Clone)");
 				Assert.Equal(3, (int)scene.m_honCost);
+				scene.on_btn_update_hon();		// the pool's panel opened: still one regeneration
 				game.run(8.9f);		// 9.3 s less 10 %, then 0.7 s
 				Assert.Equal(3, (int)scene.m_honCost);
 				game.run(0.3f);
 				Assert.Equal(4, (int)scene.m_honCost);
 				game.run(60f);
 				Assert.Equal(7, (int)scene.m_honCost);
+				// Picks waiting for their path while the pool regains a point: the refund stops at 7.
+				scene.on_btn_summon_hon(0);
+				scene.on_btn_summon_hon(1);
+				game.run(9.2f);
+				Assert.Equal(4, (int)scene.m_honCost);
+				scene.on_cancel_summon_hon();
+				Assert.Equal(7, (int)scene.m_honCost);
+			}
+		}
+
+		[Fact]
+		public void a_free_chest_already_earned_pays_at_once_and_frees_the_screen()
+		{
+			using (GameDomain game = battle((g, globals, data) => data.m_userData.m_seure["FreeChest"] = "1", false))
+			{
+				game.command("click Canvas/Menu_Root/dlgTop/btnFreeChest");
+				Assert.Equal(25, (int)game.instance("Globals").curGems);
+				Assert.False((bool)game.instance("KgGameLogic").m_scenePlay.m_cover.activeSelf);
 			}
 		}
 

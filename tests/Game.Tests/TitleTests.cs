@@ -84,5 +84,27 @@ namespace Game.Tests
 				Assert.DoesNotContain("rawAppIcon", output);
 			}
 		}
+
+		[Fact]
+		public void a_cross_promotion_image_that_fails_leaves_the_others_shown_and_too_few_games_for_the_slots_skip_more_games()
+		{
+			var more = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Servers", "data", "cdn", "new_morelist", "hard", "morelist.json")));
+			var apps = more["PACKAGE"].AsArray();
+			while (apps.Count > 2) apps.RemoveAt(2);
+			string list = "{\"notilistcnt\":2,\"notilist\":[{\"url\":\"http://cdn.example/cross/shown_row\",\"id\":\"com.example.shown\"},{\"url\":\"http://cdn.example/cross/gone_row\",\"id\":\"com.example.gone\"}]}";
+			using (var server = new TestServer(path => path == "/ExtNotify/ExtNotify.aspx" ? TestServer.utf8(list) : path.EndsWith("morelist.json") ? TestServer.utf8(more.ToJsonString())
+				: path.EndsWith(".png") && !path.Contains("gone") ? TestServer.BLANK_PNG : null))
+			using (var player = new PlayerRun())
+			{
+				GameDomain.prepare(player.m_dataDir, true, null);
+				player.m_env["GAME_SERVER"] = server.m_url;
+				string output = player.run("wait 1.1", "show CanvasPopup/popupCrossPromotion", "click CanvasPopup/popupCrossPromotion/root/btnGo", "wait 1.5", "show CanvasPopup",
+					"click Canvas/SceneStartVelrovo/touch", "wait 1");
+				Assert.Contains("rawCrossPromotion <RawImage texture=", output);
+				Assert.Contains("open url: market://details?id=com.example.shown", output);
+				Assert.DoesNotContain("rawAppIcon", output);
+				Assert.Contains("scene: lobbyVelrovo", output);
+			}
+		}
 	}
 }

@@ -44,7 +44,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void a_damaged_section_falls_back_to_empty_and_the_others_load()
+		public void a_damaged_section_falls_back_to_empty_and_the_others_load_and_a_damaged_key_file_starts_a_new_install()
 		{
 			first_run();
 			foreach (string f in new[] { "userEtcData1.dat", "BuserEtcData1.dat" })
@@ -53,6 +53,13 @@ namespace Game.Tests
 			{
 				Assert.Equal(1234, (int)globals.curGold);
 				Assert.Null(data.m_userData.find_item(3, "InGame"));
+			});
+			File.WriteAllBytes(Path.Combine(m_dir, "userData.dat"), new byte[] { 1, 2, 3, 4, 5 });
+			GameDomain.saved(m_dir, (globals, data) =>
+			{
+				Assert.True((bool)data.m_isLoaded);
+				Assert.NotEqual(1234, (int)globals.curGold);
+				Assert.NotNull(data.get_unit_user_data(1, "Hero", false));
 			});
 		}
 
