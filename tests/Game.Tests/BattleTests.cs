@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 16, 17, 19 and 20: a stage from setup to win or lose, through the player from the title's first run (stage 10 from the lobby).</summary>
+	/// <summary>The battle: a stage from setup to win or lose, through the player from the title's first run (stage 10 from the lobby).</summary>
 	public class BattleTests
 	{
 		const string SITES = "click scene/scroll/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";

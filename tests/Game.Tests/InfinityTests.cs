@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 13: the infinity and chapter modes from the lobby's popup into a battle, then the milestone and mode rules.</summary>
+	/// <summary>The infinity and chapter modes from the lobby's popup into a battle, then the milestone and mode rules.</summary>
 	[Collection("in-process")]
 	public class InfinityTests : IDisposable
 	{

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 4: a scene change goes through the loading scene, which loads the stage's data and opens the next scene.</summary>
+	/// <summary>Loading: a scene change goes through the loading scene, which loads the stage's data and opens the next scene.</summary>
 	[Collection("in-process")]
 	public class LoadingTests : IDisposable
 	{

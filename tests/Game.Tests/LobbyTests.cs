@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 6, 7, 8, 9, 14 and 15: the lobby from the program's start, then the rules its screens rest on.</summary>
+	/// <summary>The lobby from the program's start, then the rules its screens rest on.</summary>
 	[Collection("in-process")]
 	public class LobbyTests : IDisposable
 	{

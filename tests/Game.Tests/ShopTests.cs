@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 10, 11 and 12: the shop, the mercenary room and the book from the lobby, then the rules they rest on.</summary>
+	/// <summary>The shop, the mercenary room and the book from the lobby, then the rules they rest on.</summary>
 	[Collection("in-process")]
 	public class ShopTests : IDisposable
 	{

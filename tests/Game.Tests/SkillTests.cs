@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 18: heroes, skill slots, hon summons, items and the free chest, through the player from the title's first run (stage 1).</summary>
+	/// <summary>Heroes, skill slots, hon summons, items and the free chest, through the player from the title's first run (stage 1).</summary>
 	public class SkillTests
 	{
 		const string BOTTOM = "Canvas/Menu_Root/dlgBottom/";
@@ -141,7 +141,7 @@ namespace Game.Tests
 		}
 	}
 
-	/// <summary>The rules job 18 rests on, in the game loaded in this process.</summary>
+	/// <summary>The rules the heroes, skills and items rest on, in the game loaded in this process.</summary>
 	[Collection("in-process")]
 	public class SkillRuleTests : IDisposable
 	{

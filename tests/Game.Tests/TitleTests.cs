@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 1, 2 and 3: the title scene from the program's start, with the terms, GDPR and more-games popups.</summary>
+	/// <summary>The title scene from the program's start, with the terms, GDPR and more-games popups.</summary>
 	public class TitleTests
 	{
 		[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 5: user data is seeded on a new install, saved encrypted in A/B slot files and read back by a new run.</summary>
+	/// <summary>User data is seeded on a new install, saved encrypted in A/B slot files and read back by a new run.</summary>
 	[Collection("in-process")]
 	public class UserDataTests : IDisposable
 	{
