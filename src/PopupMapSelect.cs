@@ -1161,7 +1161,7 @@ public class PopupMapSelect : PopupBase
 					prevExp = PopupHeroRoom.s_expPerLevel[heroData.gLv - 1];
 				float currentExp = heroData.gExp - prevExp;
 				if (PopupHeroRoom.s_expGapPerLevel.Length > heroData.gLv)
-					imgSlider.value = currentExp / (int)PopupHeroRoom.s_expGapPerLevel[heroData.gLv];
+					imgSlider.value = currentExp / PopupHeroRoom.s_expGapPerLevel[heroData.gLv];
 				else
 					imgSlider.value = 1.0f;
 			}
@@ -1332,7 +1332,7 @@ public class PopupMapSelect : PopupBase
 				prevExp = PopupHeroRoom.s_expPerPetLevel[data.gLv - 1];
 			float currentExp = data.gExp - prevExp;
 			if (PopupHeroRoom.s_expGapPerPetLevel.Length > data.gLv)
-				imgSlider_.value = currentExp / (int)PopupHeroRoom.s_expGapPerPetLevel[data.gLv];
+				imgSlider_.value = currentExp / PopupHeroRoom.s_expGapPerPetLevel[data.gLv];
 			else
 				imgSlider_.value = 1.0f;
 		}
@@ -1439,7 +1439,7 @@ public class PopupMapSelect : PopupBase
 					prevExp = PopupHeroRoom.s_expPerLevel[heroData.gLv - 1];
 				float currentExp = heroData.gExp - prevExp;
 				if (PopupHeroRoom.s_expGapPerLevel.Length > heroData.gLv)
-					imgSlider.value = currentExp / (int)PopupHeroRoom.s_expGapPerLevel[heroData.gLv];
+					imgSlider.value = currentExp / PopupHeroRoom.s_expGapPerLevel[heroData.gLv];
 				else
 					imgSlider.value = 1.0f;
 			}
@@ -1537,7 +1537,7 @@ public class PopupMapSelect : PopupBase
 						prevExp = PopupHeroRoom.s_expPerLevel[userData.gLv - 1];
 					float currentExp = userData.gExp - prevExp;
 					if (PopupHeroRoom.s_expGapPerLevel.Length > userData.gLv)
-						imgSlider.value = currentExp / (int)PopupHeroRoom.s_expGapPerLevel[userData.gLv];
+						imgSlider.value = currentExp / PopupHeroRoom.s_expGapPerLevel[userData.gLv];
 					else
 						imgSlider.value = 1.0f;
 				}
@@ -1708,13 +1708,13 @@ public class PopupMapSelect : PopupBase
 
 		for (int i = 0; i < listValidMercenaryIndex.Count; ++i)
 		{
-			m_tgMercenaryList.transform.GetChild(listValidMercenaryIndex[i]).localPosition = new Vector3((int)(x + 200 * viewIndex), 0);
+			m_tgMercenaryList.transform.GetChild(listValidMercenaryIndex[i]).localPosition = new Vector3(x + 200 * viewIndex, 0);
 			++viewIndex;
 		}
 
 		for (int i = 0; i < listInvalidMercenaryIndex.Count; ++i)
 		{
-			m_tgMercenaryList.transform.GetChild(listInvalidMercenaryIndex[i]).localPosition = new Vector3((int)(x + 200 * viewIndex), 0);
+			m_tgMercenaryList.transform.GetChild(listInvalidMercenaryIndex[i]).localPosition = new Vector3(x + 200 * viewIndex, 0);
 			++viewIndex;
 		}
 	}
