@@ -1629,8 +1629,8 @@ public class PopupMapSelect : PopupBase
 		List<int> listValidMercenaryIndex = new List<int>();
 		List<int> listInvalidMercenaryIndex = new List<int>();
 
-		int heroCount = m_tgMercenaryList.transform.childCount;
-		for (int i = 0; i < heroCount; ++i)
+		int mercenaryCount = m_tgMercenaryList.transform.childCount;
+		for (int i = 0; i < mercenaryCount; ++i)
 		{
 			Transform child = m_tgMercenaryList.transform.GetChild(i);
 			int mercenaryID = int.Parse(child.name);
@@ -1833,8 +1833,8 @@ public class PopupMapSelect : PopupBase
 			UnitUserData userData = DataManager.instance().get_unit_user_data(honID, "Hon", true);
 			viewItem.m_index = i;
 
-			_ItemInfo m_pItem = ItemInfoLoader.instance().find_item_by_id(userData.id, "Hon");
-			if (m_pItem.id <= 0)
+			_ItemInfo pItemInfo = ItemInfoLoader.instance().find_item_by_id(userData.id, "Hon");
+			if (pItemInfo.id <= 0)
 				continue;
 
 			Transform card = viewItem.transform.Find("Image_Card");
