@@ -271,21 +271,21 @@ public class PopupWin : PopupBase
 		yield return new WaitForSeconds(0.5f);
 
 		// Rewards are dealt in the order first, default, random. Null lists add nothing.
-		List<ItemUserData> m_rewards = new List<ItemUserData>();
+		List<ItemUserData> rewards = new List<ItemUserData>();
 		if (KgGameLogic.instance().m_firstRewards != null)
 		{
-			m_rewards.AddRange(KgGameLogic.instance().m_firstRewards);
+			rewards.AddRange(KgGameLogic.instance().m_firstRewards);
 		}
 		if (KgGameLogic.instance().m_defaultRewards != null)
 		{
-			m_rewards.AddRange(KgGameLogic.instance().m_defaultRewards);
+			rewards.AddRange(KgGameLogic.instance().m_defaultRewards);
 		}
 		if (KgGameLogic.instance().m_randomRewards != null)
 		{
-			m_rewards.AddRange(KgGameLogic.instance().m_randomRewards);
+			rewards.AddRange(KgGameLogic.instance().m_randomRewards);
 		}
 
-		int count = m_rewards.Count;
+		int count = rewards.Count;
 		// With 3 rewards, gap is 72, the spacing is 172 and fStart is -1, so the cards land at x =
 		// -172, 0 and 172. With 6 rewards, the spacing is 100, giving -250 to 250. The count must
 		// not exceed the card arrays.
@@ -293,7 +293,7 @@ public class PopupWin : PopupBase
 		float fStart = -(float)(count - 1) * 0.5f;
 		for (int i = 0; i < count; ++i)
 		{
-			ItemUserData itemData = m_rewards[i];
+			ItemUserData itemData = rewards[i];
 			_ItemInfo itemInfo = ItemInfoLoader.instance().find_item_by_id(itemData.id, itemData.type);
 			// Unknown items are skipped, but their slot position stays reserved.
 			if (itemInfo.id <= 0) continue;
@@ -308,12 +308,12 @@ public class PopupWin : PopupBase
 			m_itemCard[i].gameObject.SetActive(true);
 			// Each card arcs from (0, 80) through y 240 to (nx, 20).
 			float nx = (100 + gap) * (fStart + (float)i);
-			Vector3[] m_path = new Vector3[3];
-			m_path[0] = new Vector3(0, 80);
-			m_path[1] = new Vector3(nx * 0.5f, 240);
-			m_path[2] = new Vector3(nx, 20);
+			Vector3[] path = new Vector3[3];
+			path[0] = new Vector3(0, 80);
+			path[1] = new Vector3(nx * 0.5f, 240);
+			path[2] = new Vector3(nx, 20);
 
-			m_spineCard[i].transform.parent.DOLocalPath(m_path, 0.45f);
+			m_spineCard[i].transform.parent.DOLocalPath(path, 0.45f);
 			m_itemCard[i].init(itemData);
 
 			yield return new WaitForSeconds(0.5f);
