@@ -31,11 +31,11 @@ public class MenuUpgradeUnit : MonoBehaviour
 		m_upgradeBase.m_imageDone.gameObject.SetActive(true);
 
 		// Use the stored level when the user has data for this skill, otherwise use 0.
-		UpgradeUserData _upgradeUserData = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[0].id, m_upgradeInfo.type);
-		if( null == _upgradeUserData ) {
+		UpgradeUserData baseUserData = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[0].id, m_upgradeInfo.type);
+		if( null == baseUserData ) {
 			m_upgradeBase.init_info(m_upgradeInfo.skills[0], 0, m_upgradeInfo.type, false);
 		} else {
-			m_upgradeBase.init_info(m_upgradeInfo.skills[0], (int)_upgradeUserData.lv, m_upgradeInfo.type, false);
+			m_upgradeBase.init_info(m_upgradeInfo.skills[0], (int)baseUserData.lv, m_upgradeInfo.type, false);
 		}
 
 		// The upper slots open only when there are at least six skills and each of the first five
@@ -44,15 +44,15 @@ public class MenuUpgradeUnit : MonoBehaviour
 		bool bOpen = true;
 		if( 6 <= m_upgradeInfo.skills.Count ) {
 			for(int i = 0; i < 5;i++) {
-				UpgradeUserData _upgradeUserData2 = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i].id, m_upgradeInfo.type);
-				if( null == _upgradeUserData2 ) {
+				UpgradeUserData skillUserData = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i].id, m_upgradeInfo.type);
+				if( null == skillUserData ) {
 					bOpen = false;
 					break;
 				}
 
-				if( (int)_upgradeUserData2.lv < 3 ) {
+				if( (int)skillUserData.lv < 3 ) {
 					if( 3 > m_upgradeInfo.skills[i].levels.Count ) {
-						if( m_upgradeInfo.skills[i].levels.Count == (int)_upgradeUserData2.lv ) {
+						if( m_upgradeInfo.skills[i].levels.Count == (int)skillUserData.lv ) {
 							continue;
 						}
 					}
@@ -68,12 +68,12 @@ public class MenuUpgradeUnit : MonoBehaviour
 		// become empty locks.
 		for (int i = 0; i < m_upgradeSkills.Length; i++) {
 			if( m_upgradeInfo.skills.Count > i+1 ) {
-				UpgradeUserData _upgradeUserData2 = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i+1].id, m_upgradeInfo.type);
+				UpgradeUserData skillUserData = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i+1].id, m_upgradeInfo.type);
 
-				if( null == _upgradeUserData2 ) {
+				if( null == skillUserData ) {
 					m_upgradeSkills[i].init_info(m_upgradeInfo.skills[i+1], 0, m_upgradeInfo.type, bOpen);
 				} else {
-					m_upgradeSkills[i].init_info(m_upgradeInfo.skills[i+1], (int)_upgradeUserData2.lv, m_upgradeInfo.type, bOpen);
+					m_upgradeSkills[i].init_info(m_upgradeInfo.skills[i+1], (int)skillUserData.lv, m_upgradeInfo.type, bOpen);
 				}
 			} else {
 				m_upgradeSkills[i].set_locked(false);
