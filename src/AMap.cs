@@ -156,14 +156,14 @@ public class AMap : MonoBehaviour
     {
         Vector2 vResult = Vector2.zero;
 
-        float aa = vB.x - vA.x;
-        float bb = vB.y - vA.y;
-        if (aa == 0)
+        float dx = vB.x - vA.x;
+        float dy = vB.y - vA.y;
+        if (dx == 0)
             return new Vector2(vA.x, vO.y);
-        if (bb == 0)
+        if (dy == 0)
             return new Vector2(vO.x, vA.y);
-        float aSlop = bb / aa;
-        float bSlop = -aa / bb;
+        float aSlop = dy / dx;
+        float bSlop = -dx / dy;
         float aB = vA.y - (aSlop * vA.x);
         float bB = vO.y - (bSlop * vO.x);
         float tSlop = aSlop - bSlop;
