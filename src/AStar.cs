@@ -295,8 +295,4 @@ public class AStar : MonoBehaviour
                 return 0;
         });
     }
-
-    static Comparison<AStarNode> fdg;
-
-    static Comparison<AStarNode> fdh;
 }
