@@ -56,15 +56,15 @@ public class DataManager : StaticObject
         m_isLoaded = false;
         m_userData.clear();
 
-        bool b = false;
+        bool isNewInstall = false;
 
         load_user_data();
         if (0 == m_secureData.secureKey)
         {
-            b = true;
+            isNewInstall = true;
         }
 
-        if (b)
+        if (isNewInstall)
         {
             PlayerPrefs.DeleteAll();
 
