@@ -178,11 +178,11 @@ public class SceneLobby : MonoBehaviour {
         // This is the screen height after scaling the width to 1280, using integer division.
         // 1920x1080 gives 720. 2400x1080 gives 576, so the canvases use Expand. 2048x1536 gives
         // 960, so they use MatchWidthOrHeight.
-        int screenNewWidth = Screen.height * 1280 / Screen.width;
+        int screenNewHeight = Screen.height * 1280 / Screen.width;
 
-        m_screenNH = screenNewWidth;
+        m_screenNH = screenNewHeight;
         
-        if (screenNewWidth < 720) {
+        if (screenNewHeight < 720) {
             GameObject.Find("Canvas").GetComponent<CanvasScaler>().screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
             GameObject.Find("CanvasPopup").GetComponent<CanvasScaler>().screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
             GameObject.Find("CanvasTutorial").GetComponent<CanvasScaler>().screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
