@@ -253,8 +253,8 @@ public class SceneLobby : MonoBehaviour {
         yield return new WaitForSeconds(0.25f);
 
         int curNewChapter = PlayerPrefs.GetInt("new_chapter", 0);
-        // The mark is shown unless the stored value equals 4, which is 1 * 3 + 1.
-        m_newChapterMark.SetActive(true && curNewChapter != 1 * 3 + 1);
+        // The mark is shown unless the stored value equals PopupInfinity.NEW_CHAPTER (4).
+        m_newChapterMark.SetActive(true && curNewChapter != PopupInfinity.NEW_CHAPTER);
 
         Globals.instance().show_new_shop();
 
