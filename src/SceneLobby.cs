@@ -540,7 +540,7 @@ public class SceneLobby : MonoBehaviour {
 
         // If the clock reads earlier than the stored start day, the count is -1 and the loop below
         // does not run, so no daily reward is offered.
-        if ((TimeSpan) diffTime < new TimeSpan()) {
+        if (diffTime < new TimeSpan()) {
             m_dailyRewardCount = -1;
         }
         else {
