@@ -529,27 +529,27 @@ public class SceneLobby : MonoBehaviour {
         
         // dailyTime must be an 8-digit yyyyMMdd string; a shorter or non-numeric value makes
         // Substring or int.Parse throw and ends this coroutine before the daily check.
-        DateTime m_dailyTime = new DateTime(int.Parse(dailyTime.Substring(0, 4)), int.Parse(dailyTime.Substring(4, 2)), int.Parse(dailyTime.Substring(6)));
+        DateTime dailyStartDay = new DateTime(int.Parse(dailyTime.Substring(0, 4)), int.Parse(dailyTime.Substring(4, 2)), int.Parse(dailyTime.Substring(6)));
 
-        int m_dailyRewardCount = 0;
+        int dailyRewardCount = 0;
 
-        // curTime carries the time of day while m_dailyTime is midnight, so the truncated
+        // curTime carries the time of day while dailyStartDay is midnight, so the truncated
         // TotalDays counts whole days since the start day. For example, 2.5 days later gives 2, so
         // daily_reward_0 to daily_reward_2 are checked.
-        TimeSpan diffTime = curTime - m_dailyTime;
+        TimeSpan diffTime = curTime - dailyStartDay;
 
         // If the clock reads earlier than the stored start day, the count is -1 and the loop below
         // does not run, so no daily reward is offered.
         if (diffTime < new TimeSpan()) {
-            m_dailyRewardCount = -1;
+            dailyRewardCount = -1;
         }
         else {
-            m_dailyRewardCount = (int)diffTime.TotalDays;
+            dailyRewardCount = (int)diffTime.TotalDays;
         }
 
         // Stops at the first day whose state is "0" or has no entry, so on_add_daily is called at
         // most once per run of this coroutine.
-        for (int i = 0; i <= m_dailyRewardCount; ++i) {
+        for (int i = 0; i <= dailyRewardCount; ++i) {
             string stateReward = "0";
             if (DataManager.instance().m_userData.m_seure.ContainsKey("daily_reward_" + i)) {
                 stateReward = DataManager.instance().m_userData.m_seure["daily_reward_" + i];
