@@ -23,8 +23,8 @@ public class SceneLoading : MonoBehaviour
 		m_newHeight = 1280 * Screen.height / Screen.width;
 
 		Screen.SetResolution(1280, m_newHeight, true);
-		int old = m_newHeight / 2;
-		Camera.main.orthographicSize = (float)old;
+		int orthoSize = m_newHeight / 2;
+		Camera.main.orthographicSize = (float)orthoSize;
 		// Tips are read as loading_ment_1, loading_ment_2, and so on, stopping at the first
 		// missing index.
 		if (m_ments.Count == 0)
