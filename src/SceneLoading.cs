@@ -30,12 +30,12 @@ public class SceneLoading : MonoBehaviour
 		if (m_ments.Count == 0)
 		{
 			int index = 1;
-			string key = LocalTextLoader.instance().get_string("loading_ment_" + index);
-			while (key != string.Empty)
+			string ment = LocalTextLoader.instance().get_string("loading_ment_" + index);
+			while (ment != string.Empty)
 			{
-				m_ments.Add(key);
+				m_ments.Add(ment);
 				index++;
-				key = LocalTextLoader.instance().get_string("loading_ment_" + index);
+				ment = LocalTextLoader.instance().get_string("loading_ment_" + index);
 			}
 		}
     }
