@@ -1247,10 +1247,10 @@ public class ScenePlay : MonoBehaviour
     // 아이템 구입 버튼.
     public void on_btn_buy_item(ScrollViewItem _item)
     {
-        int eventid = (int)s_itemList[_item.m_index];
+        int itemId = (int)s_itemList[_item.m_index];
         // The item table is indexed by id - 1, so InGame entries must be stored in id order
         // starting at 1.
-        _ItemInfo itemInfo = ItemInfoLoader.instance().m_items["InGame"][eventid - 1];
+        _ItemInfo itemInfo = ItemInfoLoader.instance().m_items["InGame"][itemId - 1];
 
         // Gems are checked and deducted before the item is added and saved. A short balance only
         // shows a ticker message.
@@ -1261,7 +1261,7 @@ public class ScenePlay : MonoBehaviour
         }
 
         Globals.instance().curGems -= (int)itemInfo.nSale;
-        DataManager.instance().m_userData.add_item(eventid, "InGame", 1, 0);
+        DataManager.instance().m_userData.add_item(itemId, "InGame", 1, 0);
         DataManager.instance().save_etc();
 
         // Both gem labels show the same balance and are updated together.
