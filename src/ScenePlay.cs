@@ -2107,13 +2107,13 @@ public class ScenePlay : MonoBehaviour
             _ItemInfo itemInfo = ItemInfoLoader.instance().find_item_by_id(1, "Cash");
             string tittle = LocalTextLoader.instance().get_string("ui_reward");
 
-            string str2 = string.Empty;
+            string strDesc = string.Empty;
             string itemname = LocalTextLoader.instance().get_item_name(itemInfo.id.ToString(), itemInfo.type);
-            str2 += string.Format(LocalTextLoader.instance().get_string("ui_reward_desc"), itemname, (int)Globals.instance().m_freeChestAmount * (int)Globals.instance().m_freeChestRate);
+            strDesc += string.Format(LocalTextLoader.instance().get_string("ui_reward_desc"), itemname, (int)Globals.instance().m_freeChestAmount * (int)Globals.instance().m_freeChestRate);
 
-            str2 = string.Format(LocalTextLoader.instance().get_string("ui_first7day_received"), str2);
+            strDesc = string.Format(LocalTextLoader.instance().get_string("ui_first7day_received"), strDesc);
             PopupManager.instance().on_add_popup("popupItemInfo");
-            PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(tittle, str2, itemInfo.strPicFile);
+            PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(tittle, strDesc, itemInfo.strPicFile);
 
             // On both paths the flag returns to "0" and is saved, so the next chest again needs an
             // ad.
@@ -2168,13 +2168,13 @@ public class ScenePlay : MonoBehaviour
             _ItemInfo itemInfo = ItemInfoLoader.instance().find_item_by_id(1, "Cash");
             string tittle = LocalTextLoader.instance().get_string("ui_reward");
 
-            string str2 = string.Empty;
+            string strDesc = string.Empty;
             string itemname = LocalTextLoader.instance().get_item_name(itemInfo.id.ToString(), itemInfo.type);
-            str2 += string.Format(LocalTextLoader.instance().get_string("ui_reward_desc"), itemname, (int)Globals.instance().m_freeChestAmount * (int)Globals.instance().m_freeChestRate);
+            strDesc += string.Format(LocalTextLoader.instance().get_string("ui_reward_desc"), itemname, (int)Globals.instance().m_freeChestAmount * (int)Globals.instance().m_freeChestRate);
 
-            str2 = string.Format(LocalTextLoader.instance().get_string("ui_first7day_received"), str2);
+            strDesc = string.Format(LocalTextLoader.instance().get_string("ui_first7day_received"), strDesc);
             PopupManager.instance().on_add_popup("popupItemInfo");
-            PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(tittle, str2, itemInfo.strPicFile);
+            PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(tittle, strDesc, itemInfo.strPicFile);
 
             DataManager.instance().m_userData.m_seure["FreeChest"] = "0";
             DataManager.instance().save_etc_data3();
