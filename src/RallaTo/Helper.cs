@@ -317,8 +317,7 @@ public static class Helper
 
 	public static float bezierat_in(float a, float b, float c, float d, float t)
 	{
-		float fTemp = (float)Mathf.Pow(1 - t, 3) * a + 3 * t * Mathf.Pow(1 - t, 2) * b + 3 * Mathf.Pow(t, 2) * (1 - t) * c + Mathf.Pow(t, 3) * d;
-		return fTemp;
+		return Mathf.Pow(1 - t, 3) * a + 3 * t * Mathf.Pow(1 - t, 2) * b + 3 * Mathf.Pow(t, 2) * (1 - t) * c + Mathf.Pow(t, 3) * d;
 	}
 
 	// 자신을 포함한 모든 children의 알파값을 변경한다.
