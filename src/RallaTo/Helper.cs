@@ -335,10 +335,10 @@ public static class Helper
 			pRawImgs[i].color = new Color(pRawImgs[i].color.r, pRawImgs[i].color.g, pRawImgs[i].color.b, fTo);
 		}
 
-		SpriteRenderer[] pImgs2 = trParent.GetComponentsInChildren<SpriteRenderer>(true);
-		for (int i = 0; i < pImgs2.Length; i++)
+		SpriteRenderer[] pSprites = trParent.GetComponentsInChildren<SpriteRenderer>(true);
+		for (int i = 0; i < pSprites.Length; i++)
 		{
-			pImgs2[i].color = new Color(pImgs2[i].color.r, pImgs2[i].color.g, pImgs2[i].color.b, fTo);
+			pSprites[i].color = new Color(pSprites[i].color.r, pSprites[i].color.g, pSprites[i].color.b, fTo);
 		}
 
 		Text[] pTxt = trParent.GetComponentsInChildren<Text>(true);
@@ -376,16 +376,16 @@ public static class Helper
 			}
 		}
 
-		SpriteRenderer[] pImgs2 = trParent.GetComponentsInChildren<SpriteRenderer>(true);
-		for (int i = 0; i < pImgs2.Length; i++)
+		SpriteRenderer[] pSprites = trParent.GetComponentsInChildren<SpriteRenderer>(true);
+		for (int i = 0; i < pSprites.Length; i++)
 		{
 			if (isLoop)
 			{
-				pImgs2[i].DOFade(fTo, fDuration).SetLoops(-1, LoopType.Yoyo);
+				pSprites[i].DOFade(fTo, fDuration).SetLoops(-1, LoopType.Yoyo);
 			}
 			else
 			{
-				pImgs2[i].DOFade(fTo, fDuration);
+				pSprites[i].DOFade(fTo, fDuration);
 			}
 		}
 
