@@ -399,10 +399,10 @@ public class CpManager : StaticObject
 
 		byte[] raw = www.bytes;
 
-		string temp = url.Substring(url.LastIndexOf('/'));        
-		File.WriteAllBytes(Application.persistentDataPath + temp, raw);
+		string imgPath = url.Substring(url.LastIndexOf('/'));        
+		File.WriteAllBytes(Application.persistentDataPath + imgPath, raw);
 
-		set_appInfo(_package, temp);
+		set_appInfo(_package, imgPath);
 		
 		www.Dispose();
 		www = null;
