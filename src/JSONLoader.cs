@@ -31,9 +31,9 @@ public class JSONLoader : MonoBehaviour
         }
         else
         {
-            byte[] imageByte = wwwObject.bytes;
+            byte[] jsonBytes = wwwObject.bytes;
             // Overwrites any earlier copy; the temporary cache may be cleared by the system.
-            System.IO.File.WriteAllBytes(Application.temporaryCachePath + "/topic_push.json", imageByte);
+            System.IO.File.WriteAllBytes(Application.temporaryCachePath + "/topic_push.json", jsonBytes);
         }
         wwwObject.Dispose();
     }
