@@ -42,7 +42,7 @@ public class FacebookManager : StaticObject
     {
     }
 
-    public void ReportSpentCredits(string storeItem, int numGold)
+    public void ReportSpentCredits(string storeItem, int numCredits)
     {
     }
 
