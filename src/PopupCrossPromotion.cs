@@ -58,8 +58,7 @@ public class PopupCrossPromotion : PopupBase
 			localPath = Application.persistentDataPath + url;
 			if (File.Exists (localPath))
 			{
-				var isPushed = CpManager.instance().isCrossPush;
-				if (isPushed == false)
+				if (CpManager.instance().isCrossPush == false)
 				{
 					m_rawCrossPromotion.texture = Helper.LoadPNG (localPath);
 					if (m_rawCrossPromotion.texture == null)
