@@ -302,9 +302,7 @@ public class PopupMoreGame : PopupBase {
       m_loadedCount++;
       if( _image )
       {
-        Texture2D tex = null;
-        tex = Helper.LoadPNG(path);
-        _image.texture = tex;
+        _image.texture = Helper.LoadPNG(path);
       }
     }
     else
