@@ -182,10 +182,10 @@ public class PopupMoreGame : PopupBase {
 
     IList lApp = m_dicInfo["PACKAGE"] as IList;
     int nCount = lApp.Count;
-    List<int> lTemp = new List<int>();
+    List<int> lPool = new List<int>();
     for(int i = 0; i < nCount; ++i )
     {
-      lTemp.Add( i );
+      lPool.Add( i );
     }
 
     // "empty" marks that no country code is stored.
@@ -194,13 +194,13 @@ public class PopupMoreGame : PopupBase {
     {
       // Each pick is removed from the pool, so no app is picked twice. A rejected pick retries the
       // same slot through i--. With the pool spent before every slot is filled, the popup stops.
-      if( lTemp.Count == 0 )
+      if( lPool.Count == 0 )
       {
         Invoke( "on_stop_download", 0.0f );
         yield break;
       }
-      int nRand = Random.Range( 0, lTemp.Count );
-      int nIndex = lTemp[nRand];
+      int nRand = Random.Range( 0, lPool.Count );
+      int nIndex = lPool[nRand];
 
       IDictionary target = lApp[nIndex] as IDictionary;
       bool checkApp = false;
@@ -261,7 +261,7 @@ public class PopupMoreGame : PopupBase {
       {
         i--;
       }
-      lTemp.RemoveAt( nRand );
+      lPool.RemoveAt( nRand );
     }
 
     while( m_loadCount != m_loadedCount && !m_loadFailured )
