@@ -1189,7 +1189,7 @@ public class PopupShop : PopupBase
 		List<int> keyList2 = new List<int>();
 
 		Transform scrollContent				= m_scrollRectPackage.transform.Find("ScrollContent");
-		for (int i = 0; i < (int)scrollContent.childCount; ++i) {
+		for (int i = 0; i < scrollContent.childCount; ++i) {
 			ScrollViewItem svItem	= scrollContent.GetChild(i).GetComponent<ScrollViewItem>();
 			// Each package card's GameObject name must be its integer index into the "Package"
 			// rows. Any other name makes Parse throw.
