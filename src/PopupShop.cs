@@ -886,16 +886,16 @@ public class PopupShop : PopupBase
 			// A chest with nPrice 0 is the free chest. It alone shows the rate badge and owns the
 			// timer background used by Update.
 			if (tInfoShop.nPrice == 0) {
-				Transform tr1 = svItem.transform.Find("Raw_Rate");
-				if (tr1 != null) {
+				Transform trRate = svItem.transform.Find("Raw_Rate");
+				if (trRate != null) {
 					// The multiplier badge appears only when the rate is above 1.
 					if (1 < Globals.instance().m_freeChestRate) {
-						tr1.gameObject.SetActive(true);
-						Text tx1 = tr1.Find("Text").GetComponent<Text>();
-						tx1.text = "x" + Globals.instance().m_freeChestRate;
+						trRate.gameObject.SetActive(true);
+						Text txtRate = trRate.Find("Text").GetComponent<Text>();
+						txtRate.text = "x" + Globals.instance().m_freeChestRate;
 					}
 					else {
-						tr1.gameObject.SetActive(false);
+						trRate.gameObject.SetActive(false);
 					}
 				}
 
@@ -988,13 +988,13 @@ public class PopupShop : PopupBase
 				}
 			}
 
-			Transform tr1		= svItem.transform.Find("Buy");
-			Transform tr2		= svItem.transform.Find("Buy_F");
-			tr1.gameObject.SetActive(false);
-			tr2.gameObject.SetActive(true);
+			Transform trBuy		= svItem.transform.Find("Buy");
+			Transform trBuyF		= svItem.transform.Find("Buy_F");
+			trBuy.gameObject.SetActive(false);
+			trBuyF.gameObject.SetActive(true);
 
 			// buy btn
-			txtName		= tr2.Find("Button_Buy/TMP_Buy").GetComponent<TextMeshProUGUI>();
+			txtName		= trBuyF.Find("Button_Buy/TMP_Buy").GetComponent<TextMeshProUGUI>();
 			if ( null != txtName ) {
 				txtName.text	= LocalTextLoader.instance().get_string("ui_buy");
 			}
@@ -1185,8 +1185,8 @@ public class PopupShop : PopupBase
 
 	public void refresh_hero_list(int _position = 0)
 	{
-		List<int> keyList = new List<int>();
-		List<int> keyList2 = new List<int>();
+		List<int> buyableList = new List<int>();
+		List<int> ownedList = new List<int>();
 
 		Transform scrollContent				= m_scrollRectPackage.transform.Find("ScrollContent");
 		for (int i = 0; i < scrollContent.childCount; ++i) {
@@ -1208,25 +1208,25 @@ public class PopupShop : PopupBase
 				UnitUserData unit		= DataManager.instance().get_unit_user_data(3, "Hero");
 				btn.interactable		= (null == unit);
 				if ( null == unit ) {
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Hero_7:
 				UnitUserData unit1		= DataManager.instance().get_unit_user_data(4, "Hero");
 				btn.interactable		= (null == unit1);
 				if ( null == unit1 ) {
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Hero_8:
 				btn.interactable = true;
-				keyList.Add(i);
+				buyableList.Add(i);
 				break;
 			case ePlayerUnit.Mercenary_8:
 				UnitUserData unit2	= DataManager.instance().get_unit_user_data(13, "Mercenary");
@@ -1234,59 +1234,59 @@ public class PopupShop : PopupBase
 				// Heroes count as owned as soon as a record exists.
 				if ( null == unit2 || 0 == (int)unit2.gLv ) {
 					btn.interactable = true;
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
 					btn.interactable	= false;
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Mercenary_9:
 				UnitUserData unit3	= DataManager.instance().get_unit_user_data(14, "Mercenary");
 				if ( null == unit3 || 0 == (int)unit3.gLv ) {
 					btn.interactable = true;
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
 					btn.interactable	= false;
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Mercenary_10:
 				UnitUserData unit4	= DataManager.instance().get_unit_user_data(7, "Mercenary");
 				if ( null == unit4 || 0 == (int)unit4.gLv ) {
 					btn.interactable = true;
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
 					btn.interactable	= false;
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Hero_9:
 				btn.interactable = true;
-				keyList.Add(i);
+				buyableList.Add(i);
 				break;
 			case ePlayerUnit.Mercenary_11:
 				UnitUserData unit5	= DataManager.instance().get_unit_user_data(8, "Mercenary");
 				if ( null == unit5 || 0 == (int)unit5.gLv ) {
 					btn.interactable = true;
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
 					btn.interactable	= false;
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 			case ePlayerUnit.Mercenary_12:
 				UnitUserData unit6	= DataManager.instance().get_unit_user_data(NEW_PACKAGE, "Mercenary");
 				if ( null == unit6 || 0 == (int)unit6.gLv ) {
 					btn.interactable = true;
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
 					btn.interactable	= false;
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
         
@@ -1294,20 +1294,20 @@ public class PopupShop : PopupBase
 				UnitUserData unit7		= DataManager.instance().get_unit_user_data(5, "Hero");
 				btn.interactable		= (null == unit7);
 				if ( null == unit7 ) {
-					keyList.Add(i);
+					buyableList.Add(i);
 				}
 				else {
-					keyList2.Add(i);
+					ownedList.Add(i);
 				}
 				break;
 
 			case ePlayerUnit.Hero_11:
 				btn.interactable		= true;
-				keyList.Add(i);
+				buyableList.Add(i);
 				break;
 			case ePlayerUnit.Mercenary_13:
 				btn.interactable		= true;
-				keyList.Add(i);
+				buyableList.Add(i);
 				break;
 			default: break;
 			}
@@ -1317,14 +1317,14 @@ public class PopupShop : PopupBase
 		// width.
 		int iPosX				= -scrollContent.childCount * 450 / 2 + 225;
 		int iNo					= 0;
-		// Purchasable cards (keyList) take the leftmost slots and owned ones (keyList2) follow, so
+		// Purchasable cards (buyableList) take the leftmost slots and owned ones (ownedList) follow, so
 		// the order depends on ownership, not on child order.
-		for (int i = 0; i < keyList.Count; ++i) {
-			scrollContent.GetChild(keyList[i]).localPosition = new Vector3(iPosX + 450 * iNo, 0.0f);
+		for (int i = 0; i < buyableList.Count; ++i) {
+			scrollContent.GetChild(buyableList[i]).localPosition = new Vector3(iPosX + 450 * iNo, 0.0f);
 			iNo++;
 		}
-		for (int i = 0; i < keyList2.Count; ++i) {
-			scrollContent.GetChild(keyList2[i]).localPosition = new Vector3(iPosX + 450 * iNo, 0.0f);
+		for (int i = 0; i < ownedList.Count; ++i) {
+			scrollContent.GetChild(ownedList[i]).localPosition = new Vector3(iPosX + 450 * iNo, 0.0f);
 			iNo++;
 		}
 	}
@@ -1369,10 +1369,10 @@ public class PopupShop : PopupBase
 		int IndexGrade				= 0;
 		// The grade is fixed at 0. Each stat array clamps it to its own last index before reading.
 		if (IndexGrade >= stat.fHp.Length)		IndexGrade = stat.fHp.Length - 1;
-		int n						= (int)stat.fHp[IndexGrade];
-		m_hp.text					= n.ToString();
+		int hp						= (int)stat.fHp[IndexGrade];
+		m_hp.text					= hp.ToString();
 		// The slider is scaled against a fixed ceiling of 2000 HP, so 1000 HP fills half.
-		m_sliderHP.value			= (float)n / 2000;
+		m_sliderHP.value			= (float)hp / 2000;
 		
 		// Heroes with fMapMax use their magic attack range in the attack row. Others use
 		// fAp/fApMax.
