@@ -51,9 +51,8 @@ public class PopupShop : PopupBase
 	public GameObject m_newInGame;
 	public GameObject m_newPackage;
 	/// <summary>
-	/// Used in three ways: as the stored "new_package" value that clears the package badge, as the
-	/// index of the twelfth Package row, and as a Mercenary id in refresh_hero_list. Changing it
-	/// changes all three.
+	/// Used in two ways: as the stored "new_package" value that clears the package badge, and as the
+	/// index of the twelfth Package row. Changing it changes both.
 	/// </summary>
 	public const int  NEW_PACKAGE = 11;
 
@@ -1279,7 +1278,7 @@ public class PopupShop : PopupBase
 				}
 				break;
 			case ePlayerUnit.Mercenary_12:
-				UnitUserData unit6	= DataManager.instance().get_unit_user_data(NEW_PACKAGE, "Mercenary");
+				UnitUserData unit6	= DataManager.instance().get_unit_user_data(11, "Mercenary");
 				if ( null == unit6 || 0 == (int)unit6.gLv ) {
 					btn.interactable = true;
 					buyableList.Add(i);
