@@ -1081,7 +1081,7 @@ public class Globals : StaticObject
 		if (null == SceneLobby.instance()) return;
 
 		int packageType = PlayerPrefs.GetInt("new_package", 0);
-		if (m_newCountChest == 0 && m_newCountInGame == 0 && packageType == 11)
+		if (m_newCountChest == 0 && m_newCountInGame == 0 && packageType == PopupShop.NEW_PACKAGE)
 		{
 			Transform eventUIPoint = SceneLobby.instance().m_menuShop.Find("Raw_New");
 			if (eventUIPoint)
