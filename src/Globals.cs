@@ -117,7 +117,6 @@ public class Globals : StaticObject
 
 	[HideInInspector] public CodeStage.AntiCheat.ObscuredTypes.ObscuredLong m_infinityHighScore = 0;
 
-	// p1
 	public bool firstRun
     {
 		get { return m_firstRun; }
@@ -174,7 +173,6 @@ public class Globals : StaticObject
 		PlayerPrefs.Save();
 	}
 
-	// p2
 	public CodeStage.AntiCheat.ObscuredTypes.ObscuredInt curGems
     {
 		get { return m_curGems; }
@@ -319,7 +317,6 @@ public class Globals : StaticObject
 		m_curTrophyOpenCount = _value;
 	}
 
-	// p8
 	public int selectedLanguage
 	{
 		get {  return m_selectedLanguage;  }
