@@ -202,9 +202,9 @@ public class PopupMercenaryRoom : PopupBase
     }
 
     Globals.instance().firstMercenaryIndex = _index;
-    if( (int)Globals.instance().m_mercenaryLimit < Globals.instance().firstMercenaryIndex)
+    if( Globals.instance().m_mercenaryLimit < Globals.instance().firstMercenaryIndex)
     {
-      Globals.instance().firstMercenaryIndex = (int)Globals.instance().m_mercenaryLimit;
+      Globals.instance().firstMercenaryIndex = Globals.instance().m_mercenaryLimit;
     }
     
     update_mercenary();
