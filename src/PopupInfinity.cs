@@ -495,7 +495,7 @@ public class PopupInfinity : PopupBase
 
 		// The last child is left out of the search, as in the mercenary list. Child names must be
 		// numeric hero indices.
-		int heroCount = (int)m_tgHeroList.transform.childCount - 1;
+		int heroCount = m_tgHeroList.transform.childCount - 1;
 		for(int idx = 0; idx < heroCount; ++idx)
 		{
 			Transform child = m_tgHeroList.transform.GetChild(idx);
@@ -619,7 +619,7 @@ public class PopupInfinity : PopupBase
 		m_srMercenary.horizontalNormalizedPosition = ((float)m_selectedMercenaryPos)/ ((float)m_tgMercenaryList.transform.childCount);
 
 		// 마지막 child는 제외, 땜빵용
-		int mercenaryCount = (int)m_tgMercenaryList.transform.childCount - 1;
+		int mercenaryCount = m_tgMercenaryList.transform.childCount - 1;
 		for(int idx = 0; idx < mercenaryCount; ++idx)
 		{
 			Transform child = m_tgMercenaryList.transform.GetChild(idx);
@@ -950,7 +950,7 @@ public class PopupInfinity : PopupBase
 				// table the bar is shown full.
 				int startExp = 0;	// 0랩일 경우
 				if(hero.gLv > 0)		{
-					startExp = (int)PopupHeroRoom.s_expPerLevel[hero.gLv-1];
+					startExp = PopupHeroRoom.s_expPerLevel[hero.gLv-1];
 				}
 
 				float progExp =  (float)hero.gExp - startExp;
@@ -1132,7 +1132,7 @@ public class PopupInfinity : PopupBase
 
 			int startExp = 0;	// 0랩일 경우
 			if(user.gLv > 0)
-				startExp = (int)PopupHeroRoom.s_expPerPetLevel[user.gLv-1];
+				startExp = PopupHeroRoom.s_expPerPetLevel[user.gLv-1];
 			
 			float progExp =  (float)user.gExp - startExp;
 			if(PopupHeroRoom.s_expGapPerPetLevel.Length > user.gLv)
@@ -1243,7 +1243,7 @@ public class PopupInfinity : PopupBase
 				int startExp = 0;	// 0랩일 경우
 				if(hero.gLv > 0)
 				{
-					startExp = (int)PopupHeroRoom.s_expPerLevel[hero.gLv-1];
+					startExp = PopupHeroRoom.s_expPerLevel[hero.gLv-1];
 				}
 
 				float progExp =  (float)hero.gExp - startExp;
@@ -1277,7 +1277,7 @@ public class PopupInfinity : PopupBase
 
 	public void update_hero_scroll()
 	{
-		int heroCount = (int)m_tgHeroList.transform.childCount;
+		int heroCount = m_tgHeroList.transform.childCount;
 		for(int idx = 0; idx < heroCount; ++idx)
 		{
 			Transform child = m_tgHeroList.transform.GetChild(idx);
@@ -1343,7 +1343,7 @@ public class PopupInfinity : PopupBase
 					int startExp = 0;	// 0랩일 경우
 					if(unitData.gLv > 0)
 					{
-						startExp = (int)PopupHeroRoom.s_expPerLevel[unitData.gLv-1];
+						startExp = PopupHeroRoom.s_expPerLevel[unitData.gLv-1];
 					}
 					
 					float progExp =  (float)unitData.gExp - startExp;
