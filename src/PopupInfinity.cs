@@ -1332,8 +1332,8 @@ public class PopupInfinity : PopupBase
 					}
 				}
 				
-				Text text2 = child.Find("Text_Name").GetComponent<Text>();
-				text2.gameObject.SetActive(true);
+				Text txt_name = child.Find("Text_Name").GetComponent<Text>();
+				txt_name.gameObject.SetActive(true);
 						
 				Slider expSlider = child.Find("Slider_Exp").GetComponent<Slider>();
 				if(null != expSlider)
@@ -1505,8 +1505,8 @@ public class PopupInfinity : PopupBase
 				}
 			}
 				
-			Text text2 = child.Find("Text_Name").GetComponent<Text>();
-			text2.gameObject.SetActive(true);
+			Text txt_name = child.Find("Text_Name").GetComponent<Text>();
+			txt_name.gameObject.SetActive(true);
 						
 			Slider expSlider = child.Find("Slider_Exp").GetComponent<Slider>();
 			if(null != expSlider)
@@ -1653,21 +1653,21 @@ public class PopupInfinity : PopupBase
 		Transform content = m_honList.m_scrollContent.transform;
 		for(int idx = 0; idx < content.childCount; ++idx)
 		{
-			ScrollViewItem pluto = content.GetChild(idx).GetComponent<ScrollViewItem>();
-			if(null == pluto)
+			ScrollViewItem svi = content.GetChild(idx).GetComponent<ScrollViewItem>();
+			if(null == svi)
 				continue;
 
 			int itemIdx = PopupHeroRoom.s_honList[idx];
 			// Unit data is read for every listed soul stone, including ones the user does not own.
 			UnitUserData unitData = DataManager.instance().get_unit_user_data(itemIdx, "Hon", _add:true);
-			pluto.m_index = idx;
+			svi.m_index = idx;
 
 			// Items whose soul stone has no item info (id 0 or below) keep their index but get no
 			// card setup.
 			if(ItemInfoLoader.instance().find_item_by_id(unitData.id, "Hon").id <= 0)
 				continue;
 			
-			Transform itemCard = pluto.transform.Find("Image_Card");
+			Transform itemCard = svi.transform.Find("Image_Card");
 			if(null != itemCard)
 			{
 				ItemCard ic = itemCard.GetComponent<ItemCard>();
@@ -1692,7 +1692,7 @@ public class PopupInfinity : PopupBase
 			}
 
 			// The item count shown is the soul stone's gExp.
-			pluto.m_count = unitData.gExp;
+			svi.m_count = unitData.gExp;
 		}
 	}
 }
