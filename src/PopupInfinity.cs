@@ -428,10 +428,10 @@ public class PopupInfinity : PopupBase
 			_reward = s_waveChapter4[svi.m_index];
 
 		string value = string.Empty;
-		string wave = m_mode + "_reward_" + _reward.wave;
-		if(DataManager.instance().m_userData.m_coupon.ContainsKey(wave))
+		string couponKey = m_mode + "_reward_" + _reward.wave;
+		if(DataManager.instance().m_userData.m_coupon.ContainsKey(couponKey))
 		{
-			value = (string)DataManager.instance().m_userData.m_coupon[wave];
+			value = (string)DataManager.instance().m_userData.m_coupon[couponKey];
 		}
 
 		// An empty or missing coupon entry means the reward is unclaimed. Any stored text counts
@@ -440,7 +440,7 @@ public class PopupInfinity : PopupBase
 		{
 			// The claim marker is written and saved before the item is granted. The list refresh
 			// at the end then turns this row's button off.
-			DataManager.instance().m_userData.m_coupon[wave] = _reward.wave.ToString();
+			DataManager.instance().m_userData.m_coupon[couponKey] = _reward.wave.ToString();
 			DataManager.instance().save_etc_data4();					// 쿠폰
 				
 	#region add item
@@ -750,19 +750,19 @@ public class PopupInfinity : PopupBase
 	public void update_reward_list()
 	{
 		// Modes without a table of their own, including "infinity", use s_waveReward.
-		_InfinityReward[] _reward = s_waveReward;
+		_InfinityReward[] rewards = s_waveReward;
 		if(m_mode == "chapter1")
-			_reward = s_waveChapter1;
+			rewards = s_waveChapter1;
 		else if(m_mode == "chapter2")
-			_reward = s_waveChapter2;	
+			rewards = s_waveChapter2;	
 		else if(m_mode == "chapter3")
-			_reward = s_waveChapter3;
+			rewards = s_waveChapter3;
 		else if(m_mode == "chapter4")
-			_reward = s_waveChapter4;
+			rewards = s_waveChapter4;
 
 		// The scroll view is rebuilt with one child per table row, and child order matches table
 		// order, so idx also indexes the table.
-		m_rewardList.m_noOfItems = _reward.Length;
+		m_rewardList.m_noOfItems = rewards.Length;
 		m_rewardList.initialize_list();
 
 		Transform content = m_rewardList.m_scrollContent.transform;
@@ -788,11 +788,11 @@ public class PopupInfinity : PopupBase
 
 			RawImage _icon = null;
 
-			_InfinityReward _reward0 = _reward[idx];
-			_ItemInfo ii = ItemInfoLoader.instance().find_item_by_id(_reward0.id, _reward0.type);
+			_InfinityReward reward = rewards[idx];
+			_ItemInfo ii = ItemInfoLoader.instance().find_item_by_id(reward.id, reward.type);
 			// Currency rewards use the separate sized image. Every other type uses the framed
 			// icon.
-			if(_reward0.type == "Cash" || _reward0.type == "Money")
+			if(reward.type == "Cash" || reward.type == "Money")
 			{
 				trans_cash.gameObject.SetActive(true);
 				trans_icon.gameObject.SetActive(false);
@@ -814,21 +814,21 @@ public class PopupInfinity : PopupBase
 				}
 			}
 
-			txt_desc.text = string.Format(LocalTextLoader.instance().get_string("infinity_achievement"), _reward0.wave);
-			tmpRewardText.text = _reward0.count.ToString();
+			txt_desc.text = string.Format(LocalTextLoader.instance().get_string("infinity_achievement"), reward.wave);
+			tmpRewardText.text = reward.count.ToString();
 
 			// A milestone opens only once the record is past it. A record of 10 opens waves 1 and
 			// 5 but not 10. In chapter modes, wave 30 also opens when the record equals 30, so the
 			// last milestone can be reached.
-			if(_reward0.wave < m_waveRecord || (m_mode != "infinity" && _reward0.wave == 30 && m_waveRecord == 30))
+			if(reward.wave < m_waveRecord || (m_mode != "infinity" && reward.wave == 30 && m_waveRecord == 30))
 			{
 				btn_get.gameObject.SetActive(true);
 			
 				string value = string.Empty;
-				string wave = m_mode + "_reward_" + _reward0.wave;
-				if(DataManager.instance().m_userData.m_coupon.ContainsKey(wave))
+				string couponKey = m_mode + "_reward_" + reward.wave;
+				if(DataManager.instance().m_userData.m_coupon.ContainsKey(couponKey))
 				{
-					value = (string)DataManager.instance().m_userData.m_coupon[wave];
+					value = (string)DataManager.instance().m_userData.m_coupon[couponKey];
 				}
 
 				if(value != string.Empty)
