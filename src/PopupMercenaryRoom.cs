@@ -84,10 +84,9 @@ public class PopupMercenaryRoom : PopupBase
     }
 
     _ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
-    int itemIndex = info.id;
 
     // A unit with no matching item id (0 or below) cannot be upgraded.
-    if(itemIndex <= 0)
+    if(info.id <= 0)
     {
       return;
     }
@@ -406,8 +405,7 @@ public class PopupMercenaryRoom : PopupBase
       UnitUserData userData = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary", true);
 
       _ItemInfo info = ItemInfoLoader.instance().find_item_by_id(userData.id, "Mercenary");
-      int itemIndex = info.id;
-      if(itemIndex <= 0)
+      if(info.id <= 0)
       {
         continue;
       }
