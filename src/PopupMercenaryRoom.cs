@@ -151,18 +151,18 @@ public class PopupMercenaryRoom : PopupBase
     Transform oldTr = m_mercenaryList.m_scrollContent.transform.GetChild(Globals.instance().firstMercenaryIndex - 1);
     if(oldTr)
     {
-      Transform oldTrButton = oldTr.Find("Image_Select");
-      if(oldTrButton)
+      Transform oldTrSelect = oldTr.Find("Image_Select");
+      if(oldTrSelect)
       {
-        oldTrButton.gameObject.SetActive(false);
+        oldTrSelect.gameObject.SetActive(false);
       }
     }
     
     //new
-    Transform newTrButton = tr.Find("Image_Select");
-    if(newTrButton)
+    Transform newTrSelect = tr.Find("Image_Select");
+    if(newTrSelect)
     {
-      newTrButton.gameObject.SetActive(true);
+      newTrSelect.gameObject.SetActive(true);
     }
 
     //motion
