@@ -386,8 +386,6 @@ public class PopupBook : PopupBase
         m_towerName.text = LocalTextLoader.instance().get_string("tower_" + key + ".name");
         m_towerDescription.text = LocalTextLoader.instance().get_string("tower_" + key + ".desc");
 
-        _UnitStat power = data.stat;
-
         Helper.set_cascade_opacity(m_iconBarrackTower, 0.5f);
         Helper.set_cascade_opacity(m_iconArcherTower, 0.5f);
         Helper.set_cascade_opacity(m_iconCannonTower, 0.5f);
@@ -427,8 +425,7 @@ public class PopupBook : PopupBase
 
             if (data.info.arrSkills[0].bullet == null)
             {
-                float fValue = data.info.arrSkills[0].mainTarget.fRx[0];
-                strRange = fValue.ToString();
+                strRange = data.info.arrSkills[0].mainTarget.fRx[0].ToString();
             }
             else
             {
