@@ -331,9 +331,9 @@ public class PopupBook : PopupBase
             Transform card = item.transform.Find("Image_Card");
             if (null != card)
             {
-                ItemCard cg = card.GetComponent<ItemCard>();
-                if (cg)
-                    cg.init(idx, "Monster");
+                ItemCard itemCard = card.GetComponent<ItemCard>();
+                if (itemCard)
+                    itemCard.init(idx, "Monster");
             }
 
             yield return null;
