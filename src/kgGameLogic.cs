@@ -404,13 +404,13 @@ public class KgGameLogic : MonoBehaviour
                         m_scenePlay.Invoke("on_btn_hero2_move", 0.1f);
                 });
 
-                Transform btnHero1LabelLevel = m_scenePlay.m_btnHero2.Find("Text_Level");
-                if (btnHero1LabelLevel)
-                    heroProc.m_textLevel = btnHero1LabelLevel.GetComponent<Text>();
+                Transform btnHero2LabelLevel = m_scenePlay.m_btnHero2.Find("Text_Level");
+                if (btnHero2LabelLevel)
+                    heroProc.m_textLevel = btnHero2LabelLevel.GetComponent<Text>();
 
-                Transform btnHero1LabelGLevel = m_scenePlay.m_btnHero2.Find("Text_GLevel");
-                if (btnHero1LabelGLevel)
-                    btnHero1LabelGLevel.GetComponent<Text>().text = "Lv." + ((int)heroData.gLv + 1);
+                Transform btnHero2LabelGLevel = m_scenePlay.m_btnHero2.Find("Text_GLevel");
+                if (btnHero2LabelGLevel)
+                    btnHero2LabelGLevel.GetComponent<Text>().text = "Lv." + ((int)heroData.gLv + 1);
 
                 m_activeTime2 = int.Parse(heroProc.m_unitInfo.dicInfo["active_time"]);
                 if (heroProc.m_data.growth.ContainsKey("active_time"))
