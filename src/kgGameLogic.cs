@@ -2812,8 +2812,8 @@ public class KgGameLogic : MonoBehaviour
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                HeroProc hp1 = m_curHero.GetComponent<HeroProc>();
-                if (hp1.is_dead())
+                HeroProc heroMove = m_curHero.GetComponent<HeroProc>();
+                if (heroMove.is_dead())
                 {
                     m_scenePlay.on_hero_move_cancel();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
@@ -2831,7 +2831,7 @@ public class KgGameLogic : MonoBehaviour
                         return;
                     }
                 }
-                hp1.move_to_stand_by_pos(vClickedNew);
+                heroMove.move_to_stand_by_pos(vClickedNew);
                 SoundPool.instance().play_sound("ingame_tower_1", null);
                 m_scenePlay.on_hero_move_cancel();
                 set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
@@ -2842,8 +2842,8 @@ public class KgGameLogic : MonoBehaviour
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                HeroProc hp2 = m_curHero.GetComponent<HeroProc>();
-                if (hp2.is_dead())
+                HeroProc heroActive = m_curHero.GetComponent<HeroProc>();
+                if (heroActive.is_dead())
                 {
                     m_scenePlay.on_btn_hero_active_cancel();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
@@ -2851,7 +2851,7 @@ public class KgGameLogic : MonoBehaviour
                 }
                 // active_skill reports success. A failure cancels, and either way the mode returns
                 // to none.
-                if (hp2.active_skill(vClickedNew))
+                if (heroActive.active_skill(vClickedNew))
                 {
                     SoundPool.instance().play_sound("arrow_miss", null);
                     m_scenePlay.regen_hero_active();
@@ -2869,24 +2869,24 @@ public class KgGameLogic : MonoBehaviour
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                HeroProc hp3 = m_curHero2.GetComponent<HeroProc>();
-                if (hp3.is_dead())
+                HeroProc hero2Move = m_curHero2.GetComponent<HeroProc>();
+                if (hero2Move.is_dead())
                 {
                     m_scenePlay.on_btn_hero2_move_cancel();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                Vector3 vPos3 = vClicked;
+                Vector3 vPosHero2 = vClicked;
                 for (int i = 0; i < m_arrBtnSites.Length; i++)
                 {
                     UnityEngine.Rect rt = m_arrBtnSites[i].GetComponent<RectTransform>().rect;
-                    if (rt.Contains(vPos3 - m_arrBtnSites[i].transform.position))
+                    if (rt.Contains(vPosHero2 - m_arrBtnSites[i].transform.position))
                     {
                         SoundPool.instance().play_sound("arrow_miss", null);
                         return;
                     }
                 }
-                hp3.move_to_stand_by_pos(vClickedNew);
+                hero2Move.move_to_stand_by_pos(vClickedNew);
                 SoundPool.instance().play_sound("ingame_tower_1", null);
                 m_scenePlay.on_btn_hero2_move_cancel();
                 set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
@@ -2897,14 +2897,14 @@ public class KgGameLogic : MonoBehaviour
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                HeroProc hp4 = m_curHero2.GetComponent<HeroProc>();
-                if (hp4.is_dead())
+                HeroProc hero2Active = m_curHero2.GetComponent<HeroProc>();
+                if (hero2Active.is_dead())
                 {
                     m_scenePlay.on_btn_hero2_active_cancel();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
                     break;
                 }
-                if (hp4.active_skill(vClickedNew))
+                if (hero2Active.active_skill(vClickedNew))
                 {
                     SoundPool.instance().play_sound("arrow_miss", null);
                     m_scenePlay.regen_hero2_active();
