@@ -2934,7 +2934,7 @@ public class KgGameLogic : MonoBehaviour
 
                     StartCoroutine(co_add_gold_from_world((int)itemGold.fValue, vClicked, 0f, 70f));
                     // delete_item returns the figure passed to the usage report.
-                    int recTime = DataManager.instance().m_userData.delete_item(1, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(1, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem1;
                     m_isItemWorking = false;
@@ -2942,7 +2942,7 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_1", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_1", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                     break;
                 }
             case E_WAIT_TOUCH.EWAIT_ADD_LIFE:
@@ -2963,7 +2963,7 @@ public class KgGameLogic : MonoBehaviour
 
                     SoundPool.instance().play_sound("gold_charged", null);
 
-                    int recTime = DataManager.instance().m_userData.delete_item(2, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(2, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem2;
                     m_isItemWorking = false;
@@ -2971,7 +2971,7 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_2", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_2", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                     break;
                 }
             // The freeze timer is tagged m_tagMenu, not m_tagCallMon, so it keeps running at
@@ -2982,7 +2982,7 @@ public class KgGameLogic : MonoBehaviour
                     m_isItemWorking = false;
 
                     // The item is removed and saved at the tap, before the effect ends.
-                    int recTime = DataManager.instance().m_userData.delete_item(3, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(3, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem3;
                     gameObject.SendMessage("finish_use_item");
@@ -2998,7 +2998,7 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_3", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_3", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                 }
                 break;
             case E_WAIT_TOUCH.EWAIT_SMALL_BOMB:
@@ -3006,7 +3006,7 @@ public class KgGameLogic : MonoBehaviour
                     // The small bomb reuses the big bomb routine with item 7's values and sprite.
                     StartCoroutine(co_fire_big_bomb(7, vClickedNew));
 
-                    int recTime = DataManager.instance().m_userData.delete_item(7, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(7, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem7;
                     m_isItemWorking = false;
@@ -3014,14 +3014,14 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_7", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_7", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                 }
                 break;
             case E_WAIT_TOUCH.EWAIT_BIG_BOMB:
                 {
                     StartCoroutine(co_fire_big_bomb(4, vClickedNew));
 
-                    int recTime = DataManager.instance().m_userData.delete_item(4, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(4, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem4;
                     m_isItemWorking = false;
@@ -3029,14 +3029,14 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_4", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_4", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                 }
                 break;
             case E_WAIT_TOUCH.EWAIT_SUPER_BOMB:
                 {
                     StartCoroutine(co_fire_super_bomb(5, vClickedNew));
 
-                    int recTime = DataManager.instance().m_userData.delete_item(5, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(5, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem5;
                     m_isItemWorking = false;
@@ -3044,14 +3044,14 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_5", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_5", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                 }
                 break;
             case E_WAIT_TOUCH.EWAIT_MEGA_BOMB:
                 {
                     StartCoroutine(co_fire_mega_bomb(6));
 
-                    int recTime = DataManager.instance().m_userData.delete_item(6, "InGame");
+                    int cntLeft = DataManager.instance().m_userData.delete_item(6, "InGame");
                     DataManager.instance().save_etc_data1(true);
                     ++m_usedItem6;
                     m_isItemWorking = false;
@@ -3059,7 +3059,7 @@ public class KgGameLogic : MonoBehaviour
                     m_scenePlay.check_close_slot();
                     set_touch_mode(E_WAIT_TOUCH.EWAIT_NONE);
 
-                    FacebookManager.instance().ReportUsedItem("InGame_6", recTime, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
+                    FacebookManager.instance().ReportUsedItem("InGame_6", cntLeft, Globals.instance().get_difficulty_string(), Globals.instance().m_level, m_idCurWave);
                 }
                 break;
             default:
