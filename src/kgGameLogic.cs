@@ -1617,11 +1617,11 @@ public class KgGameLogic : MonoBehaviour
             return;
         Vector3[] arrPoints = new Vector3[path.Length];
         // One of three lanes is chosen for the whole path: +30, 0 or -30 in y.
-        int t = UnityEngine.Random.Range(0, 3);
+        int lane = UnityEngine.Random.Range(0, 3);
         float ext = 0f;
-        if (t == 0)
+        if (lane == 0)
             ext = 30f;
-        else if (t == 2)
+        else if (lane == 2)
             ext = -30f;
         for (int i = 0; i < arrPoints.Length; i++)
         {
@@ -2468,8 +2468,8 @@ public class KgGameLogic : MonoBehaviour
                 Transform popMerc = m_scenePlay.show_popup("popupNewMercenary", true);
                 if (popMerc != null)
                 {
-                    PopupNewMercenary tour = popMerc.GetComponent<PopupNewMercenary>();
-                    tour.set_key(merIndex);
+                    PopupNewMercenary newMercenary = popMerc.GetComponent<PopupNewMercenary>();
+                    newMercenary.set_key(merIndex);
                 }
             }
         }
