@@ -3335,36 +3335,36 @@ public class KgGameLogic : MonoBehaviour
         effRange.transform.localScale = Vector3.one * fRadius / 2.08f;
         effRange.SetActive(true);
 
-        var effSummon = PrefabPool.instance().pop_unit("sprBigBomb", "prefab", "/Bullet/");
+        var effBomb = PrefabPool.instance().pop_unit("sprBigBomb", "prefab", "/Bullet/");
         if (idItem == 7)
         {
-            effSummon.GetComponent<SpriteRenderer>().sprite = BundleManager.instance().load_resource<Sprite>("image", "icon_item_big_bomb", "/03_Item/");
+            effBomb.GetComponent<SpriteRenderer>().sprite = BundleManager.instance().load_resource<Sprite>("image", "icon_item_big_bomb", "/03_Item/");
         }
         else
         {
-            effSummon.GetComponent<SpriteRenderer>().sprite = BundleManager.instance().load_resource<Sprite>("image", "icon_item_ingame_01", "/03_Item/");
+            effBomb.GetComponent<SpriteRenderer>().sprite = BundleManager.instance().load_resource<Sprite>("image", "icon_item_ingame_01", "/03_Item/");
         }
-        effSummon.transform.SetParent(m_rootBattle, false);
-        effSummon.SetActive(true);
+        effBomb.transform.SetParent(m_rootBattle, false);
+        effBomb.SetActive(true);
 
-        effSummon.transform.DOKill();
+        effBomb.transform.DOKill();
         float fFlyTime = 1f;
 
-        effSummon.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
+        effBomb.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
         // The bomb spins two turns per flight second, looping until it is hidden.
-        Tween tweenR = effSummon.transform.DORotate(new Vector3(0, 0, 360 * 2), fFlyTime, RotateMode.FastBeyond360).SetLoops(-1, LoopType.Incremental).SetEase(Ease.Linear);
+        Tween tweenR = effBomb.transform.DORotate(new Vector3(0, 0, 360 * 2), fFlyTime, RotateMode.FastBeyond360).SetLoops(-1, LoopType.Incremental).SetEase(Ease.Linear);
         tweenR.timeScale = get_game_speed();
 
-        effSummon.transform.localScale = new Vector3(100f, 100f);
-        Tween tweenS = effSummon.transform.DOScale(new Vector3(30f, 30f), fFlyTime).SetEase(Ease.Linear);
+        effBomb.transform.localScale = new Vector3(100f, 100f);
+        Tween tweenS = effBomb.transform.DOScale(new Vector3(30f, 30f), fFlyTime).SetEase(Ease.Linear);
         tweenS.timeScale = get_game_speed();
 
         // The bomb arrives from the side opposite the target, arcing 30% of the distance high.
         var vFrom = 0 < world_position(vTargetPos).x ? local_position(new Vector3(-650f, -200f)) : local_position(new Vector3(650f, -200f));
         float fDistOffset = 0.3f * Vector2.Distance(vFrom, vTargetPos);
 
-        effSummon.transform.localPosition = vFrom;
-        Tween tweenL = effSummon.transform.DOLocalJump(vTargetPos, fDistOffset, 1, fFlyTime).SetEase(Ease.Linear);
+        effBomb.transform.localPosition = vFrom;
+        Tween tweenL = effBomb.transform.DOLocalJump(vTargetPos, fDistOffset, 1, fFlyTime).SetEase(Ease.Linear);
         tweenL.timeScale = get_game_speed();
 
         yield return StartCoroutine(co_wait_for_time(fFlyTime));
@@ -3372,8 +3372,8 @@ public class KgGameLogic : MonoBehaviour
         effRange.gameObject.SetActive(false);
         PrefabPool.instance().return_to_pool("sprRange", effRange.gameObject, 0.125f);
 
-        effSummon.gameObject.SetActive(false);
-        PrefabPool.instance().return_to_pool("sprBigBomb", effSummon.gameObject, 0.125f);
+        effBomb.gameObject.SetActive(false);
+        PrefabPool.instance().return_to_pool("sprBigBomb", effBomb.gameObject, 0.125f);
 
         // The crack scale is radius × 1.25 / 100, floored at 1: radius 160 gives 2.0, and 60 gives
         // 1.
