@@ -1999,17 +1999,17 @@ public class KgGameLogic : MonoBehaviour
     /// The trap radius is fRx at the trap's level, capped at the last entry. Everything inside
     /// takes full damage with no falloff.
     /// </summary>
-    public void finalize_trap(BltTrap bltSkill)
+    public void finalize_trap(BltTrap bltTrap)
     {
-        if (false == bltSkill.m_skill.funcs.ContainsKey(bltSkill.m_skill.bullet))
+        if (false == bltTrap.m_skill.funcs.ContainsKey(bltTrap.m_skill.bullet))
             return;
 
-        _FuncParam param = bltSkill.m_skill.funcs[bltSkill.m_skill.bullet];
+        _FuncParam param = bltTrap.m_skill.funcs[bltTrap.m_skill.bullet];
 
-        int lv = bltSkill.m_skill.mainTarget.fRx.Length - 1;
-        if (lv > bltSkill.m_nLevel)
-            lv = bltSkill.m_nLevel;
-        float fRx = bltSkill.m_skill.mainTarget.fRx[lv];
+        int lv = bltTrap.m_skill.mainTarget.fRx.Length - 1;
+        if (lv > bltTrap.m_nLevel)
+            lv = bltTrap.m_nLevel;
+        float fRx = bltTrap.m_skill.mainTarget.fRx[lv];
 
         for (int i = 0; i < MonProc.s_listMonster.Count; i++)
         {
@@ -2017,23 +2017,23 @@ public class KgGameLogic : MonoBehaviour
             if (mon == null)
                 continue;
 
-            float fDist = Vector2.Distance(mon.transform.localPosition, bltSkill.transform.localPosition);
+            float fDist = Vector2.Distance(mon.transform.localPosition, bltTrap.transform.localPosition);
             if (false == mon.is_dead() && false == mon.m_isUnAttackable && fRx > fDist)
             {
-                bltSkill.m_parent.calc_damage(ref param, mon, false, bltSkill.m_skill.growth,
-                    1f, bltSkill.m_skill.isCritical);
+                bltTrap.m_parent.calc_damage(ref param, mon, false, bltTrap.m_skill.growth,
+                    1f, bltTrap.m_skill.isCritical);
             }
         }
 
         var bombMark = PrefabPool.instance().pop_unit("sprBombMark", "prefab", "/Effect/");
         bombMark.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, 0.8f);
-        bombMark.transform.localPosition = bltSkill.transform.localPosition;
+        bombMark.transform.localPosition = bltTrap.transform.localPosition;
         bombMark.SetActive(true);
         StartCoroutine(co_hide_mark(bombMark));
 
-        if (bltSkill.m_audioHit)
+        if (bltTrap.m_audioHit)
         {
-            SoundPool.instance().play_sound(bltSkill.m_audioHit, bltSkill.transform);
+            SoundPool.instance().play_sound(bltTrap.m_audioHit, bltTrap.transform);
         }
     }
 
