@@ -3575,7 +3575,7 @@ public class KgGameLogic : MonoBehaviour
         
         _ItemInfo oItem = ItemInfoLoader.instance().find_item_by_id(3, "InGame");
         float fFreezeTime = oItem.fValue;
-        Tween tween = DOVirtual.DelayedCall(fFreezeTime, () =>
+        DOVirtual.DelayedCall(fFreezeTime, () =>
         {
             cb_finish_freeze();
         }, false).SetId(m_tagMenu);
