@@ -6,7 +6,7 @@ using UnityEngine;
 public struct _StagePathAttack
 {
     public int id;
-    public List<_StageAttack> listttacks;
+    public List<_StageAttack> listAttacks;
 }
 
 

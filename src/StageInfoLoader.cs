@@ -130,7 +130,7 @@ public class StageInfoLoader
 		for (int i = 0; i < _wave["paths"].Count; i++)
 		{
 			JsonData path = _wave["paths"][i];
-			_StagePathAttack pa = new _StagePathAttack { id = (int)path["id"], listttacks = new List<_StageAttack>() };
+			_StagePathAttack pa = new _StagePathAttack { id = (int)path["id"], listAttacks = new List<_StageAttack>() };
 			for (int j = 0; j < path["attacks"].Count; j++)
 			{
 				_StageAttack attack = new _StageAttack
@@ -144,7 +144,7 @@ public class StageInfoLoader
 					lastPath = i;
 					lastAttack = j;
 				}
-				pa.listttacks.Add(attack);
+				pa.listAttacks.Add(attack);
 				add_name(attack.strMonName);
 			}
 			wave.listPathAttacks.Add(pa);
@@ -152,7 +152,7 @@ public class StageInfoLoader
 
 		if (lastPath >= 0)
 		{
-			List<_StageAttack> attacks = wave.listPathAttacks[lastPath].listttacks;
+			List<_StageAttack> attacks = wave.listPathAttacks[lastPath].listAttacks;
 			_StageAttack last = attacks[lastAttack];
 			last.isLastAttackInThisWave = true;
 			attacks[lastAttack] = last;

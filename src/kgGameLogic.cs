@@ -1587,9 +1587,9 @@ public class KgGameLogic : MonoBehaviour
         {
             _StagePathAttack pa = wave.listPathAttacks[i];
             int idPath = pa.id;
-            for (int j = 0; j < pa.listttacks.Count; j++)
+            for (int j = 0; j < pa.listAttacks.Count; j++)
             {
-                _StageAttack attack = pa.listttacks[j];
+                _StageAttack attack = pa.listAttacks[j];
                 float fTimeScale = wave.fTimeScale;
                 // The delay is the attack's fDelay times the wave's fTimeScale: 4 s × 0.5 fires 2
                 // s after the wave starts at 1×.
